@@ -1,0 +1,244 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+
+namespace Syranex.LearningAPI.Network
+{
+    public class JsonHelper
+    { // helper methods
+
+        public Hashtable ToHashtable<T>(T item)
+        {
+            var result = new Hashtable();
+
+            // Only public instance fields are read; properties and non-public fields are left out
+            // of the table.
+            FieldInfo[] propertyInfos = item.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+
+            Array.ForEach(propertyInfos, property =>
+            {
+                // Null fields are skipped, so the table has no key for them rather than a null
+                // value.
+                if (property.GetValue(item) != null)
+                {
+                    // Any generic field type counts as a list here, so a generic field that is not
+                    // enumerable fails the IEnumerable cast.
+                    if (property.FieldType.IsArray || property.FieldType == typeof(IList) || property.FieldType.IsGenericType)
+                    {
+                        result.Add(property.Name, ToArrayList((IEnumerable)property.GetValue(item)));
+                    }
+                    else
+                    {
+                        result.Add(property.Name, property.GetValue(item));
+                    }
+                }
+            });
+
+            return result;
+        }
+
+        public ArrayList ToArrayList(IEnumerable list)
+        {
+            var result = new ArrayList();
+            if (list == null) return result;
+
+            foreach (var item in list)
+            {
+                // Each element is mapped as an object by its public fields, so a list of strings
+                // or numbers yields tables, not the values.
+                var table = ToHashtable(item);
+                result.Add(table);
+            }
+            return result;
+        }
+
+        public T Deserialize<T>(ICollection collection) where T : new()
+        {
+
+            if (collection is Hashtable)
+            {
+                return CreateObject<T>(collection as Hashtable);
+            }
+            // handle arraylist
+            else if (collection is ArrayList)
+            {
+                // T must be a generic type such as List<X>; otherwise GetGenericArguments()[0]
+                // throws. ToList returns an array, so the cast only works when T accepts that
+                // array.
+                var eType = typeof(T).GetGenericArguments()[0];
+                return (T)((object)ToList(collection as ArrayList, eType));
+            }
+            return default(T);
+        }
+
+        public object Deserialize(ICollection collection, Type type)
+        {
+
+            if (collection is Hashtable)
+            {
+                object item = Activator.CreateInstance(type);
+                CreateObject(ref item, type, collection as Hashtable);
+                return item;
+            }
+            // handle arraylist
+            else if (collection is ArrayList)
+            {
+                return (object)(ToList(collection as ArrayList, type));
+            }
+            return null;
+        }
+
+
+        T CreateObject<T>(Hashtable table) where T : new()
+        {
+            object item = new T();
+
+            CreateObject(ref item, typeof(T), table);
+            return (T)item;
+        }
+
+
+        /// <summary>
+        /// Non-public fields are read here too, yet values are set through GetField by name, which
+        /// finds public fields only, so non-public fields stay unset.
+        /// </summary>
+        void CreateObject(ref object item, Type basetype, Hashtable table)
+        {
+            // fetch fieldinfos, ignore property case
+            FieldInfo[] propertyInfos = basetype.GetFields(BindingFlags.Public | BindingFlags.NonPublic |
+                                                           BindingFlags.Instance | BindingFlags.IgnoreCase);
+
+            foreach (FieldInfo fi in propertyInfos)
+            {
+                if (fi.FieldType == typeof(Dictionary<string, string>))
+                {
+                    Dictionary<string, string> temp = new Dictionary<string, string>();
+                    // A missing or non-table entry leaves an empty dictionary rather than null.
+                    var kitem = table[fi.Name] as Hashtable;
+                    if (kitem != null)
+                        temp = kitem.Cast<DictionaryEntry>().ToDictionary(kvp => (string)kvp.Key, kvp => (string)kvp.Value.ToString());
+                    FieldInfo pi = item.GetType().GetField(fi.Name);
+                    if (pi != null)
+                    {
+                        Type tPI = pi.FieldType;
+                        pi.SetValue(item, Convert.ChangeType(temp, tPI));
+                    }
+                    continue;
+                }
+
+                if (fi.FieldType.IsArray)
+                {
+                    Type elementType = fi.FieldType.GetElementType();
+                    // A missing or non-list entry gives null, which SetProperty skips, so the
+                    // field keeps its default.
+                    IList Values = ToList(table[fi.Name] as ArrayList, elementType);
+
+                    SetProperty(ref item, fi.Name, Values);
+                    continue;
+                }
+
+                object[] attributes = fi.GetCustomAttributes(typeof(Syranex.Core.JsonAttribute), false);
+                var attrs = attributes.Cast<Syranex.Core.JsonAttribute>().ToArray();
+
+                // The attribute name is tried first; when that key is absent or null the field's
+                // own name is used.
+                if(attrs.Any())
+                { 
+                    var v = table[attrs[0].name];
+                    if(v != null)
+                        SetProperty(ref item, fi.Name, table[attrs[0].name]);
+                    else
+                        SetProperty(ref item, fi.Name, table[fi.Name]);
+                }
+                else
+                { 
+                    SetProperty(ref item, fi.Name, table[fi.Name]);
+                }
+            }
+        }
+
+        void SetProperty<T>(ref T item, string propertyName, object value)
+        {
+            // Nested tables are not mapped into an object field; such fields keep their current
+            // value.
+            if (value is Hashtable)
+            {
+                FieldInfo pi = item.GetType().GetField(propertyName);
+                if (pi != null && value != null)
+                {
+                }
+            }
+            else
+            {
+                FieldInfo pi = item.GetType().GetField(propertyName);
+                if (pi != null && value != null)
+                {
+                    Type tPI = pi.FieldType;
+                    // ChangeType needs an IConvertible value, e.g. a parsed double 3.0 into an int
+                    // field gives 3.
+                    pi.SetValue(item, Convert.ChangeType(value, tPI));
+                }
+            }
+        }
+
+        IList ToList(IList items, Type type)
+        {
+
+            if (items == null) return null;
+
+            //--------------------------------
+            // allocate a generic IList of proper element type
+            IList list = null;
+            // An element type and an array type both produce an array of the element type with the
+            // same length as the input.
+            if (!type.IsArray)
+                list = Array.CreateInstance(type, items.Count);
+            else
+            {
+                var elementType = type.GetElementType();
+                list = Array.CreateInstance(elementType, items.Count);
+            }
+
+            // Each branch returns on the first pass; the loop only guards the empty case, where
+            // null is returned, not an empty array.
+            foreach (var item in items)
+            {
+                // primitive type no object creation required
+                if (type.IsPrimitive)
+                {
+                    for (int x = 0; x < items.Count; x++)
+                    {
+                        list[x] = Convert.ChangeType(items[x], type);
+                    }
+                    return list;
+                }
+
+                // String array special case since it's a primitive that doesn't
+                // convert with ChangeType
+                if (type == typeof(string))
+                {
+                    for (int x = 0; x < items.Count; x++)
+                    {
+                        list[x] = items[x].ToString();
+                    }
+                    return list;
+                }
+
+                var eType = type.GetElementType() ?? type;  // must use Type for arrays
+                for (int x = 0; x < items.Count; x++)
+                {
+                    // custom type we need to deserialize
+                    object objInstance = eType.GetConstructor(System.Type.EmptyTypes).Invoke(null);
+                    CreateObject(ref objInstance, eType, items[x] as Hashtable);
+                    list[x] = objInstance;
+                }
+
+                return list;
+            }
+            return null;
+        }
+
+    }
+}

@@ -1,0 +1,117 @@
+using UnityEngine;
+using System;
+
+/// <summary>
+/// Counts launches and measures time away, both across sessions (stored in prefs) and within one
+/// (focus loss).
+/// </summary>
+public class ApplicationController : MonoBehaviour
+{
+	public string applicationKeystoreKey;
+	public string applicationKeyStoreName;
+	public string applicationSigningKey;
+
+	public static ApplicationController instance;
+
+	int timesPlayed;
+	DateTime lastPlayTime;
+	float timeSinceLastPlay;
+	float lastUnfocusDuration = -1;
+	DateTime lastUnfocusTime;
+	bool hasUnfocused = false;
+	
+	/// <summary>
+	/// The launch counter is incremented and written back here, so the first ever launch reports 1.
+	/// </summary>
+	void Awake()
+	{
+		instance = this;
+
+		timesPlayed = SaveGame.instance.LoadKeyValueInt("timesPlayed");
+		timesPlayed++;
+		SaveGame.instance.SetKeyValue("timesPlayed", timesPlayed);
+
+
+		// Must run before anything writes "lastPlayTime" this session, or the gap would read as
+		// near zero.
+		ComputeTimeSinceLastPlay();
+	}
+
+	void OnApplicationQuit()
+	{
+		HandleQuitting(true);
+	}
+
+	/// <summary>
+	/// Losing focus stamps the time and is treated as a quit, so "lastPlayTime" is saved even if
+	/// the OS kills the app afterwards.
+	/// </summary>
+	void OnApplicationFocus(bool isFocused)
+	{
+		if (isFocused)
+		{
+			// On the first focus gain, before any unfocus, lastUnfocusTime is still
+			// DateTime.MinValue and this duration is huge; check GetHasUnfocused first.
+			TimeSpan unfocusDuration = DateTime.UtcNow - lastUnfocusTime;
+			lastUnfocusDuration = (float) unfocusDuration.TotalSeconds;
+		}
+		else
+		{
+			lastUnfocusTime = DateTime.UtcNow;
+			hasUnfocused = true;
+		} 
+
+		HandleQuitting(!isFocused);
+	}
+	
+	void HandleQuitting(bool isQuitting)
+	{
+		if (isQuitting)
+		{
+			DateTime now = DateTime.UtcNow;
+			SaveGame.instance.SetKeyValue("lastPlayTime", now.ToString());
+		}
+	}
+
+	void ComputeTimeSinceLastPlay()
+	{
+		// An empty string means no previous session; timeSinceLastPlay then stays 0.
+		string lastPlayTimeString = SaveGame.instance.LoadKeyValueString("lastPlayTime", string.Empty);
+		DateTime now = DateTime.UtcNow;
+
+		if (lastPlayTimeString.Length != 0)
+		{
+			// Parses the text written by DateTime.ToString under the current culture, so a culture
+			// change between sessions can make this throw.
+			lastPlayTime = DateTime.Parse(lastPlayTimeString);
+
+			TimeSpan timeSinceLastPlayTimeSpan = now - lastPlayTime;
+			timeSinceLastPlay = (float) timeSinceLastPlayTimeSpan.TotalSeconds;
+		}
+	}
+
+	public int GetTimesPlayed()
+	{
+		return timesPlayed;
+	}
+
+	public DateTime GetLastPlayTime()
+	{
+		return lastPlayTime;
+	}
+
+	public float GetTimeSinceLastPlay()
+	{
+		return timeSinceLastPlay;
+	}
+
+	public float GetLastUnfocusDuration()
+	{
+		return lastUnfocusDuration;
+	}
+
+	public bool GetHasUnfocused()
+	{
+		return hasUnfocused;
+	}
+}

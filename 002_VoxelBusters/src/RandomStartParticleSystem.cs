@@ -1,0 +1,47 @@
+using UnityEngine;
+
+public class RandomStartParticleSystem : MonoBehaviour
+{
+    private ParticleSystem lavaParticles;
+
+    private void OnBecameVisible()
+    {
+        // Later appearances reuse the same pooled system and skip the rescale, so emissionRate is
+        // not multiplied twice.
+        if(lavaParticles != null)
+        {
+            lavaParticles.Play();
+            lavaParticles.transform.position = transform.position;
+            lavaParticles.transform.localScale = transform.localScale;
+            return;
+        }
+        else
+        {
+            lavaParticles = HazardParticleSystems.instance.GetParticleSystem();
+            lavaParticles.transform.position = transform.position;
+            lavaParticles.transform.localScale = transform.localScale;
+        }
+
+        var startDelay = lavaParticles.emissionRate;
+        if (transform.localScale.x > transform.localScale.y)
+        {
+            // Scales emission by the longer side counted in 1.28 units, then halved; example:
+            // width 5.12 doubles the rate. Square objects keep the base rate.
+            startDelay *= transform.localScale.x / 1.28f / 2;
+        }
+        else if (transform.localScale.y > transform.localScale.x)
+        {
+            startDelay *= transform.localScale.y / 1.28f / 2;
+        }
+        lavaParticles.emissionRate = startDelay;
+        lavaParticles.Play();
+    }
+
+    private void OnBecameInvisible()
+    {
+        if (lavaParticles != null)
+        {
+            lavaParticles.Stop();
+        }
+    }
+}

@@ -1,0 +1,40 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public class ShareButton : MonoBehaviour
+{
+    private Button button;
+    private Text  text;
+
+    void Awake() {
+        button = GetComponent<Button>();
+        button.onClick.AddListener(ClickShare);
+
+        text = GetComponentInChildren<Text>();
+        text.text = CurrencyAmounts.shareCharacterScreenshot.ToString();
+
+        EventDelegateCreator.instance.GetEventDelegate("share_complete").Register(ShareCompleteCallback);
+    }
+
+    void ClickShare() {
+        // burn evidence
+        button.image.color = new Color(0, 0, 0, 0);
+
+        // Child images and the label are destroyed, not hidden, so the button stays blank after
+        // sharing.
+        RawImage[] raws = GetComponentsInChildren<RawImage>();
+        foreach (RawImage raw in raws) {
+            Destroy(raw);
+        }
+
+        Destroy(text);
+
+        FindObjectOfType<ShareController>().ClickShareScreenshot();
+    }
+
+    public void ShareCompleteCallback() {
+        LivesController.instance.AddAmount(CurrencyAmounts.shareCharacterScreenshot);
+        // Unregistering here means the lives reward is granted at most once per button.
+        EventDelegateCreator.instance.GetEventDelegate("share_complete").Unregister(ShareCompleteCallback);
+    }
+}

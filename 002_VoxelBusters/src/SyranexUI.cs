@@ -1,0 +1,31 @@
+using UnityEngine;
+
+public class SyranexUI : MonoBehaviour
+{
+
+    public delegate void SyranexUIToggleHandler(bool enabled);
+    public event SyranexUIToggleHandler UIToggleEvent;
+
+    public static SyranexUI Instance;
+    /// <summary>
+    /// Only the first instance becomes Instance. Later ones are kept but never registered.
+    /// </summary>
+    private void Awake()
+    {
+        if (Instance == null)
+        {
+            Instance = this;
+        }
+    }
+
+    private bool _uienabled = true;
+
+    public void Toggle(bool enabled)
+    {
+    }
+
+    public bool IsEnabled()
+    {
+        return _uienabled;
+    }
+}

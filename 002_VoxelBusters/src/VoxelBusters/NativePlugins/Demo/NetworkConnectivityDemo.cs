@@ -1,0 +1,11 @@
+using UnityEngine;
+using VoxelBusters.Utility;
+
+namespace VoxelBusters.NativePlugins.Demo
+{
+	/// <summary>
+	/// Empty stub; all behaviour comes from the NPDisabledFeatureDemo base.
+	/// </summary>
+	public class NetworkConnectivityDemo : NPDisabledFeatureDemo 
+	{}
+}
