@@ -187,7 +187,7 @@ public class GameController : MonoBehaviour
 
 	public void RestartGame()
 	{
-		WorldController.instance.ResetWorld();
+		WorldController.instance.ResetWorld(false);
 		StartGame();
 	}
 

@@ -12,6 +12,7 @@ public class JSONLevelGenerator : MonoBehaviour
 
     public static JSONLevelGenerator instance;
 
+    public const float BASE_WORLD_BLOCK_SIZE = 1.28f;
     public float tileWidth = 1.28f;
     public float tileHeight = 1.28f;
 

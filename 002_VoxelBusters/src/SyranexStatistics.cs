@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine.UI;
-using DG.Tweening;
 using System;
 using Syranex.LearningAPI.UI;
 using Syranex.Core.Entities;

@@ -4,5 +4,6 @@ using UnityEngine;
 /// A world block with no behaviour of its own beyond WorldBlock.
 /// </summary>
 public class TerminalBlock : WorldBlock {
+    public static class TerminalType { public const int START = 2; }
 
 }

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using UnityEngine.UI;
 using UnityEngine.Purchasing;
-using DG.Tweening;
 
 public class WinPrizeBarButton : MonoBehaviour
 {

@@ -1,6 +1,7 @@
 using UnityEngine;
 
 public class WorldBlock : MonoBehaviour {
+    public static class Type { public const int ground = 0; public const int hazard = 1; }
 
     [HideInInspector]
     public int blockType = 0;

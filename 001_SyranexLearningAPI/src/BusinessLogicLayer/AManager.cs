@@ -1,3 +1,4 @@
+using Syranex.Core;
 using Syranex.Core.Entities;
 using Syranex.LearningAPI.DataLayer;
 using Syranex.LearningAPI.Network;
@@ -40,7 +41,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			return user;
 		} 
 
-		internal void Save<T> (T item, bool updateexisting) where T:ADbObject
+		internal void Save<T> (T item, bool updateexisting = true) where T:ADbObject
 		{
 			_dataContext.Save<T>(item, updateexisting);
 		}
@@ -52,10 +53,14 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			return s;	
 		}
 			
-		internal WWW ExecuteRequest<T>(string action, T requestbody) where T:System.Collections.ICollection
+		// The backend's base address with a trailing slash; the setting SYRANEX_BACKEND_URL overrides Constants.BackendAddress.
+		internal static string URL_WITH_CONTROLLER { get { var url = Environment.GetEnvironmentVariable("SYRANEX_BACKEND_URL"); return (string.IsNullOrEmpty(url) ? Constants.BackendAddress : url).TrimEnd('/') + "/"; } }
+
+		// The statistics upload passes two more flags, which no request reads.
+		internal WWW ExecuteRequest<T>(string action, T requestbody, params bool[] flags) where T:System.Collections.ICollection
 		{
 			// The action is appended after a slash, so it should not start with one.
-			var result = Backend.Query<T>(string.Format("{0}/{1}", "https://api.learning.example/productionv1/webresources", action), requestbody);
+			var result = Backend.Query<T>(URL_WITH_CONTROLLER + action, requestbody);
 			return result;
 		}
 	}

@@ -1,5 +1,4 @@
 using Syranex.Core.Entities;
-using Syranex.Core.Requests;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
@@ -10,7 +9,6 @@ using Syranex.LearningAPI.Network;
 using Syranex.LearningAPI.Util;
 using Syranex.Core.Entities.Questions;
 using Syranex.Core;
-using SimpleJSON;
 
 namespace Syranex.LearningAPI.BusinessLogicLayer
 {

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using Siaqodb;
 using UnityEngine;
 using UnityEngine.UI;
 using Syranex.LearningAPI.Network;
@@ -20,6 +19,8 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 	/// report screens.
 	/// </summary>
 	public class StatisticManager : AManager { 
+
+		const string SENDSTAT_URI = "stats/send";
 
 		public StatisticManager()
 		{

@@ -53,7 +53,7 @@ namespace Syranex.LearningAPI.DataLayer
 			}
 		}
 
-		internal void Save<T> (T item, bool updateexisting) where T: ADbObject
+		internal void Save<T> (T item, bool updateexisting = true) where T: ADbObject
 		{
 			try {
 				if (_db.Query<T> ().Where (x => x.id == item.id) != null && _db.Query<T> ().Where (x => x.id == item.id).Any ()) {
@@ -72,7 +72,7 @@ namespace Syranex.LearningAPI.DataLayer
 			}
 		}
 
-		internal List<T> Get<T> (System.Linq.Expressions.Expression<Func<T, bool>> predicate, int skip, int? count = null)
+		internal List<T> Get<T> (System.Linq.Expressions.Expression<Func<T, bool>> predicate, int skip = 0, int? count = null)
 		{
 			List<T> data = null;
 			

@@ -5,7 +5,7 @@ namespace Syranex.Core
 {
     public class Constants
     {
-        public const string BackendAddress = "https://api.learning-backend.example/productionv1/webresources";
+        public const string BackendAddress = "https://api.learning.example/productionv1/webresources";
         public const string Subject = "Math";
         public const string Error = "An error occured..";
         public const string NetworkError = "Please check your internet connection";
