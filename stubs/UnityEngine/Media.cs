@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's media types: canvas groups, audio, animation, particles, renderers, materials,
-// textures and sprites (plain: each records its state and its play time in game time; nothing is drawn or heard).
+// textures and sprites (plain: each records its state and when it started playing; nothing is drawn or heard).
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -14,12 +14,11 @@ namespace UnityEngine
     {
         public int samples { get; private set; }
         public int frequency { get; private set; }
-        public int channels { get; private set; }
         public float length { get { return frequency > 0 ? (float)samples / frequency : 0f; } }
 
         public static AudioClip Create(string name, int lengthSamples, int channels, int frequency, bool stream)
         {
-            return new AudioClip { name = name, samples = lengthSamples, channels = channels, frequency = frequency };
+            return new AudioClip { name = name, samples = lengthSamples, frequency = frequency };
         }
     }
 
@@ -94,8 +93,6 @@ namespace UnityEngine
         }
 
         public void Stop() { current = null; }
-
-        public bool IsPlaying(string name) { return isPlaying && Find(name) == current; }
 
         public bool isPlaying
         {
