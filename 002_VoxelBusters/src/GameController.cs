@@ -305,7 +305,7 @@ public class GameController : MonoBehaviour
 
 		CanvasGroup canvasGroup = fadeScreenObject.GetComponent<CanvasGroup>();
 		// Index 1 assumes the root CanvasGroup comes first and a child group second.
-		CanvasGroup contentsGroup = fadeScreenObject.GetComponentsInChildren<CanvasGroup>()[1];
+		CanvasGroup contentsGroup = fadeScreenObject.GetComponentsInChildren<CanvasGroup>(true)[1];
 
 		fadeScreenObject.SetActive(true);
 
