@@ -14,8 +14,9 @@ namespace Host
             if (SyranexRegistration.INSTANCE != null) return;
             var root = UiRoot("Learning");
             var r = root.transform;
+            // The overlay behind the learning panels (its first child), which SyranexUI.Toggle shows and hides.
+            Img(r, "SyranexOverlay").gameObject.AddComponent<SyranexUI>();
             // Component order is Start order: the mathlab hooks the registration before the registration's Start uses it.
-            root.AddComponent<SyranexUI>();
             var load = root.AddComponent<SyranexLoadScreen>();
             root.AddComponent<SyranexVisualHintCreator>();
             var questions = root.AddComponent<SyranexQuestions>();
@@ -255,7 +256,7 @@ namespace Host
             stats.AlertMessageText = Txt(stats.AlertPanel.transform, "SignupAlertMessage");
             Btn(stats.AlertPanel.transform, "SignupAlertOkButton", stats.HideErrorPanel);
 
-            // The load screen (its methods draw nothing); the download's error text shows over everything.
+            // The load screen: its panel, the pie of the saved share, the flashing text; the download's error text over all.
             load.LoadScreenPanel = Go("LoadScreenPanel", r, false);
             load.LoadingPie = Go("LoadingPie", load.LoadScreenPanel.transform).AddComponent<WMG_Pie_Graph>();
             load.LoadText = Txt(load.LoadScreenPanel.transform, "LoadText", "Loading");

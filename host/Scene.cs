@@ -104,24 +104,25 @@ namespace Host
             return Engine.MakePrefab(g);
         }
 
-        /// <summary>A ragdoll: a body and a head joined by a hinge (they move as one), on the Player layer, with the
-        /// particle children the limb controller looks up. Limbs heavy enough that a held touch lifts it steadily.</summary>
+        /// <summary>A ragdoll: the body (the root, whose position the game follows) and a head joined by a hinge (they move
+        /// as one), on the Player layer, with the particle children the limb controller looks up. Heavy limbs with a fly force
+        /// to match: a held touch lifts it steadily and the death's kick scatters the parts only a little.</summary>
         static GameObject Character(string name, AudioClip death, AudioClip hit)
         {
             var root = Go(name);
             Rigidbody2D Limb(string n, Vector3 at, Vector2 size)
             {
-                var g = Go(n, root.transform);
+                var g = n == null ? root : Go(n, root.transform);
                 g.transform.localPosition = at;
                 g.layer = LayerMask.NameToLayer("Player");
                 var rb = g.AddComponent<Rigidbody2D>();
                 rb.isKinematic = true;
-                rb.mass = 15;
+                rb.mass = 90;
                 g.AddComponent<BoxCollider2D>().size = size;
                 g.AddComponent<global::Limb>();
                 return rb;
             }
-            var body = Limb("Body", Vector3.zero, new Vector2(0.5f, 0.6f));
+            var body = Limb(null, Vector3.zero, new Vector2(0.5f, 0.6f));
             var head = Limb("Head", new Vector3(0, 0.5f, 0), new Vector2(0.4f, 0.4f));
             var joint = head.gameObject.AddComponent<HingeJoint2D>();
             joint.connectedBody = body;
@@ -129,7 +130,7 @@ namespace Host
             Add<MoveParticles>(Go("Move Particles", root.transform)).gameObject.AddComponent<ParticleSystem>();
             Add<HitParticles>(Go("Hit Particles", root.transform)).gameObject.AddComponent<ParticleSystem>();
             Add<DeathExplosion>(Go("Death Explosion", root.transform)).gameObject.AddComponent<ParticleSystem>();
-            Add<LimbController>(root, l => { l.keepPressedToFly = true; l.characterDeathSounds = new[] { death }; l.characterHitSounds = new[] { hit }; });
+            Add<LimbController>(root, l => { l.keepPressedToFly = true; l.pressFlyForce = new Vector2(60, 180); l.characterDeathSounds = new[] { death }; l.characterHitSounds = new[] { hit }; });
             return Engine.MakePrefab(root);
         }
 
@@ -142,6 +143,9 @@ namespace Host
 
         static void Game()
         {
+            // The learning canvas first, so its Starts (the mathlab hooking the registration) run before the game's
+            // SyranexIntegration opens the learning screens.
+            Learning();
             var cam = Go("Main Camera");
             cam.tag = "MainCamera";
             cam.transform.position = new Vector3(0, 0, -10);
@@ -186,13 +190,15 @@ namespace Host
             var sound = Add<SoundController>(game, x => { x.musicSource = music; x.genericAudioSource = Go("Sounds", t).AddComponent<AudioSource>(); x.originalMusic = Clip("Theme", 90); });
             var gameController = Add<GameController>(game, x => { x.playerWinSound = Clip("Win"); x.playerLooseSound = Clip("Loose"); });
 
-            // Levels: one per level map, the level objects children of the level controller in map order.
-            var levelController = Go("Levels", t).AddComponent<LevelController>();
+            // Levels: one per level map, the level objects children of the level controller in map order. They are made
+            // before it, so their Starts (which load the saved completion) run before its Start finds the current level.
             int levelCount = 0;
             while (Resources.Load<TextAsset>("Levels/Level" + (levelCount + 1)) != null) levelCount++;
             var levels = new LevelObject[levelCount];
             for (int i = 0; i < levelCount; i++)
-                levels[i] = Add<LevelObject>(Go("Level " + (i + 1), levelController.transform), x => { x.levelIndex = i; x.usesJSON = true; });
+                levels[i] = Add<LevelObject>(Go("Level " + (i + 1)), x => { x.levelIndex = i; x.usesJSON = true; });
+            var levelController = Go("Levels", t).AddComponent<LevelController>();
+            foreach (var l in levels) l.transform.SetParent(levelController.transform, false);
             for (int i = 0; i + 1 < levelCount; i++) levels[i].nextLevelObject = levels[i + 1];
 
             // The level generator with one tilemap per level (shared tile prefabs, own background) and the block prefabs.
@@ -440,8 +446,6 @@ namespace Host
 
             ui.mainScreen = main; ui.gameScreen = gameScreen; ui.noLivesScreen = noLives; ui.offerScreen = offer;
             pickables.flyTarget = flyTarget;
-
-            Learning();
         }
 
         /// <summary>A slot of the character shop, with the parts CharacterScreenItem reads; it learns its character from

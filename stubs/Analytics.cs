@@ -1,5 +1,5 @@
 // Stand-in for the engine's analytics library (UnityEngine.Analytics), plain: records every event and transaction
-// in public static lists that the host and the tests read.
+// in public static lists that the host and the tests read, and logs each custom event.
 using System.Collections.Generic;
 
 namespace UnityEngine.Analytics
@@ -23,6 +23,7 @@ namespace UnityEngine.Analytics
         public static AnalyticsResult CustomEvent(string customEventName, IDictionary<string, object> eventData)
         {
             Events.Add(new AnalyticsEvent { Name = customEventName, Data = new Dictionary<string, object>(eventData ?? new Dictionary<string, object>()) });
+            Debug.Log("Analytics event " + Events[Events.Count - 1]);
             return AnalyticsResult.Ok;
         }
 

@@ -1,5 +1,5 @@
-// Stand-in for the Graph Maker chart library (WMG_Series, WMG_Pie_Graph), plain: a series keeps its point values
-// (the record the host and tests read); nothing is drawn.
+// Stand-in for the Graph Maker chart library (WMG_Series, WMG_Pie_Graph), plain: a series keeps its point values and a pie its slices'
+// values (the record the host and tests read); nothing is drawn.
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -15,5 +15,8 @@ public class WMG_Series : MonoBehaviour
     }
 }
 
-/// <summary>A pie chart; the game only holds a reference to it.</summary>
-public class WMG_Pie_Graph : MonoBehaviour { }
+/// <summary>A pie chart: it keeps the slices' values it is given.</summary>
+public class WMG_Pie_Graph : MonoBehaviour
+{
+    public List<float> sliceValues = new List<float>();
+}

@@ -1,6 +1,7 @@
 // Stand-in for VoxelBusters' native plugins (VoxelBusters.NativePlugins, VoxelBusters.Utility), plain device and
 // store services: game services (sign-in, leaderboards, achievements), sharing, local notifications and the
-// rate-the-app prompt record every call and answer through the callbacks with success.
+// rate-the-app prompt record every call and answer through the callbacks with success (a share sheet on the next frame,
+// as the device's sheet answers after the game has gone on).
 // Host-facing: NotificationService.DeliverScheduled(...) makes the scheduled notifications arrive; the records are
 // NPBinding.GameServices.Scores/AchievementProgress/ViewsShown, NPBinding.Sharing.Shared, NotificationService.Scheduled,
 // RateMyApp.PromptsShown; NPBinding.Reset() (run by Engine.Reset) clears them all.
@@ -33,7 +34,7 @@ namespace VoxelBusters.NativePlugins
             VoxelBusters.NativePlugins.GameServices.PlayerAcceptsSignIn = true;
         }
         #pragma warning disable CA2255 // the stand-in hooks its reset into the engine when the assembly loads
-        [System.Runtime.CompilerServices.ModuleInitializer] internal static void HookReset() { Engine.ResetHooks += Reset; }
+        [System.Runtime.CompilerServices.ModuleInitializer] internal static void HookReset() { Engine.ResetHooks += Reset; Engine.FrameHooks += () => Sharing.Complete(); }
     }
 
     // ---- Game services ----
@@ -124,10 +125,20 @@ namespace VoxelBusters.NativePlugins
         /// <summary>Record: every share sheet shown, in order.</summary>
         public readonly List<ShareSheet> Shared = new List<ShareSheet>();
 
+        readonly List<Action<eShareResult>> open = new List<Action<eShareResult>>();
+
+        /// <summary>Opens the sheet; the player shares, and the game hears so on the next frame.</summary>
         public void ShowView(ShareSheet sheet, Action<eShareResult> onCompletion)
         {
             Shared.Add(sheet);
-            onCompletion?.Invoke(eShareResult.COMPLETED);
+            open.Add(onCompletion);
+        }
+
+        internal void Complete()
+        {
+            var done = open.ToList();
+            open.Clear();
+            foreach (var c in done) try { c?.Invoke(eShareResult.COMPLETED); } catch (Exception e) { Debug.LogException(e); }
         }
     }
 

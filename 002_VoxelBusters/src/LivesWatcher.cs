@@ -22,16 +22,17 @@ public class LivesWatcher: MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Registration waits until the timer has started; a pending flag saved earlier brings the wait
-	/// panel back after a restart.
+	/// Registration waits until the timer has started and the menu is up (the first fade puts up the
+	/// main screen); a pending flag saved earlier, or a wait that ended while the game was closed (the
+	/// timer then starts stopped), brings the wait panel back after a restart.
 	/// </summary>
 	private IEnumerator WaitToRegister() {
 		// Register to Wait Timer to change the mode when it's finished
-		while (!WaitLivesTimer.instance.started) {
+		while (!WaitLivesTimer.instance.started || !uiController.uiReady) {
 			yield return null;
 		}
 		FindObjectOfType<WaitLivesTimer>().GetCountdownReachedEventDelegate().Register(WaitTimeReachedCallback, -1);
-		if (SaveGame.instance.LoadKeyValueInt("livesWatcher_pending", 0) == 1) {
+		if (SaveGame.instance.LoadKeyValueInt("livesWatcher_pending", 0) == 1 || !WaitLivesTimer.instance.IsCountdownStarted()) {
 			WaitTimeReachedCallback();
 		}
 	}

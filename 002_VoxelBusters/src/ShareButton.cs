@@ -12,8 +12,6 @@ public class ShareButton : MonoBehaviour
 
         text = GetComponentInChildren<Text>();
         text.text = CurrencyAmounts.shareCharacterScreenshot.ToString();
-
-        EventDelegateCreator.instance.GetEventDelegate("share_complete").Register(ShareCompleteCallback);
     }
 
     void ClickShare() {
@@ -29,6 +27,9 @@ public class ShareButton : MonoBehaviour
 
         Destroy(text);
 
+        // Registered at its own (single) share, so another button's share does not pay this reward.
+        button.onClick.RemoveListener(ClickShare);
+        EventDelegateCreator.instance.GetEventDelegate("share_complete").Register(ShareCompleteCallback);
         FindObjectOfType<ShareController>().ClickShareScreenshot();
     }
 

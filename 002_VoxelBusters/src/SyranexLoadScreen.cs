@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -42,19 +43,34 @@ public class SyranexLoadScreen : MonoBehaviour
 
     public void ToggleLoadScreen(bool show)
     {
+        LoadScreenPanel.SetActive(show);
     }
 
+    /// <summary>
+    /// The pie shows the loaded share (0 to 1) against the rest.
+    /// </summary>
     public void SetLoadPercentage(float percentage)
     {
+        LoadingPie.sliceValues = new List<float> { percentage, 1 - percentage };
     }
 
+    /// <summary>
+    /// Called every 0.1 s while waiting: the text blinks and the dots count up to three and start again.
+    /// </summary>
     public void FlashLoadText()
     {
-
+        LoadText.enabled = !LoadText.enabled;
+        _loadDotCount = (_loadDotCount + 1) % 4;
+        LoadDots.text = new string('.', _loadDotCount);
     }
 
+    /// <summary>
+    /// Ends the flashing: the text steady and the dots cleared.
+    /// </summary>
     public void ShowLoadText()
     {
-        
+        LoadText.enabled = true;
+        _loadDotCount = 0;
+        LoadDots.text = string.Empty;
     }
 }

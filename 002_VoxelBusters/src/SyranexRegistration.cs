@@ -110,10 +110,7 @@ public class SyranexRegistration : MonoBehaviour
 			userRegistrationScreen.ShowPickGenderScreen += ShowPickGenderScreen;
 		}
 
-		// The key is read with GetInt but written with SetFloat. PlayerPrefs keeps the types
-		// separate, so this GetInt gives 0 until an int is stored and the download runs on each
-		// start.
-		if (PlayerPrefs.GetInt ("syranex_baseSaved") < 2) {
+		if (PlayerPrefs.GetFloat ("syranex_baseSaved") < 2) {
 			PlayerPrefs.SetFloat ("syranex_baseSaved", 0);
 			_questionManager.DownLoad (this,SyranexLoadScreen.INSTANCE.ErrorText);
 		}

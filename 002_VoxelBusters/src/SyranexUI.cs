@@ -20,8 +20,15 @@ public class SyranexUI : MonoBehaviour
 
     private bool _uienabled = true;
 
+    /// <summary>
+    /// Shows or hides the overlay (this object) and tells the listeners.
+    /// </summary>
     public void Toggle(bool enabled)
     {
+        _uienabled = enabled;
+        gameObject.SetActive(enabled);
+        if (UIToggleEvent != null)
+            UIToggleEvent(enabled);
     }
 
     public bool IsEnabled()

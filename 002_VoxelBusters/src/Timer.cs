@@ -62,8 +62,8 @@ public class Timer : MonoBehaviour {
 		SaveGame.instance.SetKeyValue ("countdownStarted_" + this, 1);
 
 		if (continueOldTimer) {
+			// Start has already added the time away (addTimeBetweenPlays) to the saved value.
 			countdownTimer = SaveGame.instance.LoadKeyValueFloat ("countdownTimer_" + this, 0f);
-			countdownTimer += FindObjectOfType<ApplicationController> ().GetTimeSinceLastPlay ();
 		} else {
 			SetCountdownTimer (0f);
 		}

@@ -247,7 +247,8 @@ static class Program
             });
             if (!touched.Contains((player, subtopic))) touched.Add((player, subtopic));
         }
-        // For each subtopic answered, the questions of it that this player has not answered yet.
+        // For each subtopic answered, the questions of it that this player has not answered yet (maybe none: the
+        // reply still accepts the upload, and the client then removes its sent answers).
         var reply = new JsonArray();
         foreach (var (player, subtopic) in touched)
         {
@@ -255,7 +256,7 @@ static class Program
             if (sub == null) continue;
             var done = answers.Values.Where(a => a.PlayerId == player).Select(a => a.QuestionId).ToHashSet();
             var fresh = sub.Questions.Where(q => !done.Contains((string)q["id"])).ToList();
-            if (fresh.Count > 0) reply.Add(new JsonObject { ["id"] = sub.Id, ["qList"] = Questions(fresh) });
+            reply.Add(new JsonObject { ["id"] = sub.Id, ["qList"] = Questions(fresh) });
         }
         return reply;
     }

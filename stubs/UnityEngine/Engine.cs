@@ -44,6 +44,8 @@ namespace UnityEngine
         }
         /// <summary>Other stand-ins reset their own state here.</summary>
         public static event Action ResetHooks;
+        /// <summary>Other stand-ins finish here, at the start of a frame, what a device finishes later (a share sheet, an ad).</summary>
+        public static event Action FrameHooks;
 
         public static void BeginBuild() => buildDepth++;
         public static void EndBuild()
@@ -71,6 +73,7 @@ namespace UnityEngine
         public static void Frame()
         {
             Time.Advance(Step);
+            FrameHooks?.Invoke();
             foreach (var mb in Behaviours()) if (mb.enableSent && !mb.started && !mb.destroyed) { mb.started = true; Send(mb, "Start"); }
             if (Time.timeScale > 0)
             {
@@ -530,7 +533,8 @@ namespace UnityEngine
 
     public static class Debug
     {
-        public static bool isDebugBuild => false;
+        /// <summary>A release build (false) unless a test sets it.</summary>
+        public static bool isDebugBuild { get; set; }
         static void Write(string kind, object message) => Engine.LogWriter?.WriteLine(kind + message);
         public static void Log(object message) => Write("", message);
         public static void Log(object message, Object context) => Write("", message);

@@ -237,12 +237,13 @@ namespace UnityEngine
                 foreach (var b in grp) b.vel = v;
             }
 
-            foreach (var rb in bodies)
+            // A moving body goes its own way in world space, parents first: a body under a moving body is not carried along.
+            int Depth(Transform t) { int d = 0; for (; t.parent != null; t = t.parent) d++; return d; }
+            foreach (var (rb, to) in bodies.Where(b => b.bodyType != RigidbodyType2D.Static && !b.asleep && (b.Dynamic || b.velocity != Vector2.zero || b.angularVelocity != 0))
+                .Select(b => (b, b.transform.position + (Vector3)(b.velocity * dt))).OrderBy(m => Depth(m.b.transform)).ToList())
             {
-                if (rb.bodyType == RigidbodyType2D.Static || rb.asleep) continue;
-                var t = rb.transform;
-                t.position += (Vector3)(rb.velocity * dt);
-                if (rb.angularVelocity != 0) t.Rotate(0, 0, rb.angularVelocity * dt);
+                rb.transform.position = to;
+                if (rb.angularVelocity != 0) rb.transform.Rotate(0, 0, rb.angularVelocity * dt);
             }
 
             // Overlaps: each collider on a body against every other collider.

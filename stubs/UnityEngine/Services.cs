@@ -29,10 +29,11 @@ namespace UnityEngine
         internal static void Reload() => data = null;
         static void Set(string key, object v) { Data[key] = JsonSerializer.SerializeToElement(v); Save(); }
         public static void SetInt(string key, int value) => Set(key, value);
-        public static void SetFloat(string key, float value) => Set(key, value);
+        // A float is kept as {"f": value}, so it stays apart from an int, as the engine keeps the types apart.
+        public static void SetFloat(string key, float value) => Set(key, new Dictionary<string, float> { ["f"] = value });
         public static void SetString(string key, string value) => Set(key, value);
         public static int GetInt(string key, int defaultValue = 0) => Data.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number && e.TryGetInt32(out var i) ? i : defaultValue;
-        public static float GetFloat(string key, float defaultValue = 0) => Data.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Number ? e.GetSingle() : defaultValue;
+        public static float GetFloat(string key, float defaultValue = 0) => Data.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Object && e.TryGetProperty("f", out var f) ? f.GetSingle() : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
         public static bool HasKey(string key) => Data.ContainsKey(key);
         public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
@@ -79,11 +80,11 @@ namespace UnityEngine
         public static bool isPlaying => true;
         public static int targetFrameRate { get; set; } = -1;
         public static bool runInBackground { get; set; }
-        /// <summary>Set once the game has asked to quit.</summary>
+        /// <summary>Set once the game has asked to quit (the scene has then had OnApplicationQuit).</summary>
         public static bool QuitRequested { get; private set; }
         /// <summary>Addresses the game asked to open.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
-        public static void Quit() => QuitRequested = true;
+        public static void Quit() { if (!QuitRequested) { QuitRequested = true; Engine.SendToAll("OnApplicationQuit"); } }
         public static void OpenURL(string url) => OpenedUrls.Add(url);
         [Obsolete] public static void LoadLevel(int index) => Engine.QueueSceneLoad(index);
         [Obsolete] public static int loadedLevel => Engine.ActiveScene;
@@ -104,7 +105,8 @@ namespace UnityEngine
                 return File.ReadAllText(f).Trim();
             }
         }
-        public static string deviceModel { get; set; } = "Generic Phone";
+        /// <summary>Env var DEVICE_MODEL, or a generic phone.</summary>
+        public static string deviceModel { get; set; } = Environment.GetEnvironmentVariable("DEVICE_MODEL") ?? "Generic Phone";
         public static string deviceName { get; set; } = "Phone";
         public static string operatingSystem { get; set; } = "Android OS 8.0.0 / API-26";
         public static DeviceType deviceType => DeviceType.Handheld;

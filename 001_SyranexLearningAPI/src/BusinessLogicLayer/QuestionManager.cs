@@ -49,7 +49,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			var playerId = player.id;
 
 			// Picks the first stored question this player has not yet been served; serving marks
-			// it in ConstructFromDTO, so each question is given to a player at most once.
+			// it in ConstructFromDTO, so each question is given to a player once a round.
 			for (int i = 0; i < selectedQA.Count; i++) {
 				var nextQA = selectedQA[i];
 				if (nextQA.GetPlayerIds == null || !nextQA.GetPlayerIds.Contains (playerId)) {
@@ -64,11 +64,14 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			else {
 				// no more questions on this subtopic
 				var currentSubtopic = _dataContext.Get<Subtopic> (x => x.id == player.subtopicId).FirstOrDefault();
+				// Once every stored question of the grade was served to this player, they come round again.
+				var gradeIds = _dataContext.Get<Subtopic> (x => x.grade == grade).Select (x => x.id).ToList ();
+				var gradeQA = _dataContext.Get<QuestionDTO> (x => gradeIds.Contains (x.subtopicId));
+				if (gradeQA.All (x => x.GetPlayerIds != null && x.GetPlayerIds.Contains (playerId)))
+					foreach (var q in gradeQA) { q.GetPlayerIds.Remove (playerId); _dataContext.Save (q); }
 				MoveToNextSubtopic (player, grade, currentSubtopic);
 
-				// Recurses after switching subtopic. If every subtopic of the grade is exhausted
-				// for this player, the move wraps back to the first one and this recursion never
-				// ends.
+				// Recurses after switching subtopic.
 				return 	GetNextQuestion(player, grade);
 			}
 		}

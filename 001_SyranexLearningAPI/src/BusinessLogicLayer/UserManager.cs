@@ -147,7 +147,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 				throw new Exception ("Default playerId not found");
 			}
 			Log.write (PlayerPrefs.GetString ("syranex_playerId"));
-			var data = _dataContext.Get<Player> (null, 0);
+			var data = _dataContext.Get<Player> (x => x.id == playerId, 0);
 			if (data == null) {
 				throw new Exception ("Default players not found");
 			}
