@@ -313,7 +313,7 @@ namespace Host
             Add<LeaderBoardOpenButton>(Btn(m0, "LeaderboardButton").gameObject, x => x.leaderboardName = "leaderboardTotalCompletion");
             Btn(m0, "AchievementsButton", () => UnityEngine.Object.FindObjectOfType<GameServicesController>().ShowAchievementsUI());
             var share = Btn(m0, "SharePrizeButton");
-            var sharePrize = Add<SharePrize>(share.gameObject, x => { x.sharePrizeImages = new[] { Go("Share Prize Image", share.transform) }; x.prizeText = Txt(share.transform, "Share Prize"); });
+            var sharePrize = Add<SharePrize>(share.gameObject, x => { x.sharePrizeImages = new[] { Go("Share Prize Image", share.transform) }; x.prizeText = Txt(x.sharePrizeImages[0].transform, "Share Prize"); });
             share.onClick.AddListener(sharePrize.ClickShare);
             var sony = Btn(m0, "SonyButton");
             Txt(sony.transform, "Sony Label", "Special reward");

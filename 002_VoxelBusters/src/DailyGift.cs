@@ -14,8 +14,8 @@ public class DailyGift : MonoBehaviour
     int earnedTimes = 0;
     private int cooldown;
     /// <summary>
-    /// Cooldowns are indexed by gifts collected so far; from the fifth gift on, the last entry
-    /// repeats.
+    /// Cooldowns are indexed by gifts collected so far (the first entry is before any gift); from
+    /// the fourth gift on, the last entry repeats.
     /// </summary>
     public int[] cooldowns = new int[] { 0, 360, 720, 21600, 43200 };
 
@@ -56,8 +56,9 @@ public class DailyGift : MonoBehaviour
         {
             yield return null;
         }
-        // earnedTimes is not yet increased here, so the countdown uses the cooldown for the number
-        // of gifts before this one.
+        // Counted first, so the countdown uses the cooldown for the gifts collected with this one, as
+        // Start picks it after a restart.
+        earnedTimes++;
         SetTimerCooldown();
         DailyGiftTimer.instance.StartCountdown(false, true);
 
@@ -70,7 +71,7 @@ public class DailyGift : MonoBehaviour
         }
 
         // The first gift ever uses its own amount.
-        if (earnedTimes == 0)
+        if (earnedTimes == 1)
         {
             LivesController.instance.AddAmount(CurrencyAmounts.livesFromDailyGiftFirstTime, true);
         }
@@ -78,7 +79,6 @@ public class DailyGift : MonoBehaviour
         {
             LivesController.instance.AddAmount(CurrencyAmounts.livesFromDailyGift, true);
         }
-        earnedTimes++;
         // Saved at once so the growing cooldown survives a restart.
         SaveGame.instance.SetKeyValue("dge", earnedTimes);
 

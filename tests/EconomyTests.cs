@@ -1,0 +1,372 @@
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using UnityEngine.Advertisements;
+using UnityEngine.Purchasing;
+using VoxelBusters.NativePlugins;
+using Xunit;
+
+// J5-J11, J13, J17 through the host's scene: lives and their wait, the daily gift, the prize machine, the date-based
+// gift, the character shop, the ad offer, buying diamonds, sharing rewards, settings and navigation; then the rules
+// they rest on (currency with its infinite flag, timers across a restart, the gift's cooldown steps, ownership).
+public class EconomyTests : IDisposable
+{
+    readonly string dir = Path.Combine(Path.GetTempPath(), "economy_tests_" + Guid.NewGuid().ToString("N"));
+
+    public EconomyTests()
+    {
+        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
+        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
+        Engine.Reset();
+    }
+
+    public void Dispose()
+    {
+        SystemInfo.deviceModel = "Generic Phone";
+        Engine.Reset();
+        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+    }
+
+    static string Run(params string[] lines) => string.Concat(lines.Select(Commands.Run));
+    static void Launch() { Scene.Start(); Scene.Settle(); }
+    static float Lives => LivesController.instance.GetAmount();
+    static bool Active(string name) => Engine.SceneObjects().Any(g => g.name == name && g.activeInHierarchy);
+
+    /// <summary>A big gain shows the diamond brick; once it has grown, a tap pays it out piece by piece.</summary>
+    static void Collect() => Run("wait 1.5", "click EarnEffect(Clone)", "wait 1.5");
+
+    /// <summary>A player who has launched the game before (the ad cooldown of the first launch is not running).</summary>
+    static void Returning(int gamesStarted = 0)
+    {
+        PlayerPrefs.SetInt("timesPlayed", 1);
+        PlayerPrefs.SetInt("gameStartedTimes", gamesStarted);
+    }
+
+    /// <summary>The game is closed (its quit saves the time) and opened again the given seconds later.</summary>
+    static void Relaunch(double secondsAway)
+    {
+        Run("quit");
+        PlayerPrefs.SetString("lastPlayTime", DateTime.UtcNow.AddSeconds(-secondsAway).ToString());
+        Launch();
+    }
+
+    /// <summary>The sprite a menu button shows.</summary>
+    static string IconOf(string button) => Engine.SceneObjects().Single(g => g.name == button).GetComponent<UnityEngine.UI.Image>().sprite.name;
+
+    [Fact]
+    public void J5_OutOfLivesTheWaitAndTheAdRefill()
+    {
+        Returning();
+        Launch();
+        Run("call LivesController.AddAmount -500");
+        Assert.True(WaitLivesTimer.instance.IsCountdownStarted());
+        Assert.True(UnityEngine.Object.FindObjectOfType<LivesCooldownTimer>().IsCountdownStarted());
+
+        string panel = Run("call LivesWatcher.ShowNoLivesPanel", "show");
+        Assert.Contains("screen NoLivesScreen (current)", panel);
+        Assert.Contains("Wait Time: 30m", panel);
+        Assert.Contains("WaitLivesButton (off), WatchAdButton,", panel);
+
+        Run("click WatchAdButton");
+        Assert.Equal(new[] { "rewardedVideo" }, Advertisement.Shown);
+        Assert.Same(UIController.instance.mainScreen, UIController.instance.currentScreen);
+        Collect();
+        Assert.Equal(500, Lives);
+
+        // Out again; the half hour passes.
+        Run("call LivesController.AddAmount -500");
+        WaitLivesTimer.instance.AddCountdownTimer(1790);
+        string wait = Run("wait 11", "show");
+        Assert.Contains("screen NoLivesScreen (current)", wait);
+        Assert.Contains("buttons: CollectLivesButton", wait);
+        Run("click CollectLivesButton");
+        Collect();
+        Assert.Equal(500, Lives);
+        Assert.Equal(0, PlayerPrefs.GetInt("livesWatcher_pending"));
+    }
+
+    [Fact]
+    public void J6_DailyGiftItsCooldownButtonAndItsNotification()
+    {
+        Launch();
+        Run("click DailyGiftButton");
+        Collect();
+        Assert.Equal(1500, Lives);
+        string menu = Run("show");
+        Assert.Contains("Daily Gift Time: 5m", menu);
+        Assert.Contains("DailyGiftButton (off)", menu);
+        Assert.Contains("DailyGiftButton is not interactable", Run("click DailyGiftButton"));
+
+        bool Gift(CrossPlatformNotification n) => n.AlertBody == "Come and get your diamonds!";
+        Run("focus false");
+        Assert.InRange((NotificationService.Scheduled.Single(Gift).FireDate - DateTime.Now).TotalSeconds, 3590, 3600);
+        Run("focus true");
+        Assert.DoesNotContain(NotificationService.Scheduled, Gift);
+
+        DailyGiftTimer.instance.AddCountdownTimer(360); // the six minutes pass
+        Run("wait 1.1", "click DailyGiftButton");
+        Collect();
+        Assert.Equal(1800, Lives);
+    }
+
+    [Fact]
+    public void J7_PrizeMachineTradesAThousandForARandomBasicCharacter()
+    {
+        Launch();
+        var bar = UnityEngine.Object.FindObjectOfType<WinPrizeBarButton>();
+        Assert.Equal(0.5f, bar.fillBarImage.fillAmount);
+        Assert.Contains("PrizeButton (off)", Run("show"));
+        Run("call LivesController.AddAmount 500");
+        Collect();
+        Assert.Equal(1f, bar.fillBarImage.fillAmount);
+
+        Assert.Contains("Prize Price: 1000", Run("click PrizeButton", "show"));
+        string effect = Run("click PrizeMachineButton", "wait 1", "show");
+        Assert.Equal(0, Lives);
+        var won = CharactersController.instance.GetCurrentGameCharacter();
+        Assert.Contains(won.characterName, new[] { "Blip", "Nova" });
+        Assert.True(won.CharacterBought());
+        Assert.Contains("Character Name: " + won.characterName.ToUpper(), effect);
+        Assert.Equal(0, GamesPlayed.instance.GetAmount());
+        Run("click CloseEffectButton", "wait 1.5");
+        Assert.Same(UIController.instance.mainScreen, UIController.instance.currentScreen);
+    }
+
+    [Fact]
+    public void J8_DateBasedGiftOpensOnTheFirstLaunchInsideItsWindowAndPaysOnce()
+    {
+        // Its window (a past promotion in the scene) moved around today, before the first frame.
+        static void LaunchInsideTheWindow()
+        {
+            Scene.Start();
+            var gift = UnityEngine.Object.FindObjectOfType<DateBasedGift>();
+            gift.dateStart = DateTime.UtcNow.AddDays(-1).ToString("yyyy-MM-dd");
+            gift.dateEnd = DateTime.UtcNow.AddDays(1).ToString("yyyy-MM-dd");
+            Scene.Settle();
+        }
+        LaunchInsideTheWindow();
+        string screen = Run("show");
+        Assert.Contains("screen GiftScreen (current)", screen);
+        Assert.Contains("Gift Text: Merry Christmas! Here are 2000 diamonds.", screen);
+        Run("click ClaimGiftButton");
+        Assert.Same(UIController.instance.mainScreen, UIController.instance.currentScreen);
+        Collect();
+        Assert.Equal(2500, Lives);
+
+        PlayerPrefs.SetInt("timesPlayed", 0); // even as a first launch again, the claimed gift stays claimed
+        LaunchInsideTheWindow();
+        Assert.DoesNotContain("GiftScreen", Run("show"));
+    }
+
+    [Fact]
+    public void J9_CharacterShopBuysSelectsAndSpawnsTheCharacter()
+    {
+        Returning(gamesStarted: 1);
+        Launch();
+        Assert.True(Active("Characters Notification")); // the free one
+        Assert.Contains("Ghost Price: FREE!", Run("click CharactersButton", "wait 0.5", "show"));
+        Run("click Ghost Buy", "wait 1", "click CloseEffectButton", "wait 1.5");
+        Assert.Equal(500, Lives);
+
+        Run("click King Buy");
+        Assert.Equal(500, Lives);
+        Assert.False(CharactersController.instance.IsCharacterBought(6));
+        Assert.True(UnityEngine.Object.FindObjectOfType<CharacterScreenItemSounds>().heartBounceOnceAnimation.isPlaying);
+        Run("click CharactersBackButton");
+        Assert.False(Active("Characters Notification"));
+
+        Run("call LivesController.AddAmount 5500");
+        Collect();
+        Assert.Equal(6000, Lives);
+        Run("click CharactersButton", "wait 0.5", "click CharactersBackButton");
+        Assert.True(Active("Characters Notification"));
+        Assert.Contains("Character Name: KING", Run("click CharactersButton", "wait 0.5", "click King Buy", "wait 1", "show"));
+        Assert.Equal(1000, Lives);
+        Assert.Equal(1, PlayerPrefs.GetInt("character_6"));
+        Run("click CloseEffectButton", "wait 1.5");
+        Assert.Contains("King Select", Run("show"));
+        Run("click King Select");
+        Assert.Same(UIController.instance.mainScreen, UIController.instance.currentScreen);
+
+        Run("click Level1 Play", "wait 1");
+        Assert.Equal("King(Clone)", WorldController.instance.character.name);
+    }
+
+    [Fact]
+    public void J10_AdOfferAfterEnoughDeathsPaysOnAFinishedAd()
+    {
+        Returning();
+        PlayerPrefs.SetInt("offers_deathCount", 20); // deaths of earlier sessions
+        Launch();
+        Run("click Level1 Play", "wait 4");
+        string offer = Run("click GiveUpButton", "wait 1", "show");
+        Assert.Contains("screen OfferScreen (current)", offer);
+        Assert.Contains("Offer Amount: +300", offer);
+        Run("click WatchOfferButton");
+        Assert.Equal(new[] { "rewardedVideo" }, Advertisement.Shown);
+        Assert.NotSame(UIController.instance.offerScreen, UIController.instance.currentScreen);
+        Collect();
+        Assert.Equal(800, Lives);
+        Assert.Equal(0, PlayerPrefs.GetInt("offers_deathCount"));
+    }
+
+    [Fact]
+    public void J11_StoreKnowsTheThreeProductsAndGrantsNothingUnpaid()
+    {
+        Launch();
+        Assert.Equal("$0.99", Run("call IAPController.GetLocalPrice qs.tfh.diamonds_large").Trim());
+        Assert.Equal("N/A", Run("call IAPController.GetLocalPrice qs.tfh.other").Trim());
+        Run("call LivesWatcher.ShowNoLivesPanel", "click BuySmallDiamondsButton", "click BuyLargeDiamondsButton");
+        Assert.Equal(new[] { "qs.tfh.diamonds_small: declined", "qs.tfh.diamonds_large: declined" }, TestStore.Attempts);
+        Assert.Equal(500, Lives);
+    }
+
+    [Fact]
+    public void J13_SharingPaysEachButtonsRewardOnce()
+    {
+        Launch();
+        Run("click SharePrizeButton");
+        Assert.True(NPBinding.Sharing.Shared.Single().HasScreenshot);
+        Collect();
+        Assert.Equal(700, Lives);
+        Assert.False(Active("Share Prize Image"));
+        Run("click SharePrizeButton", "wait 2");
+        Assert.Equal(700, Lives);
+
+        Run("click CharactersButton", "wait 0.5", "click ShareScreenshotButton");
+        Collect();
+        Assert.Equal(800, Lives);
+        Run("click ShareScreenshotButton", "wait 2");
+        Assert.Equal(3, NPBinding.Sharing.Shared.Count);
+        Assert.Equal(800, Lives);
+
+        Launch();
+        Assert.False(Active("Share Prize Image"));
+        Run("click SharePrizeButton", "wait 2");
+        Assert.Equal(800, Lives);
+    }
+
+    [Fact]
+    public void J17_SettingsBackKeyQuitSceneButtonSonyRewardAndVersion()
+    {
+        SystemInfo.deviceModel = "Sony Xperia T";
+        Launch();
+        Assert.Contains("Sony Label: Special reward", Run("show"));
+        Run("click SonyButton");
+        Collect();
+        Assert.Equal(3500, Lives);
+        Assert.False(Active("SonyButton"));
+
+        var sound = SoundController.instance;
+        Run("click MusicButton", "click SoundsButton");
+        Assert.True(sound.musicSource.mute);
+        Assert.Equal("Music Off", IconOf("MusicButton"));
+        Assert.Equal("Sounds Off", IconOf("SoundsButton"));
+
+        Launch();
+        Assert.False(SoundController.instance.musicOn);
+        Assert.False(SoundController.instance.soundsOn);
+        Assert.Equal("Music Off", IconOf("MusicButton"));
+        Assert.False(Active("SonyButton"));
+        Assert.Contains("Version: 1.0", Run("show"));
+
+        Run("key Escape", "wait 0.1");
+        Assert.True(Application.QuitRequested);
+        Assert.NotEqual("", PlayerPrefs.GetString("lastPlayTime"));
+
+        Launch();
+        Run("click SceneButton", "wait 0.2");
+        Assert.Equal(1, Engine.ActiveScene);
+        Assert.True(Loader.Instance); // kept across the load
+    }
+
+    [Fact]
+    public void TimersKeepTheirProgressAndCountTheTimeAwayOnce()
+    {
+        Returning();
+        Launch();
+        Run("call LivesController.AddAmount -500", "wait 5");
+        float before = WaitLivesTimer.instance.GetCountdownTimer();
+        Relaunch(600);
+        Assert.True(WaitLivesTimer.instance.IsCountdownStarted());
+        Assert.InRange(WaitLivesTimer.instance.GetCountdownTimer(), before + 600, before + 600 + Time.time + 2);
+        Assert.DoesNotContain("NoLivesScreen", Run("show"));
+
+        // Away past the half hour: the wait is over when the game is back.
+        Relaunch(1800);
+        Run("wait 1.5");
+        Assert.False(WaitLivesTimer.instance.IsCountdownStarted());
+        Assert.Contains("buttons: CollectLivesButton", Run("show"));
+        Relaunch(10); // not collected yet: the panel comes back
+        Assert.Contains("buttons: CollectLivesButton", Run("show"));
+    }
+
+    [Fact]
+    public void DailyGiftCooldownStepsUpWithEachGiftAndAcrossARestart()
+    {
+        Launch();
+        int[] cooldowns = { 360, 720, 21600, 43200, 43200 };
+        for (int i = 0; i < cooldowns.Length; i++)
+        {
+            float lives = Lives;
+            Run("click DailyGiftButton");
+            Collect();
+            Assert.Equal(lives + (i == 0 ? 1000 : 300), Lives);
+            if (i == 1) Relaunch(0);
+            var timer = DailyGiftTimer.instance;
+            Assert.True(timer.IsCountdownStarted());
+            Assert.Equal(cooldowns[i], timer.countTimerTo);
+            Run("call DailyGift.ClickDailyGiftButton", "wait 1.5");
+            Assert.Equal(lives + (i == 0 ? 1000 : 300), Lives);
+            timer.AddCountdownTimer(cooldowns[i]);
+            Run("wait 1.1");
+            Assert.False(timer.IsCountdownStarted());
+        }
+    }
+
+    [Fact]
+    public void InfiniteCurrencyIgnoresSpendingKeepsGainsAndIsSaved()
+    {
+        Launch();
+        Run("call LivesController.SetInfinite true", "wait 2");
+        Assert.Contains("Lives: ∞", Run("show"));
+        Assert.False(Active("EarnEffect(Clone)")); // a mode switch, not a gain
+        Run("call LivesController.AddAmount -300", "call LivesController.SetAmount 100", "call LivesController.AddAmount 50");
+        Collect();
+        Assert.True(float.IsPositiveInfinity(Lives));
+        Run("click CharactersButton", "wait 0.5", "click King Buy", "wait 1", "click CloseEffectButton", "wait 1.5");
+        Assert.True(CharactersController.instance.IsCharacterBought(6));
+
+        Launch();
+        Assert.True(LivesController.instance.IsInfinite());
+        Run("call LivesController.SetInfinite false", "wait 2");
+        Assert.Equal(550, Lives);
+        Assert.Contains("Lives: 550", Run("show"));
+    }
+
+    [Fact]
+    public void OwnedCharactersAreKeptNeverSoldTwiceAndLeaveThePrizeMachine()
+    {
+        Launch();
+        Run("call LivesController.AddAmount 1500");
+        Collect();
+        for (int i = 0; i < 2; i++) Run("click PrizeButton", "click PrizeMachineButton", "wait 1", "click CloseEffectButton", "wait 1.5");
+        var characters = CharactersController.instance;
+        Assert.True(characters.IsCharacterBought(1) && characters.IsCharacterBought(2)); // the two revealed basic ones
+        Assert.Equal(0, Lives);
+        Assert.False(Active("Prize Bar"));
+        Run("call LivesController.AddAmount 5000");
+        Collect();
+        Assert.Equal("False", Run("call CharactersController.BuyCharacter 1").Trim());
+        Assert.Equal(5000, Lives);
+
+        int selected = CharactersController.instance.GetCurrentCharacterIndex();
+        Launch();
+        Assert.Equal(selected, CharactersController.instance.GetCurrentCharacterIndex());
+        Assert.False(Active("Prize Bar"));
+        string shop = Run("click CharactersButton", "wait 0.5", "show");
+        Assert.Contains("Blip Select, Nova Display, Nova Select, Grub Display, Grub Prize Machine", shop);
+    }
+}
