@@ -36,6 +36,10 @@ public class SyranexIntegration : MonoBehaviour
 
 	void GiveUpCallback()
 	{
+		// A round given up outside a game (the learning shop, the example scene) leaves the screens as they are.
+		if(!GameController.instance.IsGameStarted())
+			return;
+
 		GameController.instance.PlayerLoose(false);
 
 		gameScreen.SetActive(true);
@@ -94,6 +98,15 @@ public class SyranexIntegration : MonoBehaviour
 		SyranexRewardSystem.INSTANCE.RewardEvent += CollectReward;
 
 		SyranexRegistration.INSTANCE.ShowSyranex();
+	}
+
+	// The reward system outlives this scene: a reward after a scene load must not reach this one too.
+	void OnDestroy()
+	{
+		if(SyranexRewardSystem.INSTANCE == null)
+			return;
+		SyranexRewardSystem.INSTANCE.giveUpEvent -= GiveUpCallback;
+		SyranexRewardSystem.INSTANCE.RewardEvent -= CollectReward;
 	}
 
 	/// <summary>
