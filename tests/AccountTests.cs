@@ -13,22 +13,17 @@ using Xunit;
 
 // L1 the parent account, L2 the child players and L3 the content download, through the host's scene and the backend
 // stand-in; then the rules they rest on: the load screen following the saved progress, the learning overlay's toggle.
-public class AccountTests : IDisposable
+public class AccountTests : GameDataTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "account_tests_" + Guid.NewGuid().ToString("N"));
-
     public AccountTests()
     {
         Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
-        Engine.Reset();
+        base.Dispose();
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
-        // The client's background threads may still be writing there for a moment.
-        for (int i = 0; Directory.Exists(dir); i++)
-            try { Directory.Delete(dir, true); } catch (IOException) when (i < 50) { Thread.Sleep(20); }
     }
 
     /// <summary>Starts the game on a device (its own data folder; the same name is a restart of that device).</summary>
@@ -39,13 +34,12 @@ public class AccountTests : IDisposable
         if (settle) Scene.Settle();
     }
 
-    static string Show() => Commands.Run("show");
     static void Run(params string[] lines) { foreach (var line in lines) Commands.Run(line); }
     static UserRegistration Reg => SyranexRegistration.INSTANCE.GetUserRegistration();
     static string NewEmail() => "parent" + Guid.NewGuid().ToString("N") + "@example.com";
 
     /// <summary>Frames (with a little wall time for the client's threads and HTTP) until done.</summary>
-    static void Until(Func<bool> done)
+    new static void Until(Func<bool> done)
     {
         for (int i = 0; i < 3000 && !done(); i++) { Engine.Frame(); Thread.Sleep(1); }
         Assert.True(done());

@@ -38,21 +38,13 @@ public static class TestBackend
     }
 }
 
-public class BackendRoundTripTests : IDisposable
+public class BackendRoundTripTests : GameDataTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "backend_tests_" + Guid.NewGuid().ToString("N"));
-
     public BackendRoundTripTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
         Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
         Engine.Reset();
         DataContext.Instance.Setup(Path.Combine(dir, "db"));
-    }
-
-    public void Dispose()
-    {
-        if (Directory.Exists(dir)) Directory.Delete(dir, true);
     }
 
     static Hashtable Reply(WWW www)

@@ -11,22 +11,18 @@ using Xunit;
 // J5-J11, J13, J17 through the host's scene: lives and their wait, the daily gift, the prize machine, the date-based
 // gift, the character shop, the ad offer, buying diamonds, sharing rewards, settings and navigation; then the rules
 // they rest on (currency with its infinite flag, timers across a restart, the gift's cooldown steps, ownership).
-public class EconomyTests : IDisposable
+public class EconomyTests : GameDataTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "economy_tests_" + Guid.NewGuid().ToString("N"));
-
     public EconomyTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
         Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
         Engine.Reset();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         SystemInfo.deviceModel = "Generic Phone";
-        Engine.Reset();
-        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        base.Dispose();
     }
 
     static string Run(params string[] lines) => string.Concat(lines.Select(Commands.Run));

@@ -15,7 +15,7 @@ using UnityEngine;
 using Xunit;
 
 // The learning library's rules: its JSON, its local database, and the order in which it serves questions.
-public class LearningLibraryTests : IDisposable
+public class LearningLibraryTests : GameDataTest
 {
     // A reply as the backend's "question" action sends it: two subtopics of one topic, the second question multi-part.
     static readonly string Reply = (@"{'Integrated':[
@@ -32,17 +32,9 @@ public class LearningLibraryTests : IDisposable
                ",'options':['2','3','4.5'],'topic':'Add','mathRep':'x','varVals':{'a':'1','b':'2'}" + extra + "}";
     }
 
-    readonly string dir = Path.Combine(Path.GetTempPath(), "learning_tests_" + Guid.NewGuid().ToString("N"));
-
     public LearningLibraryTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
         Engine.Reset();
-    }
-
-    public void Dispose()
-    {
-        if (Directory.Exists(dir)) Directory.Delete(dir, true);
     }
 
     static Subtopic[] Subtopics(Hashtable reply)

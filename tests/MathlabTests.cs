@@ -19,33 +19,14 @@ using Xunit;
 
 // L4 the Mathlab and L5 the questions with their visual hints, through the host's scene and the backend stand-in; then
 // the rules they rest on: the parser's formulas, the visual-hint data of every curriculum question, the question order.
-public class MathlabTests : IDisposable
+public class MathlabTests : GameDataTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "mathlab_tests_" + Guid.NewGuid().ToString("N"));
-
     public MathlabTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
         Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
     }
 
-    public void Dispose()
-    {
-        Engine.Reset();
-        // The client's background threads may still be writing there for a moment.
-        for (int i = 0; Directory.Exists(dir); i++)
-            try { Directory.Delete(dir, true); } catch (IOException) when (i < 50) { Thread.Sleep(20); }
-    }
 
-    static string Show() => Commands.Run("show");
-
-    /// <summary>Frames (with a little wall time for the client's threads and HTTP) until done.</summary>
-    static void Until(Func<bool> done)
-    {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 30) { Engine.Frame(); Thread.Sleep(1); }
-        Assert.True(done(), Show());
-    }
 
     /// <summary>Starts the game and makes a player through the wizard (skip sign-up, gender, grade, nickname).</summary>
     static Player NewPlayer(string nickname, int grade)

@@ -7,25 +7,14 @@ using Xunit;
 
 // J2 (playing a level end to end), J3 (level locks and buying past a stuck level) and J4 (pickups), through the host's
 // scene and typed commands; then the rules they rest on: the progress percent, the best time and the unlock rule.
-public class PlayTests : IDisposable
+public class PlayTests : GameDataTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "play_tests_" + Guid.NewGuid().ToString("N"));
-
-    public PlayTests() => Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
-
-    public void Dispose()
-    {
-        Engine.Reset();
-        if (Directory.Exists(dir)) Directory.Delete(dir, true);
-    }
-
     static string Run(string line) => Commands.Run(line);
-    static string Show() => Commands.Run("show");
     static LevelObject Level(int i) => LevelController.instance.levelObjects[i];
     static GameObject Character => WorldController.instance.character;
 
     /// <summary>Runs frames until the condition holds (at most 20 s of game time).</summary>
-    static void Until(Func<bool> done)
+    new static void Until(Func<bool> done)
     {
         for (int i = 0; i < 600 && !done(); i++) Engine.Frame();
         Assert.True(done());

@@ -14,34 +14,15 @@ using Xunit;
 
 // L6 reward rounds, L7 the learning shop, L8 the parent reports and L9 the example scene, through the host's scene and
 // the backend stand-in; then the rules they rest on: goal and fixed-reward progress, the rating bands.
-public class RewardTests : IDisposable
+public class RewardTests : GameDataTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "reward_tests_" + Guid.NewGuid().ToString("N"));
-
     public RewardTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
         Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
     }
 
-    public void Dispose()
-    {
-        Engine.Reset();
-        // The client's background threads may still be writing there for a moment.
-        for (int i = 0; Directory.Exists(dir); i++)
-            try { Directory.Delete(dir, true); } catch (IOException) when (i < 50) { Thread.Sleep(20); }
-    }
-
-    static string Show() => Commands.Run("show");
     static void Run(params string[] lines) { foreach (var l in lines) Assert.Equal("", Commands.Run(l)); }
 
-    /// <summary>Frames (with a little wall time for the client's threads and HTTP) until done.</summary>
-    static void Until(Func<bool> done)
-    {
-        var clock = System.Diagnostics.Stopwatch.StartNew();
-        while (!done() && clock.Elapsed.TotalSeconds < 30) { Engine.Frame(); Thread.Sleep(1); }
-        Assert.True(done(), Show());
-    }
     static void Shown(string text) => Until(() => Show().Contains(text));
 
     /// <summary>Starts the game, makes a player through the wizard and leaves the Mathlab for the menu.</summary>

@@ -9,22 +9,18 @@ using Xunit;
 
 // J12 game services, J14 come-back notification, J15 rate-the-app prompt, J16 analytics, through the host's scene,
 // and the rules they rest on.
-public class ServicesTests : IDisposable
+public class ServicesTests : GameDataTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "services_tests_" + Guid.NewGuid().ToString("N"));
-
     public ServicesTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
         Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
         Engine.Reset();
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         Debug.isDebugBuild = false;
-        Engine.Reset();
-        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        base.Dispose();
     }
 
     static string Run(params string[] lines) => string.Concat(lines.Select(Commands.Run));

@@ -7,21 +7,17 @@ using Xunit;
 
 // J1, through the host's scene: the loading fade, then the level menu with its level buttons refreshed; the launch
 // counted, the language chosen from the device language, and the music started once the menu is ready.
-public class StartTests : IDisposable
+public class StartTests : GameDataTest
 {
-    readonly string dir = Path.Combine(Path.GetTempPath(), "start_tests_" + Guid.NewGuid().ToString("N"));
-
     public StartTests()
     {
-        Environment.SetEnvironmentVariable("GAME_DATA_PATH", dir);
         Application.systemLanguage = SystemLanguage.German;
     }
 
-    public void Dispose()
+    public override void Dispose()
     {
         Application.systemLanguage = SystemLanguage.English;
-        Engine.Reset();
-        if (Directory.Exists(dir)) Directory.Delete(dir, true);
+        base.Dispose();
     }
 
     [Fact]
