@@ -86,7 +86,7 @@ namespace Host
             ExecuteEvents.Execute(target, new PointerEventData(EventSystem.current), ExecuteEvents.pointerClickHandler);
         }
 
-        /// <summary>What a button wired in the inspector does: the method on the scene's object of that type (an active
+        /// <summary>What a button wired in the inspector does: the method on the scene's object of that game type (an active
         /// one first; a plain class's static instance), arguments read as the parameters' types; an object argument is
         /// named by its game object.</summary>
         static void Call(string text, TextWriter o)
@@ -96,8 +96,9 @@ namespace Host
             if (dot < 0) { o.WriteLine("call Type.Method [args]"); return; }
             string typeName = a[0].Substring(0, dot), methodName = a[0].Substring(dot + 1);
             var args = a.Skip(1).ToArray();
-            var type = AppDomain.CurrentDomain.GetAssemblies().Select(x => x.GetType(typeName))
-                .Concat(AppDomain.CurrentDomain.GetAssemblies().SelectMany(Types).Where(t => t.Name == typeName)).FirstOrDefault(t => t != null);
+            // The game's own classes only: the stand-ins (billing, the engine's switches) are not wired in the scene.
+            var game = typeof(UIController).Assembly;
+            var type = game.GetType(typeName) ?? Types(game).FirstOrDefault(t => t.Name == typeName);
             if (type == null) { o.WriteLine("no type " + typeName); return; }
             var flags = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
             var method = type.GetMethods(flags).Where(m => m.Name == methodName)
