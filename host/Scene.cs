@@ -269,7 +269,8 @@ namespace Host
             // The level menu (active at load, like the game screen that BuildSettings hides at Start).
             var main = Screen(c0, "MainScreen", true);
             var m0 = main.transform;
-            Add<CurrencyText>(Txt(m0, "Lives").gameObject, x => x.targetCurrencyName = "lives");
+            // The lives counter opens the no-lives screen (its ad refill and the buy buttons).
+            Add<Button>(Add<CurrencyText>(Txt(m0, "Lives").gameObject, x => x.targetCurrencyName = "lives").gameObject, x => x.onClick.AddListener(livesWatcher.ShowNoLivesPanel));
             var heart = Go("Heart", m0);
             AddClip(Anim(heart, "Heart Bounce Once"), "Heart Bounce", WrapMode.Loop);
             var levelButtons = Go("Level Buttons", m0);

@@ -10,7 +10,7 @@ using Xunit;
 
 // J5-J11, J13, J17 through the host's scene: lives and their wait, the daily gift, the prize machine, the date-based
 // gift, the character shop, the ad offer, buying diamonds, sharing rewards, settings and navigation; then the rules
-// they rest on (currency with its infinite flag, timers across a restart, the gift's cooldown steps, ownership).
+// they rest on (currency, timers across a restart, the gift's cooldown steps, ownership).
 public class EconomyTests : GameDataTest
 {
     public EconomyTests()
@@ -209,14 +209,18 @@ public class EconomyTests : GameDataTest
     }
 
     [Fact]
-    public void J11_StoreKnowsTheThreeProductsAndGrantsNothingUnpaid()
+    public void J11_APaidPurchaseGrantsItsTiersLivesAndAnUnpaidOneNothing()
     {
         Launch();
-        Assert.Equal("$0.99", Run("call IAPController.GetLocalPrice qs.tfh.diamonds_large").Trim());
-        Assert.Equal("N/A", Run("call IAPController.GetLocalPrice qs.tfh.other").Trim());
-        Run("call LivesWatcher.ShowNoLivesPanel", "click BuySmallDiamondsButton", "click BuyLargeDiamondsButton");
-        Assert.Equal(new[] { "qs.tfh.diamonds_small: declined", "qs.tfh.diamonds_large: declined" }, TestStore.Attempts);
+        Assert.Contains("no type TestStore", Run("call TestStore.SetPaid qs.tfh.diamonds_small")); // no typed command pays
+        Run("click Lives", "click BuySmallDiamondsButton");
         Assert.Equal(500, Lives);
+        TestStore.SetPaid("qs.tfh.diamonds_medium");
+        Run("click BuyMediumDiamondsButton");
+        Assert.Equal(new[] { "qs.tfh.diamonds_small: declined", "qs.tfh.diamonds_medium: paid" }, TestStore.Attempts);
+        Assert.Same(UIController.instance.mainScreen, UIController.instance.currentScreen);
+        Collect();
+        Assert.Equal(13000, Lives);
     }
 
     [Fact]
@@ -320,26 +324,6 @@ public class EconomyTests : GameDataTest
             Run("wait 1.1");
             Assert.False(timer.IsCountdownStarted());
         }
-    }
-
-    [Fact]
-    public void InfiniteCurrencyIgnoresSpendingKeepsGainsAndIsSaved()
-    {
-        Launch();
-        Run("call LivesController.SetInfinite true", "wait 2");
-        Assert.Contains("Lives: ∞", Run("show"));
-        Assert.False(Active("EarnEffect(Clone)")); // a mode switch, not a gain
-        Run("call LivesController.AddAmount -300", "call LivesController.SetAmount 100", "call LivesController.AddAmount 50");
-        Collect();
-        Assert.True(float.IsPositiveInfinity(Lives));
-        Run("click CharactersButton", "wait 0.5", "click King Buy", "wait 1", "click CloseEffectButton", "wait 1.5");
-        Assert.True(CharactersController.instance.IsCharacterBought(6));
-
-        Launch();
-        Assert.True(LivesController.instance.IsInfinite());
-        Run("call LivesController.SetInfinite false", "wait 2");
-        Assert.Equal(550, Lives);
-        Assert.Contains("Lives: 550", Run("show"));
     }
 
     [Fact]

@@ -268,4 +268,16 @@ public class MathlabTests : GameDataTest
         Assert.Null(manager.Get<QuestionDTO>("qc1").GetPlayerIds);
         Assert.Equal(new[] { "bo" }, manager.Get<QuestionDTO>("qb1").GetPlayerIds);
     }
+
+    [Fact]
+    public void ASubtopicChosenAfterLeavingALevelStartsItsGame()
+    {
+        NewPlayer("James", 1);
+        foreach (var line in new[] { "click HomeButton", "click Level1 Play", "wait 4", "click GameBackButton", "wait 1", "click MathlabButton", "wait 2",
+                                     "click Simple Addition", "click Add 2 numbers up to 10", "wait 5" })
+            Commands.Run(line);
+        Assert.Contains("screen GameScreen (current)", Show());
+        Assert.Empty(Engine.Exceptions);
+        Assert.Contains(Engine.SceneObjects(), g => g.name == "Control Arrows" && g.activeInHierarchy);
+    }
 }

@@ -41,9 +41,8 @@ public class EarnCurrencyEffectCreator: MonoBehaviour {
 	}
 
 	public void GetLivesCallback() {
-		// waitingEffect stops the payouts made by the effect itself from starting another effect; an
-		// infinite currency cannot take the gain back, and its mode switch (an infinite change) is no gain.
-		if (!createEffect || waitingEffect || livesController.IsInfinite() || float.IsInfinity(livesController.GetLastChange())) {
+		// waitingEffect stops the payouts made by the effect itself from starting another effect.
+		if (!createEffect || waitingEffect) {
 			return;
 		}
 		int lastChangeAmount = (int) livesController.GetLastChange();

@@ -18,6 +18,7 @@ public class LivesWatcher: MonoBehaviour {
 		livesController = FindObjectOfType<LivesController>();
 		uiController = FindObjectOfType<UIController>();
 		adDisplayer = FindObjectOfType<AdDisplayer>();
+		IAPController.iapPurchase += ProductPurchased;
 		StartCoroutine(WaitToRegister());
 	}
 
@@ -52,6 +53,16 @@ public class LivesWatcher: MonoBehaviour {
 		uiController.ShowPreviousScreen();
 		// Only the wait path clears the pending flag.
 		SaveGame.instance.SetKeyValue("livesWatcher_pending", 0);
+	}
+
+	private void ProductPurchased(string productIdentifier) {
+		int tier = System.Array.IndexOf(new string[] { "qs.tfh.diamonds_small", "qs.tfh.diamonds_medium", "qs.tfh.diamonds_large" }, productIdentifier);
+		livesController.AddAmount(CurrencyAmounts.livesFromPurchases[tier], true);
+		uiController.ShowPreviousScreen();
+	}
+
+	private void OnDestroy() {
+		IAPController.iapPurchase -= ProductPurchased;
 	}
 
 	/// UI

@@ -25,7 +25,7 @@ public class PickableController : MonoBehaviour
     
     public void StartGameCallback()
     {
-        if (levelChanged)
+        if (levelChanged || pickables == null)
         {
             pickables = FindObjectsOfType<Pickable>();
             levelChanged = false;

@@ -34,9 +34,10 @@ namespace UnityEngine
         public static TextWriter LogWriter = Console.Error;
         public static bool Building => buildDepth > 0;
 
+        /// <summary>The game closes (its objects hear OnDestroy, as when the player quits) and the next start begins afresh.</summary>
         public static void Reset()
         {
-            foreach (var g in objects.ToList()) MarkDestroyed(g);
+            foreach (var g in objects.ToList()) { foreach (var c in g.components.ToList()) if (c.awoken && !c.destroyed) Send(c, "OnDestroy"); MarkDestroyed(g); }
             objects.Clear(); pendingBuild.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
             buildDepth = 0; pendingScene = null; visible.Clear(); ActiveScene = 0; Exceptions.Clear();
             Time.ResetClock(); Input.Reset(); Physics2D.Reset(); PlayerPrefs.Reload(); Application.ResetState(); Resources.ClearCache();
