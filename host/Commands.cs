@@ -55,9 +55,10 @@ namespace Host
                         }
                     case "show": Show(o); return o.ToString();
                     case "quit": Engine.SendToAll("OnApplicationQuit"); return o.ToString();
-                    // The device: the scheduled local notifications due within the given seconds (all when none given) arrive now.
-                    case "notify":
-                        o.WriteLine(VoxelBusters.NativePlugins.NotificationService.DeliverScheduled(false, rest.Length > 0 ? DateTime.Now.AddSeconds(double.Parse(rest, inv)) : null) + " notification(s) arrived");
+                    // The device: the scheduled local notifications due within the given seconds (all when none given) arrive now;
+                    // `launch`: the player opened the game from the last of them (typed first after the start).
+                    case "notify": case "launch":
+                        o.WriteLine(VoxelBusters.NativePlugins.NotificationService.DeliverScheduled(parts[0] == "launch", rest.Length > 0 ? DateTime.Now.AddSeconds(double.Parse(rest, inv)) : null) + " notification(s) arrived");
                         break;
                     default: o.WriteLine("unknown command " + parts[0]); return o.ToString();
                 }

@@ -1,14 +1,19 @@
 // Stand-in for VoxelBusters' native plugins (VoxelBusters.NativePlugins, VoxelBusters.Utility), plain device and
 // store services: game services (sign-in, leaderboards, achievements), sharing, local notifications and the
 // rate-the-app prompt record every call and answer through the callbacks with success (a share sheet on the next frame,
-// as the device's sheet answers after the game has gone on).
+// as the device's sheet answers after the game has gone on). The notification schedule is kept in a file under
+// Application.persistentDataPath (notifications.json), so it outlives the run, as the device's does.
 // Host-facing: NotificationService.DeliverScheduled(...) makes the scheduled notifications arrive; the records are
 // NPBinding.GameServices.Scores/AchievementProgress/ViewsShown, NPBinding.Sharing.Shared, NotificationService.Scheduled,
-// RateMyApp.PromptsShown; NPBinding.Reset() (run by Engine.Reset) clears them all.
+// RateMyApp.PromptsShown; NPBinding.Reset() (run by Engine.Reset) clears them all
+// (the schedule is read again from the data folder).
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
+using System.IO;
+using System.Text.Json;
+using System.Text.Json.Serialization;
 using UnityEngine;
 
 namespace VoxelBusters.NativePlugins
@@ -157,7 +162,7 @@ namespace VoxelBusters.NativePlugins
             public string TickerText { get; set; }
         }
 
-        internal string id;
+        [JsonInclude] internal string id;
         public string AlertBody { get; set; }
         public DateTime FireDate { get; set; }
         public eNotificationRepeatInterval RepeatInterval { get; set; }
@@ -176,7 +181,11 @@ namespace VoxelBusters.NativePlugins
         public static event ReceivedNotificationResponse DidReceiveLocalNotificationEvent;
         public static event ReceivedNotificationResponse DidLaunchWithLocalNotificationEvent;
 
-        static readonly List<CrossPlatformNotification> scheduled = new List<CrossPlatformNotification>();
+        static List<CrossPlatformNotification> scheduled_;
+        static string FilePath => Path.Combine(Application.persistentDataPath, "notifications.json");
+        static List<CrossPlatformNotification> scheduled => scheduled_ ??= File.Exists(FilePath)
+            ? JsonSerializer.Deserialize<List<CrossPlatformNotification>>(File.ReadAllText(FilePath)) : new List<CrossPlatformNotification>();
+        static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(scheduled));
         /// <summary>Record: the notifications scheduled and not yet delivered or cancelled.</summary>
         public static IReadOnlyList<CrossPlatformNotification> Scheduled => scheduled;
 
@@ -184,24 +193,27 @@ namespace VoxelBusters.NativePlugins
         {
             notification.id = Guid.NewGuid().ToString("N");
             scheduled.Add(notification);
+            Save();
             return notification.id;
         }
 
         public void CancelLocalNotification(string notificationId)
         {
-            scheduled.RemoveAll(n => n.id == notificationId);
+            if (scheduled.RemoveAll(n => n.id == notificationId) > 0) Save();
         }
 
         /// <summary>Host-facing: the scheduled notifications fire now (in fire-date order, those due by
         /// <paramref name="upTo"/> when given): each is removed from the schedule and raised through
-        /// DidReceiveLocalNotificationEvent, or DidLaunchWithLocalNotificationEvent when the player opened the app
-        /// from it. Returns how many arrived.</summary>
+        /// DidReceiveLocalNotificationEvent; or, when the player opened the app from a notification, the last of them alone
+        /// through DidLaunchWithLocalNotificationEvent. Returns how many arrived.</summary>
         public static int DeliverScheduled(bool launchedFromIt = false, DateTime? upTo = null)
         {
             var due = scheduled.Where(n => upTo == null || n.FireDate <= upTo.Value).OrderBy(n => n.FireDate).ToList();
+            if (launchedFromIt) due = due.TakeLast(1).ToList();
             foreach (var n in due)
             {
                 scheduled.Remove(n);
+                Save();
                 (launchedFromIt ? DidLaunchWithLocalNotificationEvent : DidReceiveLocalNotificationEvent)?.Invoke(n);
             }
             return due.Count;
@@ -209,7 +221,7 @@ namespace VoxelBusters.NativePlugins
 
         internal static void ResetAll()
         {
-            scheduled.Clear();
+            scheduled_ = null;
             DidReceiveLocalNotificationEvent = null;
             DidLaunchWithLocalNotificationEvent = null;
         }

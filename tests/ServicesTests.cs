@@ -59,7 +59,7 @@ public class ServicesTests : GameDataTest
     }
 
     [Fact]
-    public void J14_ComeBackNotificationIsRescheduledOnLeavingAndPaysLivesWhenItArrives()
+    public void J14_ComeBackNotificationIsRescheduledOnLeavingOutlivesTheRunAndPaysLivesWhenItArrivesOrOpensTheGame()
     {
         Launch();
         bool ComeBack(CrossPlatformNotification n) => n.AlertBody == "Free diamonds are waiting for you";
@@ -78,6 +78,12 @@ public class ServicesTests : GameDataTest
         Run("focus true");
         Assert.Equal(lives + CurrencyAmounts.livesFromNoPlayNotification, Lives);
         Assert.Empty(NotificationService.Scheduled);
+
+        // Scheduled again at quit, it is still there at the next start, which is opened from it (the gain is tapped).
+        Run("quit");
+        Launch();
+        Assert.Contains("1 notification(s) arrived", Run("launch", "wait 1.5", "click EarnEffect(Clone)", "wait 1.5"));
+        Assert.Equal(lives + 2 * CurrencyAmounts.livesFromNoPlayNotification, Lives);
     }
 
     [Fact]
