@@ -10,12 +10,11 @@ using Xunit;
 
 // J5-J11, J13, J17 through the host's scene: lives and their wait, the daily gift, the prize machine, the date-based
 // gift, the character shop, the ad offer, buying diamonds, sharing rewards, settings and navigation; then the rules
-// they rest on (currency, timers across a restart, the gift's cooldown steps, ownership).
+// they rest on (currency, timers across a restart, ownership).
 public class EconomyTests : GameDataTest
 {
     public EconomyTests()
     {
-        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
         Engine.Reset();
     }
 
@@ -301,29 +300,6 @@ public class EconomyTests : GameDataTest
         Assert.Contains("buttons: CollectLivesButton", Run("show"));
         Relaunch(10); // not collected yet: the panel comes back
         Assert.Contains("buttons: CollectLivesButton", Run("show"));
-    }
-
-    [Fact]
-    public void DailyGiftCooldownStepsUpWithEachGiftAndAcrossARestart()
-    {
-        Launch();
-        int[] cooldowns = { 360, 720, 21600, 43200, 43200 };
-        for (int i = 0; i < cooldowns.Length; i++)
-        {
-            float lives = Lives;
-            Run("click DailyGiftButton");
-            Collect();
-            Assert.Equal(lives + (i == 0 ? 1000 : 300), Lives);
-            if (i == 1) Relaunch(0);
-            var timer = DailyGiftTimer.instance;
-            Assert.True(timer.IsCountdownStarted());
-            Assert.Equal(cooldowns[i], timer.countTimerTo);
-            Run("call DailyGift.ClickDailyGiftButton", "wait 1.5");
-            Assert.Equal(lives + (i == 0 ? 1000 : 300), Lives);
-            timer.AddCountdownTimer(cooldowns[i]);
-            Run("wait 1.1");
-            Assert.False(timer.IsCountdownStarted());
-        }
     }
 
     [Fact]

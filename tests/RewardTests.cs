@@ -16,11 +16,6 @@ using Xunit;
 // the backend stand-in; then the rules they rest on: goal and fixed-reward progress, the rating bands.
 public class RewardTests : GameDataTest
 {
-    public RewardTests()
-    {
-        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
-    }
-
     static void Run(params string[] lines) { foreach (var l in lines) Assert.Equal("", Commands.Run(l)); }
 
     static void Shown(string text) => Until(() => Show().Contains(text));
