@@ -32,8 +32,8 @@ namespace Host
                 Go(n, audio.transform).AddComponent<AudioSource>().clip = Clip(n);
             audio.AddComponent<SyranexAudioManager>();
 
-            // Parent account: sign up, log in, skip, reset the password.
-            var register = Go("RegisterUserPanel", r, false);
+            // Parent account: sign up, log in, skip, reset the password. Active, as in the scene: a saved player's start hides it.
+            var register = Go("RegisterUserPanel", r);
             var g = register.transform;
             reg.RegisterUserPanel = register;
             reg.EmailField = Field(g, "EmailField", reg.EnableButtons);
@@ -89,11 +89,11 @@ namespace Host
             Txt(newPlayer.transform, "NewPlayerLabel", "New player");
             pick.NewPlayerPrefab = Engine.MakePrefab(newPlayer);
 
-            // The mathlab: grades, topics and subtopics, its menu.
+            // The mathlab: the player's heading (it opens their profile), grades, topics and subtopics, its menu.
             var lab = Go("MathlabPanel", r, false);
             var l = lab.transform;
             mathlab.MathlabPanel = reg.MathlabPanel = lab;
-            mathlab.ChooseGradeText = Txt(l, "ChooseGrade");
+            mathlab.ChooseGradeText = Txt(Btn(l, "EditPlayerButton", reg.EditPlayerProfile).transform, "ChooseGrade");
             mathlab.DownloadingStatsText = Txt(l, "DownloadingStats");
             mathlab.TopicNameText = Txt(l, "TopicName");
             var labGrades = Group(lab);

@@ -113,7 +113,7 @@ public class AccountTests : GameDataTest
         Assert.Single(DataContext.Instance.Get<Player>(x => x.id == anna.id));
 
         // Edited: the wizard opens with her choices and updates the same player.
-        Run("call SyranexRegistration.EditPlayerProfile");
+        Run("click EditPlayerButton");
         Assert.Contains("FemaleToggle [x]", Show());
         Run("click NextGenderButton", "click Grade1Toggle", "click NextGradeButton");
         Assert.Contains("NicknameField = \"anna\"", Show());
@@ -170,6 +170,15 @@ public class AccountTests : GameDataTest
         Start("a", false);
         Engine.Frame();
         Assert.Equal(2f, PlayerPrefs.GetFloat("syranex_baseSaved"));
+
+        // A start with the saved player whose content must be downloaded again: the load screen, then the Mathlab with topics.
+        Start("a", false);
+        PlayerPrefs.SetFloat("syranex_baseSaved", 1f);
+        foreach (var f in Directory.GetFiles(dir, "*.Subtopic.json", SearchOption.AllDirectories)) File.Delete(f);
+        Engine.Frame();
+        Assert.True(SyranexLoadScreen.INSTANCE.LoadScreenPanel.activeSelf);
+        Until(() => !SyranexLoadScreen.INSTANCE.LoadScreenPanel.activeSelf);
+        Shown("TopicName: Simple Addition");
 
         // Without a network the error text says so, and nothing counts as saved.
         Start("b", false);

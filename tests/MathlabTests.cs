@@ -99,9 +99,8 @@ public class MathlabTests : GameDataTest
         Commands.Run("click Simple Subtraction");
         Commands.Run("click Subtract 2 numbers up to 10");
         var questions = new QuestionManager();
-        Until(() => questions.Get<QuestionDTO>("g1-sub10-q1")?.GetPlayerIds?.Contains(player.id) == true);
+        Until(() => questions.Get<QuestionDTO>("g1-sub10-q1")?.GetPlayerIds?.Contains(player.id) == true && questions.Get<QuestionDTO>("g1-sub10-q3") != null);
         Assert.Equal("g1-sub10", Current().subtopicId);
-        Assert.NotNull(questions.Get<QuestionDTO>("g1-sub10-q3"));
         Assert.DoesNotContain("panel MathlabPanel", Show());
         Until(() => Show().Contains("screen GameScreen (current)"));
     }
@@ -110,8 +109,12 @@ public class MathlabTests : GameDataTest
     public void QuestionsAskSubquestionsShowTheVisualHintAndReportAnswers()
     {
         var player = NewPlayer("Ann", 1);
+        // The content at start holds the subtopic's questions but its last; choosing the subtopic downloads that one.
+        var stored = new QuestionManager();
+        Assert.Null(stored.Get<QuestionDTO>("g1-add10-q4"));
         Commands.Run("click Simple Addition");
         Commands.Run("click Add 2 numbers up to 10");
+        Until(() => stored.Get<QuestionDTO>("g1-add10-q4") != null);
         var stats = new StatisticManager();
         var questions = SyranexQuestions.INSTANCE;
         // The first three questions, one answered wrong: each is marked, reported and then removed locally.
@@ -129,8 +132,7 @@ public class MathlabTests : GameDataTest
         Assert.Contains("QuestionText: 3 birds sit on a branch and 4 more fly in.", Show());
         Assert.Equal("math_plus", questions.AnswerButtonImg3_1.sprite.name);
         Assert.Equal("math_subtraction", questions.AnswerButtonImg3_2.sprite.name);
-        Commands.Run("wait 4"); // the subquestion box comes in
-        Commands.Run("click Answer3_1");
+        Commands.Run("click Answer3_1"); // the subquestions answered quickly: the main question before its hint's 4 s load
         Until(() => Show().Contains("SubquestionNumber: Question 2"));
         Assert.Contains("SubquestionText: How many birds fly in?", Show());
         Assert.Contains("Answer3_3Text: 4", Show());
@@ -211,6 +213,7 @@ public class MathlabTests : GameDataTest
     public void VisualHintDataBuildsTheImagesOfEveryCurriculumQuestion()
     {
         Scene.Start();
+        PlayerPrefs.SetFloat("syranex_baseSaved", 2); // no content download, whose saving would outlive the test
         var questions = SyranexQuestions.INSTANCE;
         var creator = questions.GetComponent<SyranexVisualHintCreator>();
         List<SyranexSettings.QuestionEntity> List(string name) => (List<SyranexSettings.QuestionEntity>)typeof(SyranexQuestions).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(questions);

@@ -300,6 +300,7 @@ public class SyranexQuestions : MonoBehaviour {
                 yield return new WaitForSeconds(0.1f);
             }
             PrepareTemplate(_currentQuestion);
+            _questionHash = null;
             // Collects the player's subquestion answers, which are reported along with the main
             // answer.
             _subQuestionAnswers = new List<int>();
@@ -414,7 +415,8 @@ public class SyranexQuestions : MonoBehaviour {
 
     /// <summary>
     /// Plays the subquestion box animation after a 3 s delay. It then loads the visual hint JSON
-    /// into _questionHash, which SetupQuestion needs once the subquestions are done.
+    /// into _questionHash, which SetupQuestion needs once the subquestions are done (and loads
+    /// itself when they are done sooner).
     /// </summary>
     private IEnumerator ShowSubtopicBox() {
         SubquestionAnimator.SetBool("reset", true);
@@ -504,6 +506,8 @@ public class SyranexQuestions : MonoBehaviour {
         // The subquestion index past the end means all subquestions are answered. The main
         // question is then shown with the visual hint panel and three answer buttons.
         if (_currentQuestion.sqList.Count > 0 && _subquestionIndex >= _subquestions.Count) {
+            if (_questionHash == null)
+                _questionHash = Json.JsonDecode(((TextAsset)Resources.Load("Syranex/VisualHints/Json/" + _currentQuestion.tag.ToLower() + "/" + _currentQuestion.VHName.ToLower(), typeof(TextAsset))).text) as Hashtable;
             _visualHintCreator.SetupQuestionVisual(_questionHash,
                                                    _currentQuestion,
                                                    _settings,

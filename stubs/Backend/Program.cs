@@ -210,7 +210,7 @@ static class Program
         foreach (var s in list)
         {
             var r = s.Reply.DeepClone().AsObject();
-            r["qList"] = Questions(s.Questions);
+            r["qList"] = Questions(s.Questions.SkipLast(1)); // the rest comes with question/getsubtopic
             arr.Add(r);
         }
         return new JsonObject { ["Integrated"] = arr };
