@@ -104,9 +104,10 @@ namespace Host
             return Engine.MakePrefab(g);
         }
 
-        /// <summary>A ragdoll: the body (the root, whose position the game follows) and a head joined by a hinge (they move
-        /// as one), on the Player layer, with the particle children the limb controller looks up. Heavy limbs with a fly force
-        /// to match: a held touch lifts it steadily and the death's kick scatters the parts only a little.</summary>
+        /// <summary>A ragdoll: the body (the root, whose position the game follows) with a head, arms and legs, each joined to
+        /// it by a hinge (they move as one), on the Player layer, with the particle children the limb controller looks up. Heavy
+        /// limbs with a fly force to match (the controller shares it among the limbs): a held touch lifts it steadily and the
+        /// death's kick scatters the parts only a little.</summary>
         static GameObject Character(string name, AudioClip death, AudioClip hit)
         {
             var root = Go(name);
@@ -123,14 +124,17 @@ namespace Host
                 return rb;
             }
             var body = Limb(null, Vector3.zero, new Vector2(0.5f, 0.6f));
-            var head = Limb("Head", new Vector3(0, 0.5f, 0), new Vector2(0.4f, 0.4f));
-            var joint = head.gameObject.AddComponent<HingeJoint2D>();
-            joint.connectedBody = body;
-            head.GetComponent<global::Limb>().ownJoint = joint;
+            foreach (var (n, x, y, w, h) in new[] { ("Head", 0f, 0.5f, 0.4f, 0.4f), ("Left Arm", -0.35f, 0.05f, 0.2f, 0.5f),
+                ("Right Arm", 0.35f, 0.05f, 0.2f, 0.5f), ("Left Leg", -0.13f, -0.55f, 0.2f, 0.5f), ("Right Leg", 0.13f, -0.55f, 0.2f, 0.5f) })
+            {
+                var joint = Limb(n, new Vector3(x, y, 0), new Vector2(w, h)).gameObject.AddComponent<HingeJoint2D>();
+                joint.connectedBody = body;
+                joint.GetComponent<global::Limb>().ownJoint = joint;
+            }
             Add<MoveParticles>(Go("Move Particles", root.transform)).gameObject.AddComponent<ParticleSystem>();
             Add<HitParticles>(Go("Hit Particles", root.transform)).gameObject.AddComponent<ParticleSystem>();
             Add<DeathExplosion>(Go("Death Explosion", root.transform)).gameObject.AddComponent<ParticleSystem>();
-            Add<LimbController>(root, l => { l.keepPressedToFly = true; l.pressFlyForce = new Vector2(60, 180); l.characterDeathSounds = new[] { death }; l.characterHitSounds = new[] { hit }; });
+            Add<LimbController>(root, l => { l.keepPressedToFly = true; l.pressFlyForce = new Vector2(140, 420); l.characterDeathSounds = new[] { death }; l.characterHitSounds = new[] { hit }; });
             return Engine.MakePrefab(root);
         }
 

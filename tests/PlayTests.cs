@@ -43,13 +43,20 @@ public class PlayTests : GameDataTest
         Run("wait 0.5");
         Assert.False(timer.IsCountdownStarted());
 
-        // Fly right past the first milestone, let go over the lava: the character dies there and the revive question
-        // opens; declining it shows the loss, with the progress past the milestone saved under the level's keys.
+        // Fly right and let go: the character lands short of the lava and stays there (it does not slide on). A short hop
+        // past the first milestone, over the lava: it dies there and the revive question opens; declining it shows the
+        // loss, with the progress past the milestone saved under the level's keys.
         var milestone = UnityEngine.Object.FindObjectsOfType<MilestoneBlock>().OrderBy(m => m.transform.position.x).First();
         int milestonePercent = Mathf.CeilToInt(milestone.GetDistanceFromStart() / MilestoneBlock.totalDistance * 100);
         Run("touch 1920 100");
         Assert.True(timer.IsCountdownStarted());
-        Run("wait 0.5");
+        Run("wait 0.3");
+        Run("release");
+        Run("wait 2");
+        Assert.InRange(Character.transform.position.x, 5, 7.04f);
+        Assert.False(Character.GetComponent<LimbController>().isDead);
+        Run("touch 1920 100");
+        Run("wait 0.2");
         Run("release");
         Until(() => Character.GetComponent<LimbController>().isDead);
         Assert.InRange(Character.transform.position.x, 7.04f, 9.6f);
@@ -64,13 +71,13 @@ public class PlayTests : GameDataTest
         Assert.Equal(percent, SaveGame.instance.LoadKeyValueFloat("0_completePercentBest"));
         Assert.False(level.IsLevelCompleted());
 
-        // Restart, then give up (after the spawn's grace time).
+        // Restart, then give up (after the spawn's grace time) before the first touch: the character stays at the start.
         Run("click RestartButton");
         Assert.Contains("GiveUpButton", Show());
         Run("wait 2.1");
         Run("click GiveUpButton");
         Run("wait 1");
-        Assert.Contains("RestartButton", Show());
+        Assert.Contains("Complete: 2%", Show());
 
         // Restart and fly to the finish: the win shows the time, the level is completed with its best time saved.
         Run("click RestartButton");

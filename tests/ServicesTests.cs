@@ -53,6 +53,7 @@ public class ServicesTests : GameDataTest
         Assert.Equal(new long[] { (int)(best * 1000) }, services.Scores["leaderboardLevel1CompletionTime"]);
         Assert.Equal(new long[] { 100 }, services.Scores["leaderboardTotalCompletion"]);
         Assert.Equal(100, services.AchievementProgress["achievementBabySteps"]);
+        Assert.DoesNotContain("achievementWannaPieceOfMe", services.AchievementProgress.Keys);
 
         Run("quit");
         Assert.Equal("local-player", PlayerPrefs.GetString("lastUserIdentifier"));

@@ -1,5 +1,5 @@
 // Stand-in for the Unity engine's 2D physics (plain: bodies move by velocity, forces and gravity each fixed step;
-// colliders overlap as axis-aligned boxes from the transform; a dynamic body is pushed out of solid colliders;
+// colliders overlap as axis-aligned boxes from the transform; a dynamic body is pushed out of solid colliders, with friction;
 // jointed bodies move together; collision and trigger messages go to both sides when an overlap starts or ends).
 using System;
 using System.Collections.Generic;
@@ -57,11 +57,13 @@ namespace UnityEngine
         public void MoveRotation(float angle) { rotation = angle; WakeUp(); }
         public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force)
         {
+            if (!Dynamic) return;
             if (mode == ForceMode2D.Impulse) vel += f / Mass; else force += f;
             WakeUp();
         }
         public void AddTorque(float t, ForceMode2D mode = ForceMode2D.Force)
         {
+            if (!Dynamic) return;
             if (mode == ForceMode2D.Impulse) angularVelocity += t / Mass * Mathf.Rad2Deg; else torque += t;
             WakeUp();
         }
@@ -308,8 +310,13 @@ namespace UnityEngine
         {
             rb.transform.position += (Vector3)push;
             float bounce = other.sharedMaterial != null ? other.sharedMaterial.bounciness : 0;
+            float friction = other.sharedMaterial != null ? other.sharedMaterial.friction : 0.4f;
+            float v = rb.vel.y;
             if (push.x != 0 && Mathf.Sign(rb.velocity.x) != Mathf.Sign(push.x)) rb.vel.x = -rb.vel.x * bounce;
             if (push.y != 0 && Mathf.Sign(rb.velocity.y) != Mathf.Sign(push.y)) rb.vel.y = -rb.vel.y * bounce;
+            // Friction on a body resting on the collider (held up against its gravity): the sliding speed drops by the
+            // friction times the speed the contact took off.
+            if (push.y * gravity.y * rb.gravityScale < 0) rb.vel.x = Mathf.MoveTowards(rb.vel.x, 0, friction * Mathf.Abs(v - rb.vel.y));
         }
 
         static void Notify(Collider2D a, Collider2D b, bool trigger, bool enter, (Vector2 v, Vector2 point) info)
