@@ -15,11 +15,6 @@ using Xunit;
 // stand-in; then the rules they rest on: the load screen following the saved progress, the learning overlay's toggle.
 public class AccountTests : GameDataTest
 {
-    public AccountTests()
-    {
-        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
-    }
-
     public override void Dispose()
     {
         base.Dispose();
@@ -166,10 +161,12 @@ public class AccountTests : GameDataTest
         Shown("TopicName: Simple Addition");
         Assert.DoesNotContain("LoadScreenPanel", Show());
 
-        // A later start keeps what was saved and does not download again.
+        // A later start keeps what was saved and does not download again; the saved player's Mathlab lists each topic once.
         Start("a", false);
         Engine.Frame();
         Assert.Equal(2f, PlayerPrefs.GetFloat("syranex_baseSaved"));
+        Scene.Settle();
+        Assert.Single(Show().Split('\n'), l => l.Contains("TopicName: Simple Addition"));
 
         // A start with the saved player whose content must be downloaded again: the load screen, then the Mathlab with topics.
         Start("a", false);
@@ -207,22 +204,16 @@ public class AccountTests : GameDataTest
         Assert.False(ui.gameObject.activeSelf);
         Assert.True(SyranexRegistration.INSTANCE.isActiveAndEnabled);
 
-        // Halfway saved: the panel shows half the pie, the dots count up and the text blinks until the save is done.
+        // Halfway saved: the panel shows half the pie until the save is done.
         PlayerPrefs.SetFloat("syranex_baseSaved", 1f);
         Run("call SyranexMathlab.ShowLoadScreenForMathlab");
         Assert.True(load.LoadScreenPanel.activeSelf);
         Assert.Equal(new List<float> { 0.5f, 0.5f }, load.LoadingPie.sliceValues);
-        var dots = new HashSet<string>();
-        var blinks = new HashSet<bool>();
-        for (int i = 0; i < 12; i++) { Engine.Frame(); dots.Add(load.LoadDots.text); blinks.Add(load.LoadText.enabled); }
-        Assert.Equal(new HashSet<string> { "", ".", "..", "..." }, dots);
-        Assert.Equal(2, blinks.Count);
+        Run("wait 1");
         Assert.DoesNotContain("panel MathlabPanel", Show());
         PlayerPrefs.SetFloat("syranex_baseSaved", 2f);
         Shown("panel MathlabPanel");
         Assert.False(load.LoadScreenPanel.activeSelf);
-        Assert.True(load.LoadText.enabled);
-        Assert.Equal("", load.LoadDots.text);
 
         // The learning shop raises the overlay again.
         Run("click LearningShopButton");

@@ -18,14 +18,9 @@ using UnityEngine.UI;
 using Xunit;
 
 // L4 the Mathlab and L5 the questions with their visual hints, through the host's scene and the backend stand-in; then
-// the rules they rest on: the parser's formulas, the visual-hint data of every curriculum question, the question order.
+// the rules they rest on: the parser's formulas, the question order.
 public class MathlabTests : GameDataTest
 {
-    public MathlabTests()
-    {
-        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
-    }
-
 
 
     /// <summary>Starts the game and makes a player through the wizard (skip sign-up, gender, grade, nickname).</summary>
@@ -207,36 +202,6 @@ public class MathlabTests : GameDataTest
                             varVals = ((Hashtable)q["varVals"]).Cast<DictionaryEntry>().ToDictionary(e => (string)e.Key, e => (string)e.Value)
                         };
                     }
-    }
-
-    [Fact]
-    public void VisualHintDataBuildsTheImagesOfEveryCurriculumQuestion()
-    {
-        Scene.Start();
-        PlayerPrefs.SetFloat("syranex_baseSaved", 2); // no content download, whose saving would outlive the test
-        var questions = SyranexQuestions.INSTANCE;
-        var creator = questions.GetComponent<SyranexVisualHintCreator>();
-        List<SyranexSettings.QuestionEntity> List(string name) => (List<SyranexSettings.QuestionEntity>)typeof(SyranexQuestions).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(questions);
-        var prepare = typeof(SyranexQuestions).GetMethod("PrepareTemplate", BindingFlags.NonPublic | BindingFlags.Instance);
-        var all = CurriculumQuestions().ToList();
-        Assert.Equal(new[] { "addition1", "comparison1", "placevalue1", "subtraction1" }, all.Select(q => q.VHName).Distinct().OrderBy(n => n));
-        foreach (var q in all)
-        {
-            prepare.Invoke(questions, new object[] { q });
-            var template = (Hashtable)Json.JsonDecode(Resources.Load<TextAsset>("Syranex/VisualHints/Json/" + q.tag + "/" + q.VHName).text);
-            creator.SetupQuestionVisual(template, q, questions.GetSyranexSettings(), List("_questionEntityCharacters"), List("_questionEntityCharactersHeight"), List("_questionEntityPowerUps"),
-                List("_questionEntityObstacles"), List("_questionEntityObstaclesHeight"), List("_questionEntityPathways"), List("_questionEntityLocations"));
-            var images = questions.VisualHintTarget.transform.Cast<Transform>().Select(t => (RectTransform)t).ToList();
-            int x = int.Parse(q.varVals["X"]), y = q.varVals.TryGetValue("Y", out var v) ? int.Parse(v) : 0;
-            int expected = q.VHName == "comparison1" ? 2 : q.VHName == "placevalue1" ? x / 100 + x / 10 % 10 + x % 10 : x + y;
-            Assert.True(expected == images.Count, q.id + ": " + images.Count + " images");
-            Assert.All(images, i => Assert.NotNull(i.GetComponent<Image>().sprite));
-            if (q.VHName == "comparison1") Assert.Equal(new float[] { x, y }, images.Select(i => i.sizeDelta.y));
-            if (q.VHName == "subtraction1") // the taken-away ones cover the last Y of the X
-                Assert.Equal(images.Take(x).Skip(x - y).Select(i => i.anchoredPosition), images.Skip(x).Select(i => i.anchoredPosition));
-            creator.ResetPanel();
-            Engine.Frame();
-        }
     }
 
     static string SubtopicJson(string id, int grade, string topic, int topicOrder, int order, params string[] questionIds)

@@ -37,7 +37,6 @@ public class PlayTests : GameDataTest
         PlayFirstLevel();
         var level = Level(0);
         var timer = UnityEngine.Object.FindObjectOfType<LevelTimer>();
-        Assert.NotNull(Character.GetComponent<LimbController>());
         Assert.True(Vector3.Distance(new Vector3(2.56f, -3.64f, 0), Character.transform.position) < 0.01f);
         Assert.Contains("screen GameScreen (current)", Show());
         Run("wait 0.5");

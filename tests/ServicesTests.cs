@@ -13,7 +13,6 @@ public class ServicesTests : GameDataTest
 {
     public ServicesTests()
     {
-        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
         Engine.Reset();
     }
 

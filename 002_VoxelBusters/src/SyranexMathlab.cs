@@ -203,7 +203,8 @@ public class SyranexMathlab : MonoBehaviour {
 	IEnumerator StartShowTopics() {
 
 		yield return new WaitForEndOfFrame();
-		ShowTopics(false);
+		// Cleared again: two shows in one frame (a saved player's start and the integration's) each get here.
+		ShowTopics(true);
 		StartCoroutine(FetchStats());
 		yield return StartCoroutine(_statManager.DownloadSubtopicStatistic(this, _registration.GetUserRegistration().GetPlayer() , DownloadingStatsText));
 		StartCoroutine(FetchStats());
@@ -339,8 +340,7 @@ public class SyranexMathlab : MonoBehaviour {
 
 	/// <summary>
 	/// Lists the grade's main topics without stats, so the buttons show at once. Only the first
-	/// topic is left unfaded. clearPanel is false on first show because ShowMathlabPanel has
-	/// already emptied the panel and reset the names.
+	/// topic is left unfaded.
 	/// </summary>
 	void ShowTopics(bool clearPanel) {
 		DownloadingStatsText.enabled = true;
