@@ -19,10 +19,6 @@ namespace UnityEngine.UI.Extensions
 
         public void ChangePageImmediate(int page) { ChangePage(page); position = target; }
 
-        public void NextScreen() { ChangePage(CurrentPage() + 1); }
-
-        public void PreviousScreen() { ChangePage(CurrentPage() - 1); }
-
         void Update()
         {
             position = Mathf.Lerp(position, target, lerpSpeed * Time.deltaTime);

@@ -25,8 +25,6 @@ namespace UnityEngine
         public static float Step = 1f / 30f;
         /// <summary>Scene builders by build index; the host registers them.</summary>
         public static readonly Dictionary<int, Action> Scenes = new Dictionary<int, Action>();
-        /// <summary>Scene names by build index (for SceneManager.LoadScene(string) and Scene.name).</summary>
-        public static readonly Dictionary<int, string> SceneNames = new Dictionary<int, string>();
         public static int ActiveScene { get; internal set; }
         /// <summary>Exceptions thrown by game code during messages and coroutines (the engine logs them and goes on).</summary>
         public static readonly List<Exception> Exceptions = new List<Exception>();
@@ -296,7 +294,6 @@ namespace UnityEngine
                 co.wait = y;
                 co.yieldFrame = Time.frameCount;
                 if (y is WaitForSeconds w) co.waitUntil = Time.time + w.seconds;
-                if (y is WaitForSecondsRealtime wr) co.waitUntil = Time.unscaledTime + wr.seconds;
                 return;
             }
         }
@@ -309,10 +306,8 @@ namespace UnityEngine
             switch (w)
             {
                 case WaitForSeconds _: return Time.time + 1e-4f >= co.waitUntil;
-                case WaitForSecondsRealtime _: return Time.unscaledTime + 1e-4f >= co.waitUntil;
                 case Coroutine c: return c.done;
                 case CustomYieldInstruction c: return !c.keepWaiting;
-                case AsyncOperation a: return a.isDone;
                 default: return true;
             }
         }
@@ -330,8 +325,6 @@ namespace UnityEngine
         // ---- Invoke ----
         class InvokeItem { public MonoBehaviour mb; public string name; public float at, repeat; }
         internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat) => invokes.Add(new InvokeItem { mb = mb, name = name, at = Time.time + time, repeat = repeat });
-        internal static void CancelInvoke(MonoBehaviour mb, string name) => invokes.RemoveAll(i => i.mb == (object)mb && (name == null || i.name == name));
-        internal static bool IsInvoking(MonoBehaviour mb, string name) => invokes.Any(i => i.mb == (object)mb && (name == null || i.name == name));
 
         static void RunInvokes()
         {
@@ -499,9 +492,7 @@ namespace UnityEngine
         internal bool done;
     }
     public sealed class WaitForSeconds : YieldInstruction { internal readonly float seconds; public WaitForSeconds(float seconds) { this.seconds = seconds; } }
-    public sealed class WaitForSecondsRealtime : YieldInstruction { internal readonly float seconds; public WaitForSecondsRealtime(float time) { seconds = time; } }
     public sealed class WaitForEndOfFrame : YieldInstruction { }
-    public sealed class WaitForFixedUpdate : YieldInstruction { }
     public abstract class CustomYieldInstruction : IEnumerator
     {
         public abstract bool keepWaiting { get; }
@@ -509,19 +500,12 @@ namespace UnityEngine
         public bool MoveNext() => keepWaiting;
         public void Reset() { }
     }
-    public class AsyncOperation : YieldInstruction { public bool isDone { get; internal set; } = true; public float progress => isDone ? 1 : 0; }
 
     public static class Time
     {
         public static float time { get; private set; }
         public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup => unscaledTime;
-        public static float timeSinceLevelLoad => time - levelStart;
         public static float deltaTime => Engine.Step * timeScale;
-        public static float unscaledDeltaTime => Engine.Step;
-        public static float smoothDeltaTime => deltaTime;
-        public static float fixedDeltaTime { get => Engine.Step; set { } }
-        public static float fixedTime => time;
         public static float timeScale { get; set; } = 1;
         public static int frameCount { get; private set; }
         static float levelStart;
@@ -530,25 +514,15 @@ namespace UnityEngine
         internal static void ResetClock() { time = unscaledTime = levelStart = 0; frameCount = 0; timeScale = 1; }
     }
 
-    public enum LogType { Error, Assert, Warning, Log, Exception }
-
     public static class Debug
     {
         /// <summary>A release build (false) unless a test sets it.</summary>
         public static bool isDebugBuild { get; set; }
         static void Write(string kind, object message) => Engine.LogWriter?.WriteLine(kind + message);
         public static void Log(object message) => Write("", message);
-        public static void Log(object message, Object context) => Write("", message);
         public static void LogFormat(string format, params object[] args) => Write("", string.Format(format, args));
         public static void LogWarning(object message) => Write("Warning: ", message);
-        public static void LogWarning(object message, Object context) => Write("Warning: ", message);
-        public static void LogWarningFormat(string format, params object[] args) => Write("Warning: ", string.Format(format, args));
         public static void LogError(object message) => Write("Error: ", message);
-        public static void LogError(object message, Object context) => Write("Error: ", message);
-        public static void LogErrorFormat(string format, params object[] args) => Write("Error: ", string.Format(format, args));
         public static void LogException(Exception exception) { Engine.Exceptions.Add(exception); Write("Exception: ", exception); }
-        public static void Assert(bool condition, object message = null) { if (!condition) Write("Assertion failed: ", message); }
-        public static void DrawLine(Vector3 start, Vector3 end, Color color = default, float duration = 0) { }
-        public static void DrawRay(Vector3 start, Vector3 dir, Color color = default, float duration = 0) { }
     }
 }

@@ -31,7 +31,6 @@ namespace UnityEngine.EventSystems
 
         public Vector2 position, pressPosition, delta;
         public InputButton button = InputButton.Left;
-        public int pointerId = -1;
 
         public PointerEventData(EventSystem eventSystem) : base(eventSystem) { }
     }
@@ -39,7 +38,6 @@ namespace UnityEngine.EventSystems
     public struct RaycastResult
     {
         public GameObject gameObject;
-        public float distance;
         public Vector2 screenPosition;
     }
 
@@ -131,6 +129,4 @@ namespace UnityEngine.EventSystems
     public abstract class BaseInputModule : UIBehaviour { }
 
     public class StandaloneInputModule : BaseInputModule { }
-
-    public class TouchInputModule : BaseInputModule { }
 }

@@ -17,7 +17,6 @@ namespace UnityEngine.Events
         public void RemoveListener(TAction call) { runtime.Remove(call); }
         public void RemoveAllListeners() { runtime.Clear(); }
         public void AddPersistentListener(TAction call) { persistent.Add(call); }
-        public int GetPersistentEventCount() { return persistent.Count; }
 
         // A copy, so a listener may add or remove listeners while the event runs.
         protected List<TAction> Calls() { var all = new List<TAction>(persistent); all.AddRange(runtime); return all; }

@@ -116,8 +116,6 @@ namespace UnityEngine
             if (bools == null) bools = new Dictionary<string, bool>();
             bools[name] = value;
         }
-
-        public bool GetBool(string name) { return bools != null && bools.TryGetValue(name, out bool v) && v; }
     }
 
     /// <summary>Plays until Stop, or for its duration plus the particles' lifetime when it does not loop.</summary>

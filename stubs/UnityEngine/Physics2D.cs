@@ -19,19 +19,13 @@ namespace UnityEngine
         /// <summary>Layer names by number: the engine's built-in ones and the game's own.</summary>
         public static readonly Dictionary<string, int> Names = new Dictionary<string, int>
         { ["Default"] = 0, ["TransparentFX"] = 1, ["Ignore Raycast"] = 2, ["Water"] = 4, ["UI"] = 5, ["Ground"] = 8, ["Player"] = 9, ["Dead Player"] = 10 };
-        public int value;
         public static int NameToLayer(string layerName) => Names.TryGetValue(layerName, out var l) ? l : -1;
-        public static string LayerToName(int layer) => Names.FirstOrDefault(kv => kv.Value == layer).Key ?? "";
-        public static int GetMask(params string[] layerNames) => layerNames.Select(NameToLayer).Where(l => l >= 0).Aggregate(0, (m, l) => m | 1 << l);
-        public static implicit operator int(LayerMask m) => m.value;
-        public static implicit operator LayerMask(int v) => new LayerMask { value = v };
     }
 
     public class PhysicsMaterial2D : Object
     {
         public float friction = 0.4f, bounciness;
         public PhysicsMaterial2D() { }
-        public PhysicsMaterial2D(string name) { this.name = name; }
     }
 
     public class Rigidbody2D : Component
@@ -51,10 +45,6 @@ namespace UnityEngine
 
         public bool isKinematic { get => bodyType == RigidbodyType2D.Kinematic; set => bodyType = value ? RigidbodyType2D.Kinematic : RigidbodyType2D.Dynamic; }
         public bool freezeRotation { get => (constraints & RigidbodyConstraints2D.FreezeRotation) != 0; set => constraints = value ? constraints | RigidbodyConstraints2D.FreezeRotation : constraints & ~RigidbodyConstraints2D.FreezeRotation; }
-        public Vector2 position { get => transform.position; set => transform.position = new Vector3(value.x, value.y, transform.position.z); }
-        public float rotation { get => transform.eulerAngles.z; set { var e = transform.eulerAngles; transform.eulerAngles = new Vector3(e.x, e.y, value); } }
-        public void MovePosition(Vector2 p) { position = p; WakeUp(); }
-        public void MoveRotation(float angle) { rotation = angle; WakeUp(); }
         public void AddForce(Vector2 f, ForceMode2D mode = ForceMode2D.Force)
         {
             if (mode == ForceMode2D.Impulse) vel += f / Mass; else force += f;
@@ -67,7 +57,6 @@ namespace UnityEngine
         }
         internal float Mass => mass > 0 ? mass : 1;
         public bool IsAwake() => !asleep;
-        public bool IsSleeping() => asleep;
         public void Sleep() { asleep = true; vel = Vector2.zero; angularVelocity = 0; }
         public void WakeUp() { asleep = false; stillTime = 0; }
         internal bool Dynamic => bodyType == RigidbodyType2D.Dynamic;
@@ -78,7 +67,6 @@ namespace UnityEngine
         public bool isTrigger;
         public PhysicsMaterial2D sharedMaterial;
         public Vector2 offset;
-        public bool usedByEffector;
         public Rigidbody2D attachedRigidbody
         {
             get { for (var t = transform; t != null; t = t.parent) { var r = t.GetComponent<Rigidbody2D>(); if (r != null) return r; } return null; }
@@ -104,46 +92,19 @@ namespace UnityEngine
         protected override Vector2 LocalSize => size + Vector2.one * edgeRadius * 2;
     }
 
-    public class CircleCollider2D : Collider2D
-    {
-        public float radius = 0.5f;
-        protected override Vector2 LocalSize => Vector2.one * radius * 2;
-    }
-
-    public class PolygonCollider2D : Collider2D
-    {
-        public Vector2[] points = { new Vector2(-0.5f, -0.5f), new Vector2(0.5f, -0.5f), new Vector2(0.5f, 0.5f), new Vector2(-0.5f, 0.5f) };
-        protected override Vector2 LocalSize => points.Length == 0 ? Vector2.zero : new Vector2(points.Max(p => p.x) - points.Min(p => p.x), points.Max(p => p.y) - points.Min(p => p.y));
-        protected override Vector2 LocalCenter => offset + (points.Length == 0 ? Vector2.zero : new Vector2(points.Max(p => p.x) + points.Min(p => p.x), points.Max(p => p.y) + points.Min(p => p.y)) / 2);
-    }
-
-    public struct JointAngleLimits2D { public float min, max; }
-    public struct JointMotor2D { public float motorSpeed, maxMotorTorque; }
-
     public class Joint2D : Behaviour
     {
         public Rigidbody2D connectedBody;
         public bool enableCollision;
-        public float breakForce = float.PositiveInfinity, breakTorque = float.PositiveInfinity;
-        public bool autoConfigureConnectedAnchor = true;
-        public Vector2 anchor, connectedAnchor;
-        public Vector2 reactionForce => Vector2.zero;
-        public float reactionTorque => 0;
-        public Vector2 GetReactionForce(float timeStep) => Vector2.zero;
     }
     public class AnchoredJoint2D : Joint2D { }
     public class HingeJoint2D : AnchoredJoint2D
     {
-        public bool useLimits, useMotor;
-        public JointAngleLimits2D limits;
-        public JointMotor2D motor;
-        public float jointAngle => 0;
     }
 
     public struct ContactPoint2D
     {
         public Vector2 point { get; internal set; }
-        public Vector2 normal { get; internal set; }
         public Collider2D collider { get; internal set; }
         public Collider2D otherCollider { get; internal set; }
     }
@@ -154,11 +115,8 @@ namespace UnityEngine
         public Collider2D otherCollider { get; internal set; }
         public Rigidbody2D rigidbody { get; internal set; }
         public Rigidbody2D otherRigidbody { get; internal set; }
-        public GameObject gameObject => collider.gameObject;
-        public Transform transform => collider.transform;
         public Vector2 relativeVelocity { get; internal set; }
         public ContactPoint2D[] contacts { get; internal set; }
-        public bool enabled => true;
     }
 
     public static class Physics2D
@@ -174,7 +132,6 @@ namespace UnityEngine
         {
             if (ignore) { ignored.Add((a, b)); ignored.Add((b, a)); } else { ignored.Remove((a, b)); ignored.Remove((b, a)); }
         }
-        public static bool GetIgnoreCollision(Collider2D a, Collider2D b) => ignored.Contains((a, b));
 
         static List<Collider2D> Colliders()
         {

@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's services (plain: PlayerPrefs in a file, Application, SystemInfo, Screen, Camera, Input set by the host, Resources from the game's folder, WWW over HttpClient, scenes).
+// Stand-in for the Unity engine's services (plain: PlayerPrefs in a file, Application, SystemInfo, Screen, Camera, Input set by the host, Resources from the game's folder, WWW over HttpClient).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -36,7 +36,6 @@ namespace UnityEngine
         public static float GetFloat(string key, float defaultValue = 0) => Data.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.Object && e.TryGetProperty("f", out var f) ? f.GetSingle() : defaultValue;
         public static string GetString(string key, string defaultValue = "") => Data.TryGetValue(key, out var e) && e.ValueKind == JsonValueKind.String ? e.GetString() : defaultValue;
         public static bool HasKey(string key) => Data.ContainsKey(key);
-        public static void DeleteKey(string key) { if (Data.Remove(key)) Save(); }
         public static void DeleteAll() { Data.Clear(); Save(); }
         public static void Save() => File.WriteAllText(FilePath, JsonSerializer.Serialize(Data));
     }
@@ -48,7 +47,6 @@ namespace UnityEngine
         Swedish, Thai, Turkish, Ukrainian, Vietnamese, ChineseSimplified, ChineseTraditional, Unknown, Hungarian = Hugarian
     }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
-    public enum RuntimePlatform { OSXEditor = 0, OSXPlayer = 1, WindowsPlayer = 2, WindowsEditor = 7, IPhonePlayer = 8, Android = 11, LinuxPlayer = 13, LinuxEditor = 16 }
 
     public static class Application
     {
@@ -67,31 +65,18 @@ namespace UnityEngine
                 return dataPath_;
             }
         }
-        public static string dataPath => AppContext.BaseDirectory;
-        public static string temporaryCachePath => persistentDataPath;
         public static SystemLanguage systemLanguage { get; set; } = SystemLanguage.English;
         public static NetworkReachability internetReachability { get; set; } = NetworkReachability.ReachableViaLocalAreaNetwork;
         public static string version { get; set; } = "1.0";
-        public static string productName { get; set; } = "Game";
-        public static string identifier { get; set; } = "com.game";
-        public static RuntimePlatform platform { get; set; } = RuntimePlatform.Android;
         public static bool isEditor => false;
-        public static bool isMobilePlatform => platform == RuntimePlatform.Android || platform == RuntimePlatform.IPhonePlayer;
-        public static bool isPlaying => true;
-        public static int targetFrameRate { get; set; } = -1;
-        public static bool runInBackground { get; set; }
         /// <summary>Set once the game has asked to quit (the scene has then had OnApplicationQuit).</summary>
         public static bool QuitRequested { get; private set; }
         /// <summary>Addresses the game asked to open.</summary>
         public static readonly List<string> OpenedUrls = new List<string>();
         public static void Quit() { if (!QuitRequested) { QuitRequested = true; Engine.SendToAll("OnApplicationQuit"); } }
-        public static void OpenURL(string url) => OpenedUrls.Add(url);
         [Obsolete] public static void LoadLevel(int index) => Engine.QueueSceneLoad(index);
-        [Obsolete] public static int loadedLevel => Engine.ActiveScene;
         internal static void ResetState() { QuitRequested = false; OpenedUrls.Clear(); dataPath_ = null; }
     }
-
-    public enum DeviceType { Unknown, Handheld, Console, Desktop }
 
     public static class SystemInfo
     {
@@ -107,47 +92,27 @@ namespace UnityEngine
         }
         /// <summary>Env var DEVICE_MODEL, or a generic phone.</summary>
         public static string deviceModel { get; set; } = Environment.GetEnvironmentVariable("DEVICE_MODEL") ?? "Generic Phone";
-        public static string deviceName { get; set; } = "Phone";
         public static string operatingSystem { get; set; } = "Android OS 8.0.0 / API-26";
-        public static DeviceType deviceType => DeviceType.Handheld;
     }
 
     public static class Screen
     {
         public static int width { get; set; } = 1920;
         public static int height { get; set; } = 1080;
-        public static float dpi => 320;
-        public static bool fullScreen { get; set; } = true;
-        public static int sleepTimeout { get; set; }
     }
-
-    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
 
     /// <summary>An orthographic camera: world units to screen pixels by its size and position.</summary>
     public class Camera : Behaviour
     {
         public float orthographicSize = 5;
-        public bool orthographic = true;
-        public float fieldOfView = 60, nearClipPlane = 0.3f, farClipPlane = 1000, depth;
-        public Color backgroundColor = Color.black;
-        public CameraClearFlags clearFlags = CameraClearFlags.SolidColor;
         public static Camera main => Engine.SceneObjects().Where(g => g.activeInHierarchy && g.CompareTag("MainCamera")).Select(g => g.GetComponent<Camera>()).FirstOrDefault(c => c != null && c.enabled);
         public float aspect => (float)Screen.width / Screen.height;
-        public int pixelWidth => Screen.width;
-        public int pixelHeight => Screen.height;
         float UnitsPerPixel => 2 * orthographicSize / Screen.height;
         public Vector3 ScreenToWorldPoint(Vector3 p)
         {
             var c = transform.position;
             return new Vector3(c.x + (p.x - Screen.width / 2f) * UnitsPerPixel, c.y + (p.y - Screen.height / 2f) * UnitsPerPixel, c.z + p.z);
         }
-        public Vector3 WorldToScreenPoint(Vector3 w)
-        {
-            var c = transform.position;
-            return new Vector3((w.x - c.x) / UnitsPerPixel + Screen.width / 2f, (w.y - c.y) / UnitsPerPixel + Screen.height / 2f, w.z - c.z);
-        }
-        public Vector3 WorldToViewportPoint(Vector3 w) { var s = WorldToScreenPoint(w); return new Vector3(s.x / Screen.width, s.y / Screen.height, s.z); }
-        public Vector3 ViewportToWorldPoint(Vector3 v) => ScreenToWorldPoint(new Vector3(v.x * Screen.width, v.y * Screen.height, v.z));
     }
 
     public enum KeyCode
@@ -157,15 +122,6 @@ namespace UnityEngine
         A = 97, B, C, D, E, F, G, H, I, J, K, L, M, N, O, P, Q, R, S, T, U, V, W, X, Y, Z,
         UpArrow = 273, DownArrow, RightArrow, LeftArrow,
         Mouse0 = 323, Mouse1, Mouse2
-    }
-    public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
-    public struct Touch
-    {
-        public int fingerId { get; set; }
-        public Vector2 position { get; set; }
-        public Vector2 deltaPosition { get; set; }
-        public TouchPhase phase { get; set; }
-        public int tapCount { get; set; }
     }
 
     /// <summary>Pointer and keys, set by the host; "down"/"up" flags last one frame.</summary>
@@ -183,29 +139,14 @@ namespace UnityEngine
             lastPos = pointerPos; pointer = isDown; pointerPos = screenPos;
         }
         public static void PressKey(KeyCode key) { down.Add(key); up.Add(key); }
-        public static void HoldKey(KeyCode key, bool hold) { if (hold) { if (held.Add(key)) down.Add(key); } else if (held.Remove(key)) up.Add(key); }
         internal static void EndFrame() { pointerDown = pointerUp = false; down.Clear(); up.Clear(); lastPos = pointerPos; }
         internal static void Reset() { EndFrame(); pointer = false; pointerPos = lastPos = Vector3.zero; held.Clear(); }
 
         // game side
         public static Vector3 mousePosition => pointerPos;
         public static bool GetMouseButton(int button) => button == 0 && pointer;
-        public static bool GetMouseButtonDown(int button) => button == 0 && pointerDown;
-        public static bool GetMouseButtonUp(int button) => button == 0 && pointerUp;
         public static bool GetKey(KeyCode key) => held.Contains(key) || down.Contains(key);
         public static bool GetKeyDown(KeyCode key) => down.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => up.Contains(key) && !held.Contains(key);
-        public static bool anyKey => held.Count > 0 || down.Count > 0 || pointer;
-        public static bool anyKeyDown => down.Count > 0 || pointerDown;
-        public static bool touchSupported => true;
-        public static bool multiTouchEnabled { get; set; } = true;
-        public static int touchCount => pointer || pointerUp ? 1 : 0;
-        public static Touch GetTouch(int index) => new Touch
-        {
-            fingerId = 0, position = pointerPos, deltaPosition = pointerPos - lastPos, tapCount = 1,
-            phase = pointerDown ? TouchPhase.Began : pointerUp ? TouchPhase.Ended : pointerPos != lastPos ? TouchPhase.Moved : TouchPhase.Stationary
-        };
-        public static Touch[] touches => Enumerable.Range(0, touchCount).Select(GetTouch).ToArray();
     }
 
     public class TextAsset : Object
@@ -215,7 +156,6 @@ namespace UnityEngine
         public TextAsset(string text) { data = Encoding.UTF8.GetBytes(text); }
         internal TextAsset(byte[] bytes) { data = bytes; }
         public string text => Encoding.UTF8.GetString(data).TrimStart('\uFEFF');
-        public byte[] bytes => data;
         public override string ToString() => text;
     }
 
@@ -233,7 +173,6 @@ namespace UnityEngine
         public static string Root = Path.Combine(AppContext.BaseDirectory, "Resources");
 
         public static T Load<T>(string path) where T : Object => Load(path, typeof(T)) as T;
-        public static Object Load(string path) => Load(path, typeof(Object));
         public static Object Load(string path, Type type)
         {
             if (cache.TryGetValue((path, type), out var o) && o) return o;
@@ -245,15 +184,6 @@ namespace UnityEngine
             }
             return null;
         }
-        public static T[] LoadAll<T>(string path) where T : Object => LoadAll(path, typeof(T)).Cast<T>().ToArray();
-        public static Object[] LoadAll(string path, Type type)
-        {
-            var dir = Path.Combine(Root, path);
-            if (!Directory.Exists(dir)) return new[] { Load(path, type) }.Where(x => x != null).ToArray();
-            return Directory.GetFiles(dir).Where(f => !f.EndsWith(".meta")).OrderBy(f => f, StringComparer.Ordinal)
-                .Select(f => Load(Path.GetRelativePath(Root, Path.ChangeExtension(f, null)).Replace('\\', '/'), type)).Where(x => x != null).Distinct().ToArray();
-        }
-        public static void UnloadUnusedAssets() { }
         internal static void ClearCache() => cache.Clear();
 
         static IEnumerable<string> Files(string path)
@@ -335,14 +265,8 @@ namespace UnityEngine
         readonly Task task;
         byte[] body = Array.Empty<byte>();
         string err;
-        public string url { get; }
-        public Dictionary<string, string> responseHeaders { get; } = new Dictionary<string, string>();
-
-        public WWW(string url) : this(url, null, null) { }
-        public WWW(string url, byte[] postData) : this(url, postData, null) { }
         public WWW(string url, byte[] postData, Dictionary<string, string> headers)
         {
-            this.url = url;
             var req = new HttpRequestMessage(postData == null ? HttpMethod.Get : HttpMethod.Post, url);
             if (postData != null) req.Content = new ByteArrayContent(postData);
             foreach (var h in headers ?? new Dictionary<string, string>())
@@ -360,8 +284,6 @@ namespace UnityEngine
             {
                 using var res = await client.SendAsync(req).ConfigureAwait(false);
                 body = await res.Content.ReadAsByteArrayAsync().ConfigureAwait(false);
-                foreach (var h in res.Headers.Concat(res.Content.Headers)) responseHeaders[h.Key.ToUpperInvariant()] = string.Join(", ", h.Value);
-                responseHeaders["STATUS"] = "HTTP/1.1 " + (int)res.StatusCode + " " + res.ReasonPhrase;
                 if (!res.IsSuccessStatusCode) err = (int)res.StatusCode + " " + res.ReasonPhrase;
             }
             catch (TaskCanceledException) { err = "Request timed out"; }
@@ -373,7 +295,6 @@ namespace UnityEngine
         public float progress => isDone ? 1 : 0;
         public ThreadPriority threadPriority { get; set; } = ThreadPriority.Normal;
         public string error { get { _ = isDone; return err; } }
-        public byte[] bytes { get { _ = isDone; return body; } }
         public string text { get { _ = isDone; return Encoding.UTF8.GetString(body); } }
         public void Dispose() { }
     }
@@ -381,19 +302,5 @@ namespace UnityEngine
 
 namespace UnityEngine.SceneManagement
 {
-    public struct Scene
-    {
-        public int buildIndex { get; internal set; }
-        public string name => Engine.SceneNames.TryGetValue(buildIndex, out var n) ? n : "Scene" + buildIndex;
-        public bool isLoaded => true;
-        public bool IsValid() => true;
-    }
     public enum LoadSceneMode { Single, Additive }
-    public static class SceneManager
-    {
-        public static Scene GetActiveScene() => new Scene { buildIndex = Engine.ActiveScene };
-        public static int sceneCountInBuildSettings => Engine.Scenes.Count;
-        public static void LoadScene(int sceneBuildIndex, LoadSceneMode mode = LoadSceneMode.Single) => Engine.QueueSceneLoad(sceneBuildIndex);
-        public static void LoadScene(string sceneName, LoadSceneMode mode = LoadSceneMode.Single) => Engine.QueueSceneLoad(Engine.SceneNames.First(kv => kv.Value == sceneName).Key);
-    }
 }

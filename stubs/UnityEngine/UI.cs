@@ -144,16 +144,10 @@ namespace UnityEngine.UI
         IEnumerable<Toggle> Toggles() { return FindObjectsOfType<Toggle>().Where(t => t.group == this && t.IsActive()); }
 
         public IEnumerable<Toggle> ActiveToggles() { return Toggles().Where(t => t.isOn).ToList(); }
-        public bool AnyTogglesOn() { return ActiveToggles().Any(); }
 
         public void NotifyToggleOn(Toggle toggle)
         {
             foreach (Toggle t in Toggles().ToList()) if (t != toggle) t.SwitchOff();
-        }
-
-        public void SetAllTogglesOff()
-        {
-            foreach (Toggle t in Toggles().ToList()) t.SwitchOff();
         }
     }
 
@@ -183,7 +177,6 @@ namespace UnityEngine.UI
     public class GridLayoutGroup : LayoutGroup
     {
         public Vector2 cellSize = new Vector2(100, 100);
-        public Vector2 spacing;
     }
 
     public class ContentSizeFitter : UIBehaviour { }
