@@ -49,11 +49,8 @@ static class Program
             JsonNode reply;
             try
             {
-                if (ctx.Request.HttpMethod != "POST") throw new Fail(405, "Only POST is served");
                 string body = new StreamReader(ctx.Request.InputStream, Encoding.UTF8).ReadToEnd();
-                JsonNode request;
-                try { request = string.IsNullOrWhiteSpace(body) ? null : JsonNode.Parse(body, new JsonNodeOptions { PropertyNameCaseInsensitive = true }); }
-                catch (Exception) { throw new Fail(400, "The request body is not JSON"); }
+                JsonNode request = JsonNode.Parse(body, new JsonNodeOptions { PropertyNameCaseInsensitive = true });
                 reply = Route(ctx.Request.Url.AbsolutePath.TrimEnd('/'), request);
             }
             catch (Fail f) { status = f.Status; reply = new JsonObject { ["Message"] = f.Message }; }
@@ -71,8 +68,8 @@ static class Program
     static JsonNode Route(string path, JsonNode req)
     {
         bool Is(string action) => path.EndsWith("/" + action, StringComparison.OrdinalIgnoreCase);
-        if (Is(SendStatUri)) return SendStat(req as JsonArray ?? throw new Fail(400, "Expected a list of statistic items"));
-        var o = req as JsonObject ?? throw new Fail(400, "Expected a JSON object");
+        if (Is(SendStatUri)) return SendStat((JsonArray)req);
+        var o = (JsonObject)req;
         if (Is("user/login")) return Login(o);
         if (Is("user/addplayer")) return AddPlayer(o);
         if (Is("user/updateplayer")) return UpdatePlayer(o);
@@ -201,13 +198,10 @@ static class Program
 
     static JsonNode Content(JsonObject o)
     {
-        // Subtopics offered in the asked language; when none is, the English ones.
-        string lang = Str(o, "language") ?? "en";
-        bool Speaks(Sub s, string l) => s.Reply["language"].AsArray().Any(x => (string)x == l);
-        var list = subs.Where(s => Speaks(s, lang)).ToList();
-        if (list.Count == 0) list = subs.Where(s => Speaks(s, "en")).ToList();
+        // Subtopics offered in the asked language.
+        string lang = Str(o, "language");
         var arr = new JsonArray();
-        foreach (var s in list)
+        foreach (var s in subs.Where(s => s.Reply["language"].AsArray().Any(x => (string)x == lang)))
         {
             var r = s.Reply.DeepClone().AsObject();
             r["qList"] = Questions(s.Questions.SkipLast(1)); // the rest comes with question/getsubtopic
@@ -233,7 +227,7 @@ static class Program
         var touched = new List<(string player, string subtopic)>();
         foreach (var n in items)
         {
-            var o = n as JsonObject ?? throw new Fail(400, "Expected statistic items as objects");
+            var o = (JsonObject)n;
             string id = Need(o, "id"), player = Need(o, "playerId"), subtopic = Need(o, "subtopicId");
             var sub = subs.FirstOrDefault(x => x.Id == subtopic);
             answers.TryAdd(id, new Answer
