@@ -209,11 +209,13 @@ public class AccountTests : GameDataTest
         Run("call SyranexMathlab.ShowLoadScreenForMathlab");
         Assert.True(load.LoadScreenPanel.activeSelf);
         Assert.Equal(new List<float> { 0.5f, 0.5f }, load.LoadingPie.sliceValues);
-        Run("wait 1");
+        Run("wait 1.2");
         Assert.DoesNotContain("panel MathlabPanel", Show());
+        Assert.Contains("LoadDots: .", Show()); // the dots count while it waits
         PlayerPrefs.SetFloat("syranex_baseSaved", 2f);
         Shown("panel MathlabPanel");
         Assert.False(load.LoadScreenPanel.activeSelf);
+        Assert.Equal("", load.LoadDots.text);
 
         // The learning shop raises the overlay again.
         Run("click LearningShopButton");

@@ -122,6 +122,10 @@ public class MathlabTests : GameDataTest
             Until(() => !questions.QuestionPanel.activeSelf && stats.GetStatistic().Count == 0);
         }
 
+        // The next subtopic's first question is made one with these subquestions, of another topic (its own hint template).
+        var next = stored.Get<QuestionDTO>("g1-add20-q1");
+        (next.topic, next.templateid, next.sqList) = ("subtraction", "g1-add10-t2", stored.Get<QuestionDTO>("g1-add10-q4").sqList);
+        stored.Save(next);
         Commands.Run("call SyranexQuestions.AskQuestion false");
         Until(() => Show().Contains("SubquestionText: Which sign does this question need?"));
         Assert.Contains("QuestionText: 3 birds sit on a branch and 4 more fly in.", Show());
@@ -150,6 +154,15 @@ public class MathlabTests : GameDataTest
         Commands.Run("call SyranexMathlab.ShowMathlabPanel");
         Until(() => Show().Contains("Answered: 4"));
         Assert.Contains("Percentage: 75.00%", Show());
+
+        // That question, its subquestions answered as quickly, shows its own hint (coins), not the last question's.
+        Commands.Run("call SyranexQuestions.AskQuestion false");
+        Until(() => Show().Contains("SubquestionText: Which sign"));
+        Commands.Run("click Answer3_1");
+        Until(() => Show().Contains("SubquestionText: How many birds fly in?"));
+        Commands.Run("click Answer3_3");
+        Until(() => Show().Contains("Equation: 9 + 6 = ?"));
+        Assert.Contains(questions.VisualHintTarget.transform.Cast<Transform>(), t => t.name.StartsWith("Coin"));
     }
 
     static Question Vars(params (string name, string value)[] vars) => new Question { varVals = vars.ToDictionary(v => v.name, v => v.value) };

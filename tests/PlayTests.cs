@@ -74,6 +74,7 @@ public class PlayTests : GameDataTest
         Run("click RestartButton");
         Assert.Contains("GiveUpButton", Show());
         Run("wait 2.1");
+        Assert.True(milestone); // the restart keeps the level's tiles
         Run("click GiveUpButton");
         Run("wait 1");
         Assert.Contains("Complete: 2%", Show());
