@@ -1,4 +1,4 @@
-// Stand-in for the Unity engine's player loop (plain: frames of a fixed step, messages by name, coroutines, Invoke, Instantiate, Destroy, scenes).
+// Stand-in for the Unity engine's player loop (plain: frames of a fixed step, messages by name, coroutines, Instantiate, Destroy, scenes).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,7 +16,6 @@ namespace UnityEngine
         static readonly List<Component> pendingBuild = new List<Component>();
         static int buildDepth;
         static readonly List<Coroutine> coroutines = new List<Coroutine>();
-        static readonly List<InvokeItem> invokes = new List<InvokeItem>();
         static readonly List<(Object obj, float at)> destroyQueue = new List<(Object, float)>();
         static int? pendingScene;
         static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -36,7 +35,7 @@ namespace UnityEngine
         public static void Reset()
         {
             foreach (var g in objects.ToList()) { foreach (var c in g.components.ToList()) if (c.awoken && !c.destroyed) Send(c, "OnDestroy"); MarkDestroyed(g); }
-            objects.Clear(); pendingBuild.Clear(); coroutines.Clear(); invokes.Clear(); destroyQueue.Clear();
+            objects.Clear(); pendingBuild.Clear(); coroutines.Clear(); destroyQueue.Clear();
             buildDepth = 0; pendingScene = null; visible.Clear(); ActiveScene = 0; Exceptions.Clear();
             Time.ResetClock(); Input.Reset(); Physics2D.Reset(); PlayerPrefs.Reload(); Application.ResetState(); Resources.ClearCache();
             ResetHooks?.Invoke();
@@ -81,7 +80,6 @@ namespace UnityEngine
             }
             foreach (var mb in Behaviours()) if (mb.enableSent && mb.started && !mb.destroyed) Send(mb, "Update");
             ResumeCoroutines(false);
-            RunInvokes();
             foreach (var mb in Behaviours()) if (mb.enableSent && mb.started && !mb.destroyed) Send(mb, "LateUpdate");
             UpdateVisibility();
             ResumeCoroutines(true);
@@ -320,21 +318,6 @@ namespace UnityEngine
                 if (!co.done && Ready(co, endOfFrame)) StepCoroutine(co);
             }
             coroutines.RemoveAll(c => c.done);
-        }
-
-        // ---- Invoke ----
-        class InvokeItem { public MonoBehaviour mb; public string name; public float at, repeat; }
-        internal static void AddInvoke(MonoBehaviour mb, string name, float time, float repeat) => invokes.Add(new InvokeItem { mb = mb, name = name, at = Time.time + time, repeat = repeat });
-
-        static void RunInvokes()
-        {
-            foreach (var i in invokes.Where(i => i.at <= Time.time + 1e-4f).OrderBy(i => i.at).ToList())
-            {
-                if (!invokes.Contains(i)) continue;
-                if (!i.mb) { invokes.Remove(i); continue; }
-                if (i.repeat > 0) i.at += Math.Max(i.repeat, Step); else invokes.Remove(i);
-                if (i.mb.gameObject.activeInHierarchy) Send(i.mb, i.name);
-            }
         }
 
         // ---- Instantiate ----

@@ -6,20 +6,17 @@ namespace UnityEngine.Events
     public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
 
-    /// <summary>Runtime listeners (AddListener) plus persistent ones (the calls wired in the inspector; the host adds
-    /// them with AddPersistentListener). RemoveAllListeners clears the runtime ones only, as the engine does.</summary>
+    /// <summary>The listeners added with AddListener, called in order.</summary>
     public abstract class UnityEventBase<TAction> where TAction : System.Delegate
     {
-        List<TAction> persistent = new List<TAction>();
         List<TAction> runtime = new List<TAction>();
 
         public void AddListener(TAction call) { runtime.Add(call); }
         public void RemoveListener(TAction call) { runtime.Remove(call); }
         public void RemoveAllListeners() { runtime.Clear(); }
-        public void AddPersistentListener(TAction call) { persistent.Add(call); }
 
         // A copy, so a listener may add or remove listeners while the event runs.
-        protected List<TAction> Calls() { var all = new List<TAction>(persistent); all.AddRange(runtime); return all; }
+        protected List<TAction> Calls() => new List<TAction>(runtime);
     }
 
     public class UnityEvent : UnityEventBase<UnityAction>

@@ -168,7 +168,6 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine) => Engine.StartCoroutine(this, routine);
         public void StopCoroutine(IEnumerator routine) => Engine.StopCoroutine(this, routine);
         public void StopAllCoroutines() => Engine.StopCoroutine(this, (object)null);
-        public void Invoke(string methodName, float time) => Engine.AddInvoke(this, methodName, time, -1);
         public static void print(object message) => Debug.Log(message);
     }
 
