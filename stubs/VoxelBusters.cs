@@ -210,12 +210,10 @@ namespace VoxelBusters.NativePlugins
         {
             var due = scheduled.Where(n => upTo == null || n.FireDate <= upTo.Value).OrderBy(n => n.FireDate).ToList();
             if (launchedFromIt) due = due.TakeLast(1).ToList();
+            scheduled.RemoveAll(due.Contains);
+            Save();
             foreach (var n in due)
-            {
-                scheduled.Remove(n);
-                Save();
                 (launchedFromIt ? DidLaunchWithLocalNotificationEvent : DidReceiveLocalNotificationEvent)?.Invoke(n);
-            }
             return due.Count;
         }
 

@@ -19,9 +19,9 @@ public static class TestBackend
 
     public static string Start()
     {
-        var main = Assembly.Load("Backend").GetType("Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
         while (url == null)
         {
+            var main = Assembly.Load("Backend").GetType("Program").GetMethod("Main", BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
             int port = ((IPEndPoint)probe.LocalEndpoint).Port;
