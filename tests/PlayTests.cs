@@ -100,13 +100,22 @@ public class PlayTests : GameDataTest
         Assert.Same(Level(1), LevelController.instance.GetSelectedLevelObject());
         Assert.Equal(30.43f, MilestoneBlock.totalDistance, 2);
         Run("click GameBackButton");
+        Run("key Escape"); // pressed again while the fade covers the game
         Until(() => UIController.instance.currentScreen == UIController.instance.mainScreen && !Shown("LoadingScreen"));
+        Assert.Empty(Engine.Exceptions);
         string menu = Show();
         Assert.Contains("Level1 Complete: 100%", menu);
         Assert.Contains("Level1 Time: " + best.ToString("0.00"), menu);
         Assert.Contains("Level2 Play", menu);
         Assert.Contains("Level3 Locked", menu);
         Assert.Empty(UnityEngine.Object.FindObjectsOfType<LimbController>());
+
+        // A pickup of a variation that the level's tilemap lacks is left out of the level.
+        var tilemap = JSONLevelGenerator.instance.tilemaps[0];
+        tilemap.pickableVariations = tilemap.pickableVariations.Take(1).ToArray();
+        Run("click Level1 Play");
+        Until(() => GameController.instance.IsGameStarted());
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Pickable>());
     }
 
     [Fact]
@@ -220,6 +229,12 @@ public class PlayTests : GameDataTest
         }
         Assert.Equal(3.5f, SaveGame.instance.LoadKeyValueFloat("0_levelTimeBest"));
         Assert.True(level.IsLevelCompleted());
+
+        // A best time won with no best-time marker assigned still shows the result.
+        UnityEngine.Object.FindObjectOfType<GameScreenLogic>().timerTextBest = null;
+        timer.SetCountdownTimer(2f);
+        GameController.instance.CompleteLevel();
+        Assert.Contains("NextLevelButton", Show());
     }
 
     [Fact]

@@ -47,7 +47,10 @@ public class CharacterSpeciality : MonoBehaviour
 
     private void OnDestroy()
     {
-        // Deactivates whichever power is current, not just this one.
-        DeactivateCurrent();
+        // Only this power is turned off, and only while it is the current one.
+        if (currentCharacterSpeciality == this)
+        {
+            DeactivateCurrent();
+        }
     }
 }

@@ -27,6 +27,12 @@ public class CharacterSpecialityMaterial : CharacterSpeciality
 
     public void EndGameCallback()
     {
+        // Nothing was set yet when the game ends before the new character was found.
+        if (colliders == null)
+        {
+            return;
+        }
+
         // Restore default material (this is persistent across the app, so we remove it at some point)
         foreach(Collider2D c in colliders)
         {

@@ -37,6 +37,9 @@ public class DragWatcher : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
 			// Click is sent before up.
 			ExecuteEvents.Execute (targetButton.gameObject, eventData, ExecuteEvents.pointerClickHandler);
 			ExecuteEvents.Execute (targetButton.gameObject, eventData, ExecuteEvents.pointerUpHandler);
+
+			// Cleared so a later press that hits no button clicks nothing.
+			targetButton = null;
 		}
 	}
 

@@ -124,13 +124,13 @@ public class GameScreenLogic : ScreenLogic
             if (levelObject.IsLevelTimeBest() && timerTextDisplay != null) {
                 if (this.timerTextBest != null) {
                     this.timerTextBest.gameObject.SetActive(true);
+                    var timerTextBestTransform = this.timerTextBest.GetComponent<RectTransform>();
+                    var timerTextBestLocalPos = timerTextBestTransform.anchoredPosition;
+                    // The marker sits 10 units to the right of the time text's preferred width, e.g.
+                    // 120 wide gives x = 130.
+                    timerTextBestLocalPos.x = this.timerText.preferredWidth + 10;
+                    timerTextBestTransform.anchoredPosition = timerTextBestLocalPos;
                 }
-                var timerTextBestTransform = this.timerTextBest.GetComponent<RectTransform>();
-                var timerTextBestLocalPos = timerTextBestTransform.anchoredPosition;
-                // The marker sits 10 units to the right of the time text's preferred width, e.g.
-                // 120 wide gives x = 130.
-                timerTextBestLocalPos.x = this.timerText.preferredWidth + 10;
-                timerTextBestTransform.anchoredPosition = timerTextBestLocalPos;
             }
         } else {
             this.completeText.gameObject.SetActive(true);
@@ -149,7 +149,7 @@ public class GameScreenLogic : ScreenLogic
 
     IEnumerator UpdateTimerText()
     {
-        if (this.timerText == null) {
+        if (this.inGameTimerText == null) {
             yield break;
         }
 

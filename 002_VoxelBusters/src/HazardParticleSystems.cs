@@ -91,7 +91,9 @@ public class HazardParticleSystems : MonoBehaviour {
             particleSystemIndex = 0;
         }
 
-        SetParameters(currentPS);
+        if (currentPS != null) {
+            SetParameters(currentPS);
+        }
 
         return currentPS;
     }

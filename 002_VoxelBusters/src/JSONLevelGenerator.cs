@@ -178,8 +178,8 @@ public class JSONLevelGenerator : MonoBehaviour
         // order in Tiled.
         JSONObject[] layerObjects = obj.GetField("layers")[layerId].GetField("objects").list.ToArray();
 
-        // Slots for skipped items stay null and sit at the end, because counter only grows on
-        // success.
+        // Skipped items leave no slot: counter only grows on success, and the array is cut to it
+        // at the end.
         GameObject[] createdObjects = new GameObject[layerObjects.Length];
 
         int counter = 0;
@@ -272,6 +272,7 @@ public class JSONLevelGenerator : MonoBehaviour
             counter++;
         }
 
+        System.Array.Resize(ref createdObjects, counter);
         return createdObjects;
     }
 

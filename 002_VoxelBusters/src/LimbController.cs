@@ -322,9 +322,9 @@ public class LimbController : MonoBehaviour
     {
         foreach (var limb in limbs)
         {
-            // Only the sign of gravityScale is taken over each limb's own size; so does
-            // gravitySign, with zero counting as -1.
-            limb.rb.gravityScale = Mathf.Abs(limb.rb.gravityScale) * gravityScale;
+            // Only the sign of gravityScale is taken over each limb's own size, zero counting as
+            // -1; so does gravitySign.
+            limb.rb.gravityScale = Mathf.Abs(limb.rb.gravityScale) * (gravityScale > 0 ? 1 : -1);
         }
 
         if (gravityScale > 0)

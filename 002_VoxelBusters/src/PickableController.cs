@@ -45,6 +45,12 @@ public class PickableController : MonoBehaviour
 
     public void StopPlayingCallback()
     {
+        // None are held when the stop comes before a start, or again after a stop.
+        if (pickables == null)
+        {
+            return;
+        }
+
         foreach (var pickable in pickables)
         {
             // This destroys only the Pickable components, not their GameObjects.

@@ -134,6 +134,12 @@ public class WorldBlock : MonoBehaviour {
 
             diff = Mathf.Floor(diff / JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE) * JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE;
 
+            // A hit at the very right edge would leave no cell for the deactivated block, so one
+            // cell is taken back.
+            if (diff > transform.localScale.x - JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2.0f) {
+                diff -= JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE;
+            }
+
             if (diff > JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2.0f) {
                 GameObject newBlock = Instantiate(gameObject);
                 newBlock.transform.SetParent(transform.parent);

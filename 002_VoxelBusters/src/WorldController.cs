@@ -220,8 +220,9 @@ public class WorldController : MonoBehaviour
         {
             while (true)
             {
-                // Only the first rigidbody decides when the whole body counts as asleep.
-                if (rbs[0] != null && !rbs[0].IsAwake())
+                // The first rigidbody still there decides when the whole body counts as asleep.
+                Rigidbody2D first = System.Array.Find(rbs, rb => rb != null);
+                if (first == null || !first.IsAwake())
                 {
                     foreach (Rigidbody2D rb in rbs)
                     {
