@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Host;
@@ -13,6 +14,8 @@ using Xunit;
 // they rest on (currency, timers across a restart, ownership).
 public class EconomyTests : GameDataTest
 {
+    readonly CultureInfo culture = CultureInfo.CurrentCulture;
+
     public EconomyTests()
     {
         Engine.Reset();
@@ -21,6 +24,7 @@ public class EconomyTests : GameDataTest
     public override void Dispose()
     {
         SystemInfo.deviceModel = "Generic Phone";
+        CultureInfo.CurrentCulture = culture;
         base.Dispose();
     }
 
@@ -53,6 +57,7 @@ public class EconomyTests : GameDataTest
     [Fact]
     public void J5_OutOfLivesTheWaitAndTheAdRefill()
     {
+        CultureInfo.CurrentCulture = new CultureInfo("ko-KR");
         Returning();
         Launch();
         Run("call LivesController.AddAmount -500");
@@ -80,6 +85,11 @@ public class EconomyTests : GameDataTest
         Collect();
         Assert.Equal(500, Lives);
         Assert.Equal(0, PlayerPrefs.GetInt("livesWatcher_pending"));
+
+        // The device's language changes before the next launch: the time of the last ad still reads.
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        Launch();
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]
@@ -104,6 +114,11 @@ public class EconomyTests : GameDataTest
         Run("wait 1.1", "click DailyGiftButton");
         Collect();
         Assert.Equal(1800, Lives);
+
+        // A button whose cooldown text has no display object of its own comes back too.
+        UnityEngine.Object.FindObjectOfType<DailyGift>().dailygiftTimerButtons[0].timerCooldownDisplay = null;
+        DailyGiftTimer.instance.AddCountdownTimer(720);
+        Assert.DoesNotContain("DailyGiftButton (off)", Run("wait 1.1", "show"));
     }
 
     [Fact]
@@ -259,6 +274,24 @@ public class EconomyTests : GameDataTest
         Assert.False(Active("SonyButton"));
 
         var sound = SoundController.instance;
+        var clip = AudioClip.Create("Fanfare", 44100, 1, 44100, false);
+        sound.PlaySound(clip, 1, true);
+        Run("wait 0.5");
+        sound.PlaySound(clip, 1, true); // the music is still faded for the first
+        Run("wait 1");
+        Assert.Equal(1f, sound.musicSource.volume);
+
+        // A grid hidden while its elements are being revealed shows them all once it is back.
+        var grid = new GameObject("Grid");
+        grid.AddComponent<UnityEngine.UI.GridLayoutGroup>();
+        var items = new[] { new GameObject("A"), new GameObject("B"), new GameObject("C") };
+        grid.AddComponent<ElementIntervalDisplayer>().elementsToShow = items;
+        Run("wait 0.2");
+        grid.SetActive(false);
+        grid.SetActive(true);
+        Run("wait 1");
+        Assert.True(items.All(i => i.activeSelf));
+
         Run("click MusicButton", "click SoundsButton");
         Assert.True(sound.musicSource.mute);
         Assert.Equal("Music Off", IconOf("MusicButton"));
@@ -300,6 +333,13 @@ public class EconomyTests : GameDataTest
         Assert.Contains("buttons: CollectLivesButton", Run("show"));
         Relaunch(10); // not collected yet: the panel comes back
         Assert.Contains("buttons: CollectLivesButton", Run("show"));
+
+        // The device's language changes while the game is closed: the time it was closed still reads.
+        CultureInfo.CurrentCulture = new CultureInfo("ko-KR");
+        Run("quit");
+        CultureInfo.CurrentCulture = new CultureInfo("en-US");
+        Launch();
+        Assert.Empty(Engine.Exceptions);
     }
 
     [Fact]

@@ -56,6 +56,13 @@ public class ServicesTests : GameDataTest
 
         Run("quit");
         Assert.Equal("local-player", PlayerPrefs.GetString("lastUserIdentifier"));
+
+        // A later launch whose sign-in is declined keeps the last signed-in player.
+        Scene.Start();
+        GameServices.PlayerAcceptsSignIn = false;
+        Scene.Settle();
+        Run("quit");
+        Assert.Equal("local-player", PlayerPrefs.GetString("lastUserIdentifier"));
     }
 
     [Fact]

@@ -1,6 +1,7 @@
 using UnityEngine;
 using UnityEngine.Advertisements;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Shows Unity Ads videos, counts completed views, and persists the last start time to drive
@@ -44,10 +45,12 @@ public class AdDisplayer : MonoBehaviour {
         videosSession = 0;
 
         string lastVideoStartTimeString = SaveGame.instance.LoadKeyValueString("AdDisplayer_lastVideoStartTime", string.Empty);
-        if (lastVideoStartTimeString.Length != 0)
+        // Saved in the round-trip format, which reads the same in every culture; a time saved earlier
+        // in the culture's own format still reads under that culture, and one that no longer reads
+        // counts as none.
+        if (DateTime.TryParseExact(lastVideoStartTimeString, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out lastVideoStartTime)
+            || DateTime.TryParse(lastVideoStartTimeString, out lastVideoStartTime))
         {
-            // Parsed with the current culture, matching the ToString format used when saving.
-            lastVideoStartTime = DateTime.Parse(lastVideoStartTimeString);
             hasLastVideoStartTime = true;
         }
 
@@ -123,7 +126,7 @@ public class AdDisplayer : MonoBehaviour {
         // Set before Show so the callback can compute the duration; the key is not saved to disk
         // here.
         lastVideoStartTime = DateTime.UtcNow;
-        SaveGame.instance.SetKeyValue("AdDisplayer_lastVideoStartTime", lastVideoStartTime.ToString());
+        SaveGame.instance.SetKeyValue("AdDisplayer_lastVideoStartTime", lastVideoStartTime.ToString("o"));
         hasLastVideoStartTime = true;
 
         Advertisement.Show(videoType, options);

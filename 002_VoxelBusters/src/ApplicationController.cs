@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// Counts launches and measures time away, both across sessions (stored in prefs) and within one
@@ -69,7 +70,7 @@ public class ApplicationController : MonoBehaviour
 		if (isQuitting)
 		{
 			DateTime now = DateTime.UtcNow;
-			SaveGame.instance.SetKeyValue("lastPlayTime", now.ToString());
+			SaveGame.instance.SetKeyValue("lastPlayTime", now.ToString("o"));
 		}
 	}
 
@@ -79,12 +80,12 @@ public class ApplicationController : MonoBehaviour
 		string lastPlayTimeString = SaveGame.instance.LoadKeyValueString("lastPlayTime", string.Empty);
 		DateTime now = DateTime.UtcNow;
 
-		if (lastPlayTimeString.Length != 0)
+		// Saved in the round-trip format, which reads the same in every culture; a time saved earlier
+		// in the culture's own format still reads under that culture, and one that no longer reads
+		// counts as no previous session.
+		if (DateTime.TryParseExact(lastPlayTimeString, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out lastPlayTime)
+			|| DateTime.TryParse(lastPlayTimeString, out lastPlayTime))
 		{
-			// Parses the text written by DateTime.ToString under the current culture, so a culture
-			// change between sessions can make this throw.
-			lastPlayTime = DateTime.Parse(lastPlayTimeString);
-
 			TimeSpan timeSinceLastPlayTimeSpan = now - lastPlayTime;
 			timeSinceLastPlay = (float) timeSinceLastPlayTimeSpan.TotalSeconds;
 		}

@@ -66,7 +66,7 @@ public class CharacterScreenItem : MonoBehaviour {
 		nameText.text = gameCharacter.characterName.ToUpper ();
 		displayImage.sprite = gameCharacter.displayImage;
 
-		if (!gameCharacter.isSpecialCharacter || !gameCharacter.isFreeCharacter) {
+		if (!gameCharacter.isSpecialCharacter && !gameCharacter.isFreeCharacter) {
 			specialCharacterIndicator.SetActive (false);
 			basicCharacterPriceText.text = CurrencyAmounts.basicCharacterPrice.ToString ();
 			prizeMachineIndicatorButton.onClick.AddListener (ClickBuyCharacter);

@@ -62,13 +62,13 @@ public class CharactersController : MonoBehaviour
 
 		// A missing key loads as 0, so first launch selects index 0.
 		currentCharacterIndex = SaveGame.instance.LoadKeyValueInt("currentCharacterIndex");
-		// currentCharacter is read before the bought check, so if the saved index is reset to 0
-		// below, it still refers to the saved character.
 		currentCharacter = GetCharacterByIndex(currentCharacterIndex);
 
+		// A saved character that is not bought falls back to the first one.
 		if (!IsCharacterBought(currentCharacterIndex))
 		{
 			currentCharacterIndex = 0;
+			currentCharacter = GetCharacterByIndex(currentCharacterIndex);
 		}
 
 		ActivateCharacterSpeciality();

@@ -25,9 +25,10 @@ public class CurrencyText : MonoBehaviour {
 			}
 		}
 
-		// Only logs an error; UpdateText below still dereferences targetCurrency.
+		// Without a currency there is nothing to show.
 		if (targetCurrency == null) {
 			Debug.LogError ("Could not find target currency for " + gameObject);
+			return;
 		}
 
 		currencyText = GetComponent<Text> ();

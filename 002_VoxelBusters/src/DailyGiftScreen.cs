@@ -18,6 +18,10 @@ public class DailyGiftScreen : MonoBehaviour {
 		EarnCharacterEffectCreator.CharacterEffectDoneEvent += CharacterEffectDoneCallback;
 	}
 
+	void OnDestroy () {
+		EarnCharacterEffectCreator.CharacterEffectDoneEvent -= CharacterEffectDoneCallback;
+	}
+
 	public void ClickGiftButton () {
 		// Below the price nothing happens and no currency is spent.
 		if (LivesController.instance.GetAmount () < CurrencyAmounts.currencyRequiredForPrize) {

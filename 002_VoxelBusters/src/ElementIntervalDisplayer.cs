@@ -31,6 +31,9 @@ public class ElementIntervalDisplayer : MonoBehaviour {
 
 		gridLayoutGroup.enabled = false;
 
+		// A reveal cut short by disabling left its remaining elements hidden: they are revealed
+		// again with the active ones.
+		List<GameObject> unrevealedElements = new List<GameObject> (activatedElements);
 		activatedElements.Clear ();
 
 		foreach (GameObject element in elementsToShow) {
@@ -38,8 +41,9 @@ public class ElementIntervalDisplayer : MonoBehaviour {
 				continue;
 			}
 
-			// Only elements active at this moment are revealed. Inactive ones stay hidden.
-			if (element.activeSelf) {
+			// Only elements active at this moment, or left hidden by a reveal cut short, are revealed.
+			// Other inactive ones stay hidden.
+			if (element.activeSelf || unrevealedElements.Contains (element)) {
 				element.gameObject.SetActive (false);
 
 				activatedElements.Add (element);
@@ -64,5 +68,6 @@ public class ElementIntervalDisplayer : MonoBehaviour {
 		}
 
 		gridLayoutGroup.enabled = true;
+		activatedElements.Clear ();
 	}
 }

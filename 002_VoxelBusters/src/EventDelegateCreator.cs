@@ -17,8 +17,8 @@ public class EventDelegateCreator : MonoBehaviour {
 
     public void RemoveEventDelegate(string eventName)
     {
-        // This creates the delegate when it is missing, so the null check below never triggers.
-        EventDelegate evDelegate = GetEventDelegate(eventName);
+        // Looked up without creating it, so a name never registered leaves nothing behind.
+        EventDelegate evDelegate = eventDelegates.Find(d => d.GetEventName() == eventName);
         if (evDelegate == null)
         {
             return;

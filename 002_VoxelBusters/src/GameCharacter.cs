@@ -40,7 +40,8 @@ public class GameCharacter : MonoBehaviour
 	public int unlockLevel;
 
 	/// <summary>
-	/// Static, so the count persists across scene reloads and is never decreased.
+	/// Static; the owned characters of a scene leave the count when it unloads, so a reload counts
+	/// them once.
 	/// </summary>
 	public static int charactersBoughtTotal;
 
@@ -63,6 +64,12 @@ public class GameCharacter : MonoBehaviour
 			characterBought = true;
 			charactersBoughtTotal++;
 		}
+	}
+
+	void OnDestroy()
+	{
+		if (characterBought)
+			charactersBoughtTotal--;
 	}
 
 	public void BuyCharacter()

@@ -47,6 +47,11 @@ public class LocalNotification : MonoBehaviour {
 		currentNotificationId = SaveGame.instance.LoadKeyValueString("notificationId_" + notificationName);
 	}
 
+	void OnDestroy() {
+		NotificationService.DidReceiveLocalNotificationEvent -= ReceivedNotification;
+		NotificationService.DidLaunchWithLocalNotificationEvent -= LaunchedFromLocalNotification;
+	}
+
 	protected bool IsOwnNotification(CrossPlatformNotification notification) {
 		if (notification.GetNotificationID() == currentNotificationId) {
 			return true;
@@ -162,7 +167,7 @@ public class LocalNotification : MonoBehaviour {
 	 * Cancel current notification
 	 */
 	public void CancelNotification() {
-		if (currentNotificationId == string.Empty) {
+		if (string.IsNullOrEmpty(currentNotificationId)) {
 			return;
 		}
 		

@@ -123,6 +123,10 @@ public class LoginController : MonoBehaviour {
 	// if the app is closed unexpectedly, it'll have the proper value
 	// for the account used last time
 	void HandleQuitting() {
+		// Without a sign-in this session the identifier is empty: the last user's stays.
+		if (!IsAuthenticated()) {
+			return;
+		}
 		lastUserIdentifier = NPBinding.GameServices.LocalUser.Identifier;
 		SaveGame.instance.SetKeyValue("lastUserIdentifier", lastUserIdentifier);
 		SaveGame.instance.Save();

@@ -19,6 +19,9 @@ public class SoundController : MonoBehaviour {
     EventDelegate musicToggleDelegate;
     EventDelegate soundToggleDelegate;
 
+    bool musicFaded;
+    float originalVolume;
+
     private void Awake() {
         instance = this;
 
@@ -95,7 +98,11 @@ public class SoundController : MonoBehaviour {
     /// </summary>
     IEnumerator PlayFadedSound(AudioClip audioClip) {
 
-        float originalVolume = musicSource.volume;
+        // A fade still running has lowered the music already, so the volume from before it is kept.
+        if (!musicFaded) {
+            originalVolume = musicSource.volume;
+            musicFaded = true;
+        }
         musicSource.volume = 0.1f;
 
         genericAudioSource.PlayOneShot(audioClip);
@@ -103,6 +110,7 @@ public class SoundController : MonoBehaviour {
         yield return new WaitForSeconds(audioClip.length * 0.8f);
 
         musicSource.volume = originalVolume;
+        musicFaded = false;
     }
 
     /// <summary>

@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 using System.Collections;
 
 /// <summary>
@@ -178,9 +179,13 @@ public class Timer : MonoBehaviour {
 		DateTime now = DateTime.UtcNow;
 
 		if (lastPlayTimeString.Length > 0) {
-			DateTime lastPlayTime = DateTime.Parse (lastPlayTimeString);
-			float timeDelta = (float) (now - lastPlayTime).TotalSeconds;
-			countdownTimer += timeDelta;
+			// Read as ApplicationController reads it; a time that no longer reads adds nothing.
+			DateTime lastPlayTime;
+			if (DateTime.TryParseExact (lastPlayTimeString, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out lastPlayTime)
+				|| DateTime.TryParse (lastPlayTimeString, out lastPlayTime)) {
+				float timeDelta = (float) (now - lastPlayTime).TotalSeconds;
+				countdownTimer += timeDelta;
+			}
 		} else {
 			countdownTimer = 0f;
 		}

@@ -110,8 +110,7 @@ public class TimerButton : MonoBehaviour
 
     private void RefreshUI()
     {
-        if (this.timerCooldownText != null) {
-            // Checked against the text, but the display object is what gets deactivated.
+        if (this.timerCooldownDisplay != null) {
             this.timerCooldownDisplay.SetActive(false);
         }
         if (this.afterCooldownDisplay != null) {
