@@ -19,6 +19,7 @@ public class AccountTests : GameDataTest
     {
         base.Dispose();
         Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+        Application.systemLanguage = SystemLanguage.English;
     }
 
     /// <summary>Starts the game on a device (its own data folder; the same name is a restart of that device).</summary>
@@ -83,11 +84,13 @@ public class AccountTests : GameDataTest
         Run("click AlertOkButton", "click ForgotPasswordButton", "type ForgotPasswordField " + email, "click ResetPasswordButton");
         Shown("AlertMessage: Please check your email");
         Assert.DoesNotContain("AlertHeader", Show());
+        Application.systemLanguage = SystemLanguage.Hebrew; // the account keeps one language code
         Run("click AlertOkButton", "click SkipSignUpButton");
         Shown("panel GenderPanel");
         Assert.False(Reg.HasSignedUp());
         string userId = PlayerPrefs.GetString("syranex_userId");
-        Assert.Equal(SystemInfo.deviceUniqueIdentifier, DataContext.Instance.Get<User>(x => x.id == userId).Single().Email);
+        var user = DataContext.Instance.Get<User>(x => x.id == userId).Single();
+        Assert.Equal((SystemInfo.deviceUniqueIdentifier, "he"), (user.Email, user.Language));
     }
 
     [Fact]
@@ -176,6 +179,19 @@ public class AccountTests : GameDataTest
         Assert.True(SyranexLoadScreen.INSTANCE.LoadScreenPanel.activeSelf);
         Until(() => !SyranexLoadScreen.INSTANCE.LoadScreenPanel.activeSelf);
         Shown("TopicName: Simple Addition");
+
+        // A reply without the subtopic list: the error shown and nothing counted as saved, so the next start downloads again.
+        var probe = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        probe.Start();
+        string url = "http://127.0.0.1:" + ((System.Net.IPEndPoint)probe.LocalEndpoint).Port + "/";
+        probe.Stop();
+        using var server = new System.Net.HttpListener { Prefixes = { url } };
+        server.Start();
+        server.BeginGetContext(r => server.EndGetContext(r).Response.Close(System.Text.Encoding.UTF8.GetBytes("{}"), false), null);
+        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", url);
+        Start("c", false);
+        Until(() => Show().Contains("LoadError: Error in SaveSubtopics"));
+        Assert.InRange(PlayerPrefs.GetFloat("syranex_baseSaved"), 0f, 1.99f);
 
         // Without a network the error text says so, and nothing counts as saved.
         Start("b", false);

@@ -47,14 +47,17 @@ public class MathlabTests : GameDataTest
         Assert.Contains("TopicName: Simple Addition", lab);
         Assert.Contains("TopicName: Simple Subtraction", lab);
 
-        // Twelve answers in the topic, nine right, reach the backend; the panel shows them again with three stars.
+        // Twelve answers in the topic, nine right, reach the backend as this player's (another child of the grade listed
+        // first); the panel shows them again with three stars, and the other child's stored report stays.
         var stats = new StatisticManager();
         for (int i = 0; i < 12; i++)
             stats.Save(new StatItem { id = "s" + i, playerId = player.id, subtopicId = i < 8 ? "g1-add10" : "g1-add20", questionId = "q" + i, answer = i < 9 ? 1 : 0, grade = 1, date = 1.8e9 });
-        stats.SendStatAndUpdateQuestions(new List<string> { player.id }, SyranexMathlab.Instance);
-        Until(() => stats.GetStatistic().Count == 0);
+        stats.SendStatAndUpdateQuestions(new List<string> { "kim", player.id }, SyranexMathlab.Instance);
+        Until(() => stats.GetStatistic().Count == 0 && PlayerPrefs.GetInt("syranex_statsSaved") == 1);
+        stats.Save(new Summary { id = "kim1", PlayerId = "kim", Grade = 1, QuestionsAnswered = 5 });
         Commands.Run("call SyranexMathlab.ShowMathlabPanel");
-        Until(() => Show().Contains("Answered: 12"));
+        Until(() => Show().Contains("Answered: 12") && !SyranexMathlab.Instance.DownloadingStatsText.gameObject.activeSelf);
+        Assert.Equal(5, stats.GetSummary("kim", 1).QuestionsAnswered);
         Assert.Contains("Percentage: 75.00%", Show());
         var addition = SyranexMathlab.Instance.ContentPanel.GetComponentsInChildren<SyranexTopic>().Single(t => t.Name == "Simple Addition");
         var stars = new[] { "Star 1", "Star 2", "Star 3" }.Select(n => addition.transform.Find(n).GetComponent<Image>()).ToArray();
@@ -197,6 +200,22 @@ public class MathlabTests : GameDataTest
         var none = new List<SyranexSettings.QuestionEntity>();
         Assert.Equal("Rocko sees 7 at cave, (Location2)", SyranexParser.ParseQuestionText("(Character1) sees (X) at (Location1), (Location2)", q, settings, none, one, none, none, none,
             new List<SyranexSettings.QuestionEntity> { new SyranexSettings.QuestionEntity("cave", "") }));
+    }
+
+    public class Tagged { public List<string> tags; public int? count; public Dictionary<string, string> vars; public List<Tagged> parts; }
+
+    [Fact]
+    public void JsonHelperKeepsListsOfValuesNullableNumbersAndNullEntries()
+    {
+        var helper = new JsonHelper();
+        var table = helper.ToHashtable(new Tagged { tags = new List<string> { "a", "b" }, count = 3 });
+        Assert.Equal(new ArrayList { "a", "b" }, table["tags"]);
+        Assert.Equal(3, table["count"]);
+        var back = helper.Deserialize<Tagged>((Hashtable)Json.JsonDecode("{\"tags\":[\"a\"],\"count\":2,\"vars\":{\"X\":null},\"parts\":[{\"count\":1}]}"));
+        Assert.Equal(("a", 2, (string)null, 1), (string.Join(",", back.tags), back.count.Value, back.vars["X"], back.parts[0].count.Value));
+        Assert.Equal(2, helper.Deserialize<List<Tagged>>((ArrayList)Json.JsonDecode("[{},{}]")).Count);
+        Assert.Equal(new[] { 1, 2 }, helper.Deserialize((ArrayList)Json.JsonDecode("[1,2]"), typeof(int[])));
+        Assert.Equal(new[] { "x" }, helper.Deserialize((ArrayList)Json.JsonDecode("[\"x\"]"), typeof(string[])));
     }
 
     /// <summary>The curriculum's questions as the client builds them (tag, VHName from topic and vhNum, varVals).</summary>

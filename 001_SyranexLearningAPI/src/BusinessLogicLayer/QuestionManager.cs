@@ -84,13 +84,14 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
         public void UpdateQuestion (Question uiquestion, Player player)
 		{
             var question = _dataContext.Get<QuestionDTO> (x => x.id == uiquestion.id).FirstOrDefault ();
-            // The player id is stored only when AnsweredPlayerIds is still empty, so the first
-            // player to answer is the only one kept.
+            // Each player who answers is added once to AnsweredPlayerIds.
             if (question.AnsweredPlayerIds == null)
             {
                 question.AnsweredPlayerIds = new string[1];
                 question.AnsweredPlayerIds[0] = player.id;
             }
+            else if (!question.AnsweredPlayerIds.Contains (player.id))
+                question.AnsweredPlayerIds = question.AnsweredPlayerIds.Concat (new[] { player.id }).ToArray ();
             
             _dataContext.Save (question);
         }
@@ -250,13 +251,13 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 				request.threadPriority = ThreadPriority.Low;
 
 				var saveStatus = 0f;
-				// The network phase fills 0 to 0.5 of the saved progress (request.progress scaled
-				// by two); the background save later fills 0.5 to 2.
+				// The network phase fills 0 to 0.5 of the saved progress (request.progress halved);
+				// the background save later fills 0.5 to 2.
 				while (saveStatus < 0.5f) {
 					if (request.isDone)
 						saveStatus = 0.5f;
 					else 
-						saveStatus = request.progress * 2;
+						saveStatus = request.progress / 2;
 
 					PlayerPrefs.SetFloat ("syranex_baseSaved", saveStatus);
 					yield return new WaitForSeconds (0.1f);
@@ -269,7 +270,8 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 
 					// Decoding and saving run on a background thread so the coroutine can keep
 					// reporting progress each 0.1 seconds; saveStatus is the only value shared
-					// between the two.
+					// between the two, besides saveFailed.
+					var saveFailed = false;
 					new System.Threading.Thread(()=> 
 						{
 							System.Threading.Thread.CurrentThread.IsBackground = true;
@@ -316,10 +318,11 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 							catch (System.Exception e)
 							{
 								Log.write (string.Format("{0} {1}", e.Message, e.StackTrace), Log.LOG_TYPE.INFO);
+								saveFailed = true;
 							}
 
 							// Set to 2 even when the try block threw, so the polling loop below
-							// always ends; a failed save is then still recorded as complete.
+							// always ends; a failed save is not recorded as complete.
 							saveStatus = 2f;
 						}).Start();
 
@@ -330,8 +333,12 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 						yield return new WaitForSeconds (0.1f);
 					}
 
-					Log.write("saving complete", Log.LOG_TYPE.INFO);
-					PlayerPrefs.SetFloat ("syranex_baseSaved", 2);
+					if (saveFailed)
+						errorText.text = "Error in SaveSubtopics";
+					else {
+						Log.write("saving complete", Log.LOG_TYPE.INFO);
+						PlayerPrefs.SetFloat ("syranex_baseSaved", 2);
+					}
 
 					PlayerPrefs.Save ();
 				}

@@ -42,9 +42,10 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 			ArrayList p = new ArrayList();
 			foreach(StatItem item in statItems)
 			{
-				// Requires at least one player id, or indexing throws. Every item is sent under
-				// the first id.
-				item.playerId = playerIds[0];
+				// Each item is sent under its own player's id; one without an id takes the first
+				// id, which then must exist, or indexing throws.
+				if (string.IsNullOrEmpty(item.playerId))
+					item.playerId = playerIds[0];
 				p.Add(new JsonHelper().ToHashtable(item));
 			}
 
@@ -126,9 +127,9 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 				var wwwText = www.text;
 				Log.write(wwwText, Log.LOG_TYPE.INFO);
 				
-				// Read on the main thread before the worker starts. When it is 1, each grade's old
-				// Summary and SubtopicStatistic rows are deleted before the new ones are saved. On
-				// the first download nothing is deleted.
+				// Read on the main thread before the worker starts. When it is 1, this player's old
+				// Summary and SubtopicStatistic rows of each grade are deleted before the new ones
+				// are saved. On the first download nothing is deleted.
 				int syranexStatsSaved = PlayerPrefs.GetInt("syranex_statsSaved");
 				
 				bool savedOk = true;
@@ -152,7 +153,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 								
 								if (syranexStatsSaved == 1)
 								{
-									var summary = _dataContext.Get<Summary>(x => x.Grade == grade);
+									var summary = _dataContext.Get<Summary>(x => x.Grade == grade && x.PlayerId == player.id);
 									foreach(var s in summary)
 									{
 										_dataContext.RemoveObject(s);
@@ -179,7 +180,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 								var topics = subtopicDTO.Topics.Where(x=>x.Grade==grade).ToArray();
 								if (syranexStatsSaved == 1)
 								{
-									var st = _dataContext.Get<SubtopicStatistic>(x=>x.Grade==grade);
+									var st = _dataContext.Get<SubtopicStatistic>(x=>x.Grade==grade && x.PlayerId==player.id);
 									foreach(var s in st)
 									{
 										_dataContext.RemoveObject(s);

@@ -152,7 +152,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 				throw new Exception ("Default players not found");
 			}
 
-			var player = data [0];
+			var player = data.FirstOrDefault ();
 
 			if (player == null) {
 				throw new Exception ("Default player not found");

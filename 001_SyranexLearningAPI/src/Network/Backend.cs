@@ -66,15 +66,15 @@ namespace Syranex.LearningAPI.Network
             // ContentLength has to be set before GetRequestStream is called.
             request.ContentLength = postData.Length;
 
-            using (var stream = request.GetRequestStream())
-            {
-                stream.Write(postData, 0, postData.Length);
-
-
-            }
-
             try
             {
+                using (var stream = request.GetRequestStream())
+                {
+                    stream.Write(postData, 0, postData.Length);
+
+
+                }
+
                 var response = request.GetResponse();
 
 
@@ -95,8 +95,9 @@ namespace Syranex.LearningAPI.Network
                 // left.
                 if (webEx.Response != null)
                 {
-                    var streamReader = new StreamReader(webEx.Response.GetResponseStream());
-                    responseBody = streamReader.ReadToEnd();
+                    using (webEx.Response)
+                    using (var streamReader = new StreamReader(webEx.Response.GetResponseStream()))
+                        responseBody = streamReader.ReadToEnd();
                 }
                 else
                     responseBody = webEx.Message;

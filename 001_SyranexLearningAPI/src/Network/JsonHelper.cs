@@ -23,9 +23,9 @@ namespace Syranex.LearningAPI.Network
                 // value.
                 if (property.GetValue(item) != null)
                 {
-                    // Any generic field type counts as a list here, so a generic field that is not
-                    // enumerable fails the IEnumerable cast.
-                    if (property.FieldType.IsArray || property.FieldType == typeof(IList) || property.FieldType.IsGenericType)
+                    // Any generic field type but a nullable value counts as a list here, so another
+                    // generic field that is not enumerable fails the IEnumerable cast.
+                    if (property.FieldType.IsArray || property.FieldType == typeof(IList) || property.FieldType.IsGenericType && Nullable.GetUnderlyingType(property.FieldType) == null)
                     {
                         result.Add(property.Name, ToArrayList((IEnumerable)property.GetValue(item)));
                     }
@@ -46,8 +46,13 @@ namespace Syranex.LearningAPI.Network
 
             foreach (var item in list)
             {
-                // Each element is mapped as an object by its public fields, so a list of strings
-                // or numbers yields tables, not the values.
+                // Strings and numbers are kept as they are; any other element is mapped as an
+                // object by its public fields.
+                if (item is IConvertible)
+                {
+                    result.Add(item);
+                    continue;
+                }
                 var table = ToHashtable(item);
                 result.Add(table);
             }
@@ -65,10 +70,9 @@ namespace Syranex.LearningAPI.Network
             else if (collection is ArrayList)
             {
                 // T must be a generic type such as List<X>; otherwise GetGenericArguments()[0]
-                // throws. ToList returns an array, so the cast only works when T accepts that
-                // array.
+                // throws. ToList returns an array (null when empty), which fills a new T.
                 var eType = typeof(T).GetGenericArguments()[0];
-                return (T)((object)ToList(collection as ArrayList, eType));
+                return (T)Activator.CreateInstance(typeof(T), ToList(collection as ArrayList, eType) ?? Array.CreateInstance(eType, 0));
             }
             return default(T);
         }
@@ -118,7 +122,7 @@ namespace Syranex.LearningAPI.Network
                     // A missing or non-table entry leaves an empty dictionary rather than null.
                     var kitem = table[fi.Name] as Hashtable;
                     if (kitem != null)
-                        temp = kitem.Cast<DictionaryEntry>().ToDictionary(kvp => (string)kvp.Key, kvp => (string)kvp.Value.ToString());
+                        temp = kitem.Cast<DictionaryEntry>().ToDictionary(kvp => (string)kvp.Key, kvp => kvp.Value == null ? null : kvp.Value.ToString());
                     FieldInfo pi = item.GetType().GetField(fi.Name);
                     if (pi != null)
                     {
@@ -128,12 +132,15 @@ namespace Syranex.LearningAPI.Network
                     continue;
                 }
 
-                if (fi.FieldType.IsArray)
+                // Arrays and generic lists, List<X> filled from the array of its elements.
+                if (fi.FieldType.IsArray || fi.FieldType.IsGenericType && fi.FieldType.GetGenericTypeDefinition() == typeof(List<>))
                 {
-                    Type elementType = fi.FieldType.GetElementType();
+                    Type elementType = fi.FieldType.GetElementType() ?? fi.FieldType.GetGenericArguments()[0];
                     // A missing or non-list entry gives null, which SetProperty skips, so the
                     // field keeps its default.
                     IList Values = ToList(table[fi.Name] as ArrayList, elementType);
+                    if (Values != null && !fi.FieldType.IsArray)
+                        Values = (IList)Activator.CreateInstance(fi.FieldType, Values);
 
                     SetProperty(ref item, fi.Name, Values);
                     continue;
@@ -177,8 +184,8 @@ namespace Syranex.LearningAPI.Network
                 {
                     Type tPI = pi.FieldType;
                     // ChangeType needs an IConvertible value, e.g. a parsed double 3.0 into an int
-                    // field gives 3.
-                    pi.SetValue(item, Convert.ChangeType(value, tPI));
+                    // field gives 3; a nullable field takes its underlying type.
+                    pi.SetValue(item, Convert.ChangeType(value, Nullable.GetUnderlyingType(tPI) ?? tPI));
                 }
             }
         }
@@ -197,8 +204,8 @@ namespace Syranex.LearningAPI.Network
                 list = Array.CreateInstance(type, items.Count);
             else
             {
-                var elementType = type.GetElementType();
-                list = Array.CreateInstance(elementType, items.Count);
+                type = type.GetElementType();
+                list = Array.CreateInstance(type, items.Count);
             }
 
             // Each branch returns on the first pass; the loop only guards the empty case, where

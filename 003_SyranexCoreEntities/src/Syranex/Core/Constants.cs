@@ -61,11 +61,9 @@ namespace Syranex.Core
                     _iosLanguages.Add("French", "fr");
                     _iosLanguages.Add("German", "de");
                     _iosLanguages.Add("Greek", "el");
-                    // The value here holds two codes in one string, which callers receive
-                    // unchanged.
-                    _iosLanguages.Add("Hebrew", "he, iw");
+                    _iosLanguages.Add("Hebrew", "he");
                     _iosLanguages.Add("Icelandic", "is");
-                    _iosLanguages.Add("Indonesian", "id, in");
+                    _iosLanguages.Add("Indonesian", "id");
                     _iosLanguages.Add("Italian", "it");
                     _iosLanguages.Add("Japanese", "ja");
                     _iosLanguages.Add("Korean", "ko");
