@@ -38,6 +38,11 @@ public class CharacterScreenLogic : ScreenLogic
         base.Start();
     }
 
+    void OnDestroy()
+    {
+        EarnCharacterEffectCreator.CharacterEffectDoneEvent -= CharacterEffectDoneCallback;
+    }
+
     IEnumerator WaitCharacterScreenItems()
     {
         // Items read character state, so initialising them before CharactersController has started
