@@ -32,10 +32,13 @@ public class Pickable : WorldBlock
         if(isActive)
         {
             Pickup();
-        }
 
-        // Counted on every touch, even when the pickup is already inactive.
-        PickableController.diamondsCollectedLastLife++;
+            // Counted once per diamond picked up.
+            if (this is PickableDiamond)
+            {
+                PickableController.diamondsCollectedLastLife++;
+            }
+        }
     }
 
     public virtual void Activate()
