@@ -32,12 +32,6 @@ public class Pickable : WorldBlock
         if(isActive)
         {
             Pickup();
-
-            // Counted once per diamond picked up.
-            if (this is PickableDiamond)
-            {
-                PickableController.diamondsCollectedLastLife++;
-            }
         }
     }
 

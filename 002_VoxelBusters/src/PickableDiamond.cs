@@ -31,6 +31,8 @@ public class PickableDiamond : Pickable
         // Stops a second touch from starting another fly animation while one is running.
         if(!pickingUp)
         {
+            // Counted once per diamond picked up.
+            PickableController.diamondsCollectedLastLife++;
             StartCoroutine(FlyToTarget());
         }
     }
