@@ -2,6 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using Host;
 using Syranex.Core.Entities;
@@ -80,6 +83,19 @@ public class AccountTests : GameDataTest
         Start("c");
         Run("click ForgotPasswordButton", "click ResetPasswordButton");
         Shown("AlertMessage: Email field cannot be empty");
+        // A server error whose body has no message: the general error, and the loading ends.
+        var probe = new TcpListener(IPAddress.Loopback, 0);
+        probe.Start();
+        var server = new HttpListener { Prefixes = { "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/" } };
+        probe.Stop();
+        server.Start();
+        server.GetContextAsync().ContinueWith(t => { t.Result.Response.StatusCode = 500; t.Result.Response.Close(Encoding.UTF8.GetBytes("{}"), false); });
+        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", server.Prefixes.Single());
+        Run("click AlertOkButton", "click ForgotPasswordButton", "type ForgotPasswordField " + email, "click ResetPasswordButton");
+        Shown("AlertMessage: An error occured..");
+        Assert.Contains("ForgotPasswordButton, AlertOkButton", Show());
+        Environment.SetEnvironmentVariable("SYRANEX_BACKEND_URL", TestBackend.Start());
+        server.Close();
         Run("click AlertOkButton", "click ForgotPasswordButton", "type ForgotPasswordField " + email, "click ResetPasswordButton");
         Shown("AlertMessage: Please check your email");
         Assert.DoesNotContain("AlertHeader", Show());
@@ -121,7 +137,7 @@ public class AccountTests : GameDataTest
         Start("b");
         LogIn(email, "secret");
         Shown("ChooseGrade: Annie's Grade");
-        Run("click MathlabMenuButton", "click ChangePlayerButton");
+        Run("click EditPlayerButton", "click MathlabMenuButton", "click ChangePlayerButton"); // the profile left unsaved
         Assert.Contains("PlayerName: Annie", Show());
         Run("click New player");
         Wizard("Male", 1, "ben");

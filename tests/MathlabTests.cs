@@ -163,6 +163,27 @@ public class MathlabTests : GameDataTest
         Commands.Run("click Answer3_3");
         Until(() => Show().Contains("Equation: 9 + 6 = ?"));
         Assert.Contains(questions.VisualHintTarget.transform.Cast<Transform>(), t => t.name.StartsWith("Coin"));
+
+        // A second player, of grade 2: her statistic has her grade; on grade 1 her answer to Ann's first question marks it for both.
+        Commands.Run("click AnswerVH_1");
+        Until(() => !questions.QuestionPanel.activeSelf && stats.GetStatistic().Count == 0);
+        foreach (var line in new[] { "call SyranexMathlab.ShowMathlabPanel", "click MathlabMenuButton", "click ChangePlayerButton", "click New player", "click FemaleToggle",
+                                     "click NextGenderButton", "click Grade2Toggle", "click NextGradeButton", "type NicknameField Bea", "click NextNicknameButton" })
+            Commands.Run(line);
+        Until(() => Show().Contains("ChooseGrade: Bea's Grade"));
+        foreach (var line in new[] { "click Comparison", "click Compare 2 numbers up to 50", "call SyranexQuestions.AskQuestion false" })
+            Commands.Run(line);
+        Until(() => Show().Contains("QuestionText: Which number is greater?"));
+        Commands.Run("click Answer2_1");
+        Until(() => stats.GetStatistic().Count == 1); // saved, then sent the next frame
+        Assert.Equal(2, stats.GetStatistic().Single().grade);
+        Until(() => !questions.QuestionPanel.activeSelf && stats.GetStatistic().Count == 0);
+        foreach (var line in new[] { "call SyranexMathlab.ShowMathlabPanel", "click MathlabGrade1Toggle", "click Simple Addition", "click Add 2 numbers up to 10", "call SyranexQuestions.AskQuestion false" })
+            Commands.Run(line);
+        Until(() => Show().Contains("QuestionText: What is 2 + 3?"));
+        Commands.Run("click Answer3_2");
+        Until(() => !questions.QuestionPanel.activeSelf && stats.GetStatistic().Count == 0);
+        Assert.Equal(new[] { player.id, Current().id }, stored.Get<QuestionDTO>("g1-add10-q1").AnsweredPlayerIds);
     }
 
     static Question Vars(params (string name, string value)[] vars) => new Question { varVals = vars.ToDictionary(v => v.name, v => v.value) };
@@ -185,12 +206,13 @@ public class MathlabTests : GameDataTest
         Assert.Equal(3, Eval("{\"val\":\"Y\"}"));
         Assert.Equal(4, Eval("{\"ABS\":[{\"-\":[\"Y\",\"X\"]}]}"));
         Assert.Equal(3, Eval("{\"SQR\":[9]}"));
-        Assert.Equal(0, Eval("{\"MAX\":[-2,-5]}"));
+        Assert.Equal(-2, Eval("{\"MAX\":[-2,-5]}"));
         Assert.Equal(3, Eval("{\"MIN\":[\"X\",\"Y\",10]}"));
         Assert.Equal(3, Eval("{\"ROUND\":[{\"/\":[11,4]}]}"));
         Assert.Equal(1, Eval("{\">\":[{\"values\":[\"X\",\"Y\"],\"true\":1,\"false\":2}]}"));
         Assert.Equal(20, Eval("{\"=\":[{\"values\":[\"X\",7],\"true\":{\"+\":[\"X\",13]},\"false\":0}]}"));
-        Assert.Throws<FormatException>(() => SyranexParser.GetVarValue(new Dictionary<string, string> { { "H", "2.5" } }, "H"));
+        SyranexParser.SetVarValue(q.varVals, "Y", 2.5f); // a fractional value stored, then read by a formula
+        Assert.Equal(9.5f, Eval("{\"+\":[\"X\",\"Y\"]}"));
 
         var settings = ScriptableObject.CreateInstance<SyranexSettings>();
         var one = new List<SyranexSettings.QuestionEntity> { new SyranexSettings.QuestionEntity("Rocko", "") };

@@ -70,9 +70,14 @@ public class RewardTests : GameDataTest
         NewPlayer();
         Run("call LivesController.SetAmount 65 false", "click Level1 Play");
         Until(() => GameController.instance.IsGameStarted() && LimbController.currentLimbController != null);
+        Run("wait 2.1", "click GiveUpButton", "wait 1", "click RestartButton"); // a suicide, then a restart
+        Until(() => GameController.instance.IsGameStarted() && !LimbController.currentLimbController.isDead);
+        var integration = UnityEngine.Object.FindObjectOfType<SyranexIntegration>();
         var first = LimbController.currentLimbController;
         var start = LevelController.instance.GetSelectedLevelObject().GetStartPosition().position;
-        Run("touch 100 100", "wait 1", "release", "wait 5");
+        Run("touch 100 100", "wait 1", "release", "wait 2");
+        Assert.False(Field<bool>(integration, "useSpawnPosition")); // only the restart's recorder runs, not yet 5 s on
+        Run("wait 3");
         first.HitHazard(null, null, Vector3.zero);
         Shown("panel StartPanel");
         string offer = Show();
@@ -89,7 +94,6 @@ public class RewardTests : GameDataTest
         Run("click YesButtonOne");
         Shown("RewardCounter: 0 / 2");
         AnswerUntil(() => LimbController.currentLimbController != first, i => true);
-        var integration = UnityEngine.Object.FindObjectOfType<SyranexIntegration>();
         var recorded = Field<Vector3>(integration, "spawnPosition");
         Assert.NotEqual(start, recorded);
         Assert.Equal(recorded + new Vector3(0, 0.2f, 0), LimbController.currentLimbController.transform.position);

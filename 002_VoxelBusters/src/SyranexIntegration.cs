@@ -68,6 +68,9 @@ public class SyranexIntegration : MonoBehaviour
 		LimbController.currentLimbController.preventPlayerLoose = true;
 		LimbController.currentLimbController.graceTime = 2f;
 
+		// A suicide leaves the last spawn's recorder running; one recorder at a time.
+		if(recordSpawnPosition != null)
+			StopCoroutine(recordSpawnPosition);
 		recordSpawnPosition = RecordSpawnPosition();
 		StartCoroutine(recordSpawnPosition);
 	}

@@ -221,18 +221,20 @@ public class SyranexMathlab : MonoBehaviour {
 		int threadId = _currentThread;
 		bool fetchOk = true;
 
-		// The worker reads _topicName, _subtopicName and _grade as they are when it runs, not as
-		// they were when the coroutine started, so a click during the query changes which list it
-		// fills.
+		// The worker queries the topic, subtopic and grade shown when the coroutine started, into
+		// lists of its own; only the newest fetch hands them to the panel.
+		string topicName = _topicName, subtopicName = _subtopicName;
+		int grade = _grade;
+		List<SubtopicStatistic> mainTopics = null, subTopics = null;
 		Thread thread = new Thread(() => {
 			Thread.CurrentThread.IsBackground = true;
 			try {
 
-				if(string.IsNullOrEmpty(_topicName)) {
-					_mainTopics = GetTopics(_grade, true);
+				if(string.IsNullOrEmpty(topicName)) {
+					mainTopics = GetTopics(grade, true);
 				}
-				else if (string.IsNullOrEmpty(_subtopicName)) {
-					_subTopics = GetSubTopics(_grade, _topicName, true);
+				else if (string.IsNullOrEmpty(subtopicName)) {
+					subTopics = GetSubTopics(grade, topicName, true);
 				}
 			}
 			catch (Exception e) {
@@ -251,14 +253,20 @@ public class SyranexMathlab : MonoBehaviour {
 				yield return new WaitForSeconds(0.1f);
 			}
 
+			// The grade's main topics are kept for ShowTopics; an older fetch keeps its own only while none are kept.
+			if(fetchOk && grade == _grade && mainTopics != null && (threadId == _currentThread || _mainTopics == null)) {
+				_mainTopics = mainTopics;
+			}
+
 			//when no more current threads, set the stats.
-			if(threadId == _currentThread && fetchOk) {
+			if(threadId == _currentThread && fetchOk && topicName == _topicName && grade == _grade) {
 				if(string.IsNullOrEmpty(_topicName)) {
 					if(_mainTopics != null) {
 						UpdateStats(_mainTopics);
 					}
 				}
 				else if (string.IsNullOrEmpty(_subtopicName)) {
+					_subTopics = subTopics;
 					if(_subTopics != null) {
 						UpdateStats(_subTopics);
 					}

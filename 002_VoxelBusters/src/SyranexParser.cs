@@ -8,8 +8,7 @@ public static class SyranexParser
 {
     /// <summary>
     /// Evaluates one node of a nested formula table. Leaves are float literals, variable names
-    /// looked up in question.varVals, or nested Hashtables evaluated recursively; variable values
-    /// come back as whole numbers.
+    /// looked up in question.varVals, or nested Hashtables evaluated recursively.
     /// </summary>
     public static float GetFloatFromHashtable(Hashtable hash, Syranex.Core.Entities.Questions.Question question, int index)
     {
@@ -234,12 +233,11 @@ public static class SyranexParser
             }
         }
 
-        // The running maximum starts at 0, so an all-negative list returns 0, and an empty list
-        // returns 0.
+        // An empty list returns float.MinValue.
         if (hash.Contains("MAX") == true)
         {
             var arr = (ArrayList)hash["MAX"];
-            var val = 0f;
+            var val = float.MinValue;
             for (var i = 0; i < arr.Count; i++)
                 val = Mathf.Max(val, GetFloatValue(arr[i], question, index));
             return val;
@@ -333,14 +331,14 @@ public static class SyranexParser
     }
 
     /// <summary>
-    /// Missing names read as 0. Stored text must parse as an int, so a value such as "2.5" throws
-    /// FormatException.
+    /// Missing names read as 0. Stored text is read in the current culture's float format, as
+    /// SetVarValue writes it, so a value such as "2.5" reads as 2.5.
     /// </summary>
-    public static int GetVarValue(Dictionary<string, string> vars, string input)
+    public static float GetVarValue(Dictionary<string, string> vars, string input)
     {
         if (vars.ContainsKey(input))
         {
-            return int.Parse(vars[input]);
+            return float.Parse(vars[input]);
         }
 
         return 0;

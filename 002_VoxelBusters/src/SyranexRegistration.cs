@@ -245,10 +245,11 @@ public class SyranexRegistration : MonoBehaviour
 
     /// <summary>
     /// Clears every profile choice so that values from an earlier edit do not carry over into a new
-    /// player.
+    /// player, and marks the next RegisterPlayer as a new player.
     /// </summary>
     public void StartCreatingNewPlayer()
     {
+        editingPlayer = false;
         NicknameField.text = string.Empty;
         HidePlayerErrorPanel();
         Grade1Toggle.isOn = false;

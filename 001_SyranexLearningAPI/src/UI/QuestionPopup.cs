@@ -37,7 +37,7 @@ namespace Syranex.LearningAPI.UI
 
 
 
-        public QuestionPopup()
+        void Awake()
         {
             CheckConnection();
 
@@ -131,18 +131,21 @@ namespace Syranex.LearningAPI.UI
                 questionId = currentQuestion.id,
                 subject = "Math",
                 subtopicId = currentQuestion.subtopicId,
-                grade = 1,
+                grade = _player.Grade,
                 subquestions = subquestions == null ? null : subquestions.ToArray(),
                 answertime = answerTimes[k]
             };
 
             var dto = questionManager.Get<QuestionDTO>(currentQuestion.id);
-            // A player id is written only when no list exists yet. An existing list is left as it
-            // is.
+            // The player id is added once, to a new list or to the ids already there.
             if (dto.AnsweredPlayerIds == null)
             {
                 dto.AnsweredPlayerIds = new string[1];
                 dto.AnsweredPlayerIds[0] = playerId;
+            }
+            else if (!dto.AnsweredPlayerIds.Contains(playerId))
+            {
+                dto.AnsweredPlayerIds = dto.AnsweredPlayerIds.Concat(new[] { playerId }).ToArray();
             }
 
              questionManager.Save<QuestionDTO>(dto);

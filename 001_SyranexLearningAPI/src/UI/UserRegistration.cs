@@ -452,7 +452,7 @@ namespace Syranex.LearningAPI.UI
                 print(www.error);
                 Hashtable resultTable = Json.JsonDecode(www.text) as Hashtable;
 
-                if (resultTable != null && !string.IsNullOrEmpty(resultTable["Message"].ToString()))
+                if (resultTable != null && resultTable.ContainsKey("Message") && !string.IsNullOrEmpty(resultTable["Message"].ToString()))
                     OnError(resultTable["Message"].ToString(), true);
                 else
                 {
@@ -551,9 +551,9 @@ namespace Syranex.LearningAPI.UI
                 yield return new WaitForSeconds(6f);
                 retries++;
             }
-            errorText.text = "";
             if(retries < 10)
             {
+                errorText.text = "";
                 //download the questions
                 var www = questionmanager.DownloadQuestions(subtopicId);
                 yield return www;
@@ -561,17 +561,20 @@ namespace Syranex.LearningAPI.UI
                 var wwwText = www.text;
                 Log.write(wwwText, Log.LOG_TYPE.INFO);
 
-                new Thread(() =>
+                if (string.IsNullOrEmpty(www.error))
                 {
-                    Thread.CurrentThread.IsBackground = true;
-                    try
+                    new Thread(() =>
                     {
-                        questionmanager.SaveQuestions(wwwText);
-                    }catch(Exception e)
-                    {
-                        print(e.Message + ": " + e.StackTrace);
-                    }
-                }).Start();
+                        Thread.CurrentThread.IsBackground = true;
+                        try
+                        {
+                            questionmanager.SaveQuestions(wwwText);
+                        }catch(Exception e)
+                        {
+                            print(e.Message + ": " + e.StackTrace);
+                        }
+                    }).Start();
+                }
 
                 www = usermanager.UpdatePlayer(player);
                 yield return www;
