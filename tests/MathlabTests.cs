@@ -171,8 +171,7 @@ public class MathlabTests : GameDataTest
                                      "click NextGenderButton", "click Grade2Toggle", "click NextGradeButton", "type NicknameField Bea", "click NextNicknameButton" })
             Commands.Run(line);
         Until(() => Show().Contains("ChooseGrade: Bea's Grade"));
-        foreach (var line in new[] { "click Comparison", "click Compare 2 numbers up to 50", "call SyranexQuestions.AskQuestion false" })
-            Commands.Run(line);
+        Commands.Run("call SyranexQuestions.AskQuestion false"); // her own question, not one loaded for Ann
         Until(() => Show().Contains("QuestionText: Which number is greater?"));
         Commands.Run("click Answer2_1");
         Until(() => stats.GetStatistic().Count == 1); // saved, then sent the next frame

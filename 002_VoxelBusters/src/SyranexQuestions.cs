@@ -68,6 +68,7 @@ public class SyranexQuestions : MonoBehaviour {
     private QuestionPopup _questionPopup;
     private Question _currentQuestion;
     private Question _nextQuestion;
+    private string _nextQuestionPlayerId;
     private int _subquestionIndex = 0;
     private List<SubquestionItem> _subquestions = new List<SubquestionItem>();
 
@@ -216,6 +217,10 @@ public class SyranexQuestions : MonoBehaviour {
     }
 
     public void AskQuestion(bool isRewardQuestion) {
+        // A question preloaded for another player, before a player was picked or made, is not theirs.
+        if (_nextQuestion != null && _nextQuestionPlayerId != SyranexRegistration.INSTANCE.GetUserRegistration().GetPlayerId()) {
+            ResetNextQuestion();
+        }
         // The load screen appears only when no preloaded question is ready.
         if(SHOULDPRELOAD && _nextQuestion == null) {
             SyranexLoadScreen.INSTANCE.ToggleLoadScreen(true);
@@ -379,6 +384,7 @@ public class SyranexQuestions : MonoBehaviour {
 
         if (_nextQuestion == null) {
             var player = SyranexRegistration.INSTANCE.GetUserRegistration().GetPlayer();
+            _nextQuestionPlayerId = player.id;
             _questionLoading = true;
             var grade = GetComponent<SyranexMathlab>().GetGrade();
             // The loading flag is cleared even when the fetch throws. That lets the ShowQuestion
