@@ -136,19 +136,7 @@ namespace Syranex.LearningAPI.UI
                 answertime = answerTimes[k]
             };
 
-            var dto = questionManager.Get<QuestionDTO>(currentQuestion.id);
-            // The player id is added once, to a new list or to the ids already there.
-            if (dto.AnsweredPlayerIds == null)
-            {
-                dto.AnsweredPlayerIds = new string[1];
-                dto.AnsweredPlayerIds[0] = playerId;
-            }
-            else if (!dto.AnsweredPlayerIds.Contains(playerId))
-            {
-                dto.AnsweredPlayerIds = dto.AnsweredPlayerIds.Concat(new[] { playerId }).ToArray();
-            }
-
-             questionManager.Save<QuestionDTO>(dto);
+            questionManager.UpdateQuestion(currentQuestion, _player);
             statManager.Save<StatItem>(statItem);
             PlayerPrefs.SetInt("syranex_statCount", PlayerPrefs.GetInt("syranex_statCount") + 1);
 
