@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Advertisements;
 using System;
-using System.Globalization;
 
 /// <summary>
 /// Shows Unity Ads videos, counts completed views, and persists the last start time to drive
@@ -45,11 +44,8 @@ public class AdDisplayer : MonoBehaviour {
         videosSession = 0;
 
         string lastVideoStartTimeString = SaveGame.instance.LoadKeyValueString("AdDisplayer_lastVideoStartTime", string.Empty);
-        // Saved in the round-trip format, which reads the same in every culture; a time saved earlier
-        // in the culture's own format still reads under that culture, and one that no longer reads
-        // counts as none.
-        if (DateTime.TryParseExact(lastVideoStartTimeString, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out lastVideoStartTime)
-            || DateTime.TryParse(lastVideoStartTimeString, out lastVideoStartTime))
+        // A time that no longer reads counts as none.
+        if (ApplicationController.TryParseSavedTime(lastVideoStartTimeString, out lastVideoStartTime))
         {
             hasLastVideoStartTime = true;
         }

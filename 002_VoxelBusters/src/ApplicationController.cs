@@ -80,15 +80,22 @@ public class ApplicationController : MonoBehaviour
 		string lastPlayTimeString = SaveGame.instance.LoadKeyValueString("lastPlayTime", string.Empty);
 		DateTime now = DateTime.UtcNow;
 
-		// Saved in the round-trip format, which reads the same in every culture; a time saved earlier
-		// in the culture's own format still reads under that culture, and one that no longer reads
-		// counts as no previous session.
-		if (DateTime.TryParseExact(lastPlayTimeString, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out lastPlayTime)
-			|| DateTime.TryParse(lastPlayTimeString, out lastPlayTime))
+		// One that no longer reads counts as no previous session.
+		if (TryParseSavedTime(lastPlayTimeString, out lastPlayTime))
 		{
 			TimeSpan timeSinceLastPlayTimeSpan = now - lastPlayTime;
 			timeSinceLastPlay = (float) timeSinceLastPlayTimeSpan.TotalSeconds;
 		}
+	}
+
+	/// <summary>
+	/// Reads a time saved with ToString("o"), the round-trip format, which reads the same in every
+	/// culture; a time saved earlier in the culture's own format still reads under that culture.
+	/// </summary>
+	public static bool TryParseSavedTime(string text, out DateTime time)
+	{
+		return DateTime.TryParseExact(text, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out time)
+			|| DateTime.TryParse(text, out time);
 	}
 
 	public int GetTimesPlayed()

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using System.Globalization;
 using System.Collections;
 
 /// <summary>
@@ -179,10 +178,9 @@ public class Timer : MonoBehaviour {
 		DateTime now = DateTime.UtcNow;
 
 		if (lastPlayTimeString.Length > 0) {
-			// Read as ApplicationController reads it; a time that no longer reads adds nothing.
+			// A time that no longer reads adds nothing.
 			DateTime lastPlayTime;
-			if (DateTime.TryParseExact (lastPlayTimeString, "o", CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind, out lastPlayTime)
-				|| DateTime.TryParse (lastPlayTimeString, out lastPlayTime)) {
+			if (ApplicationController.TryParseSavedTime (lastPlayTimeString, out lastPlayTime)) {
 				float timeDelta = (float) (now - lastPlayTime).TotalSeconds;
 				countdownTimer += timeDelta;
 			}
