@@ -26,55 +26,55 @@ namespace Syranex.Core.Entities.DTO
         public void Init(Hashtable hashtable)
         {
 
-            ArrayList cfArray = hashtable["Summary"] as ArrayList;
+            ArrayList entries = hashtable["Summary"] as ArrayList;
             List<ASummary> items = new List<ASummary>();
-            foreach (object item in cfArray)
+            foreach (object item in entries)
             {
-                ASummary cf = new ASummary();
+                ASummary summary = new ASummary();
                 // Each element must be a table; a non-table element reaches ASummary.Init as null
                 // and throws.
-                cf.Init(item as Hashtable);
-                items.Add(cf);
+                summary.Init(item as Hashtable);
+                items.Add(summary);
             }
             this.Summary = items.ToArray();
 
-            cfArray = hashtable["Weekly"] as ArrayList;
+            entries = hashtable["Weekly"] as ArrayList;
             items = new List<ASummary>();
-            foreach (object item in cfArray)
+            foreach (object item in entries)
             {
-                ASummary cf = new ASummary();
-                cf.Init(item as Hashtable);
-                items.Add(cf);
+                ASummary summary = new ASummary();
+                summary.Init(item as Hashtable);
+                items.Add(summary);
             }
             this.Weekly = items.ToArray();
 
-            cfArray = hashtable["Monthly"] as ArrayList;
+            entries = hashtable["Monthly"] as ArrayList;
             items = new List<ASummary>();
-            foreach (object item in cfArray)
+            foreach (object item in entries)
             {
-                ASummary cf = new ASummary();
-                cf.Init(item as Hashtable);
-                items.Add(cf);
+                ASummary summary = new ASummary();
+                summary.Init(item as Hashtable);
+                items.Add(summary);
             }
             this.Monthly = items.ToArray();
 
-            cfArray = hashtable["Quarterly"] as ArrayList;
+            entries = hashtable["Quarterly"] as ArrayList;
             // With no Quarterly list the field stays null, so readers must check it before use.
-            if (cfArray != null)
+            if (entries != null)
             {
                 items = new List<ASummary>();
-                foreach (object item in cfArray)
+                foreach (object item in entries)
                 {
-                    ASummary cf = new ASummary();
-                    cf.Init(item as Hashtable);
-                    items.Add(cf);
+                    ASummary summary = new ASummary();
+                    summary.Init(item as Hashtable);
+                    items.Add(summary);
                 }
                 this.Quarterly = items.ToArray();
             }
 
-            cfArray = hashtable["Subtopics"] as ArrayList;
+            entries = hashtable["Subtopics"] as ArrayList;
             List<SubtopicSummary> subtopics = new List<SubtopicSummary>();
-            foreach (object item in cfArray)
+            foreach (object item in entries)
             {
                 SubtopicSummary subtopic = new SubtopicSummary();
                 // Name and GradeAnswersPercent are required in every element by
@@ -84,9 +84,9 @@ namespace Syranex.Core.Entities.DTO
             }
             this.Subtopics = subtopics.ToArray();
 
-            cfArray = hashtable["Topics"] as ArrayList;
+            entries = hashtable["Topics"] as ArrayList;
             subtopics = new List<SubtopicSummary>();
-            foreach (object item in cfArray)
+            foreach (object item in entries)
             {
                 SubtopicSummary subtopic = new SubtopicSummary();
                 subtopic.Init(item as Hashtable);
@@ -94,9 +94,9 @@ namespace Syranex.Core.Entities.DTO
             }
             this.Topics = subtopics.ToArray();
 
-            cfArray = hashtable["Style"] as ArrayList;
+            entries = hashtable["Style"] as ArrayList;
             subtopics = new List<SubtopicSummary>();
-            foreach (object item in cfArray)
+            foreach (object item in entries)
             {
                 SubtopicSummary subtopic = new SubtopicSummary();
                 subtopic.Init(item as Hashtable);
