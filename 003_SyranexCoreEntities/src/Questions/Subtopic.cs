@@ -55,14 +55,14 @@ namespace Syranex.Core.Entities.Questions
             this.qList = items.ToArray();
 
             ArrayList tArray = hashtable["templates"] as ArrayList;
-            List<Template> items1 = new List<Template>();
+            List<Template> templateItems = new List<Template>();
             foreach (object item in tArray)
             {
-                Template q = new Template();
-                q.Init(item as Hashtable);
-                items1.Add(q);
+                Template template = new Template();
+                template.Init(item as Hashtable);
+                templateItems.Add(template);
             }
-            this.templates = items1.ToArray();
+            this.templates = templateItems.ToArray();
 
             // Language codes are copied as strings into the indexed array.
             List<string> localizations = new List<string>();
