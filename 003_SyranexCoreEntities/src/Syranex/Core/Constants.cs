@@ -31,7 +31,7 @@ namespace Syranex.Core
         /// <summary>
         /// Built on first read of ISOLanguages and kept for the life of the process.
         /// </summary>
-        private static Dictionary<string, string> _iosLanguages;
+        private static Dictionary<string, string> _isoLanguages;
 
         public static Dictionary<string, string> ISOLanguages
         {
@@ -39,58 +39,58 @@ namespace Syranex.Core
             {
                 // The null check is not locked, so two threads on first access can each build a
                 // table; both hold the same entries.
-                if (_iosLanguages == null)
+                if (_isoLanguages == null)
                 {
                     // Add throws on a duplicate key, so each system language name may appear only
                     // once in this list.
-                    _iosLanguages = new Dictionary<string, string>();
-                    _iosLanguages.Add("Afrikaans", "af");
-                    _iosLanguages.Add("Arabic", "ar");
-                    _iosLanguages.Add("Basque", "eu");
-                    _iosLanguages.Add("Belarusian", "be");
-                    _iosLanguages.Add("Bulgarian", "bg");
-                    _iosLanguages.Add("Catalan", "ca");
-                    _iosLanguages.Add("Chinese", "zh");
-                    _iosLanguages.Add("Czech", "cs");
-                    _iosLanguages.Add("Danish", "da");
-                    _iosLanguages.Add("Dutch", "nl");
-                    _iosLanguages.Add("English", "en");
-                    _iosLanguages.Add("Estonian", "et");
-                    _iosLanguages.Add("Faroese", "fo");
-                    _iosLanguages.Add("Finnish", "fi");
-                    _iosLanguages.Add("French", "fr");
-                    _iosLanguages.Add("German", "de");
-                    _iosLanguages.Add("Greek", "el");
-                    _iosLanguages.Add("Hebrew", "he");
-                    _iosLanguages.Add("Icelandic", "is");
-                    _iosLanguages.Add("Indonesian", "id");
-                    _iosLanguages.Add("Italian", "it");
-                    _iosLanguages.Add("Japanese", "ja");
-                    _iosLanguages.Add("Korean", "ko");
-                    _iosLanguages.Add("Latvian", "lv");
-                    _iosLanguages.Add("Lithuanian", "lt");
-                    _iosLanguages.Add("Norwegian", "no");
-                    _iosLanguages.Add("Polish", "pl");
-                    _iosLanguages.Add("Portuguese", "pt");
-                    _iosLanguages.Add("Romanian", "ro");
-                    _iosLanguages.Add("Russian", "ru");
-                    _iosLanguages.Add("Serbo-Croatian", "sh");
-                    _iosLanguages.Add("Slovak", "sk");
-                    _iosLanguages.Add("Slovenian", "sl");
-                    _iosLanguages.Add("Spanish", "es");
-                    _iosLanguages.Add("Swedish", "sv");
-                    _iosLanguages.Add("Thai", "th");
-                    _iosLanguages.Add("Turkish", "tr");
-                    _iosLanguages.Add("Ukrainian", "uk");
-                    _iosLanguages.Add("Vietnamese", "vi");
+                    _isoLanguages = new Dictionary<string, string>();
+                    _isoLanguages.Add("Afrikaans", "af");
+                    _isoLanguages.Add("Arabic", "ar");
+                    _isoLanguages.Add("Basque", "eu");
+                    _isoLanguages.Add("Belarusian", "be");
+                    _isoLanguages.Add("Bulgarian", "bg");
+                    _isoLanguages.Add("Catalan", "ca");
+                    _isoLanguages.Add("Chinese", "zh");
+                    _isoLanguages.Add("Czech", "cs");
+                    _isoLanguages.Add("Danish", "da");
+                    _isoLanguages.Add("Dutch", "nl");
+                    _isoLanguages.Add("English", "en");
+                    _isoLanguages.Add("Estonian", "et");
+                    _isoLanguages.Add("Faroese", "fo");
+                    _isoLanguages.Add("Finnish", "fi");
+                    _isoLanguages.Add("French", "fr");
+                    _isoLanguages.Add("German", "de");
+                    _isoLanguages.Add("Greek", "el");
+                    _isoLanguages.Add("Hebrew", "he");
+                    _isoLanguages.Add("Icelandic", "is");
+                    _isoLanguages.Add("Indonesian", "id");
+                    _isoLanguages.Add("Italian", "it");
+                    _isoLanguages.Add("Japanese", "ja");
+                    _isoLanguages.Add("Korean", "ko");
+                    _isoLanguages.Add("Latvian", "lv");
+                    _isoLanguages.Add("Lithuanian", "lt");
+                    _isoLanguages.Add("Norwegian", "no");
+                    _isoLanguages.Add("Polish", "pl");
+                    _isoLanguages.Add("Portuguese", "pt");
+                    _isoLanguages.Add("Romanian", "ro");
+                    _isoLanguages.Add("Russian", "ru");
+                    _isoLanguages.Add("Serbo-Croatian", "sh");
+                    _isoLanguages.Add("Slovak", "sk");
+                    _isoLanguages.Add("Slovenian", "sl");
+                    _isoLanguages.Add("Spanish", "es");
+                    _isoLanguages.Add("Swedish", "sv");
+                    _isoLanguages.Add("Thai", "th");
+                    _isoLanguages.Add("Turkish", "tr");
+                    _isoLanguages.Add("Ukrainian", "uk");
+                    _isoLanguages.Add("Vietnamese", "vi");
                     // Several names map to one code, so the mapping cannot be reversed.
-                    _iosLanguages.Add("ChineseSimplified", "zh");
-                    _iosLanguages.Add("ChineseTraditional", "zh");
+                    _isoLanguages.Add("ChineseSimplified", "zh");
+                    _isoLanguages.Add("ChineseTraditional", "zh");
                     // An "Unknown" system language maps to English, the same as an unlisted name.
-                    _iosLanguages.Add("Unknown", "en");
-                    _iosLanguages.Add("Hungarian", "hu");
+                    _isoLanguages.Add("Unknown", "en");
+                    _isoLanguages.Add("Hungarian", "hu");
                 }
-                return _iosLanguages;
+                return _isoLanguages;
             }
         }
     }
