@@ -40,9 +40,7 @@ namespace Syranex.LearningAPI.Network
             headers.Add("Authorization", SyranexPassword);
             headers.Add("Account", SyranexAccount);
 
-            var result = new WWW(url, encoding.GetBytes(json), headers);
-
-            return result;
+            return new WWW(url, encoding.GetBytes(json), headers);
 
         }
 
@@ -50,7 +48,7 @@ namespace Syranex.LearningAPI.Network
         /// Blocks the calling thread until the server answers. The result carries either the
         /// response body or the error text.
         /// </summary>
-        internal static Result Query1(string url, object requestBody)
+        internal static Result QueryBlocking(string url, object requestBody)
         {
             Result result = new Result() { };
 
@@ -78,9 +76,9 @@ namespace Syranex.LearningAPI.Network
                 var response = request.GetResponse();
 
 
-                using (var sr = response.GetResponseStream())
+                using (var responseStream = response.GetResponseStream())
                 {
-                    var streamReader = new StreamReader(sr, Encoding.UTF8);
+                    var streamReader = new StreamReader(responseStream, Encoding.UTF8);
                     var responseBody = streamReader.ReadToEnd();
                     result.Succeed = true;
                     result.Value = responseBody;
