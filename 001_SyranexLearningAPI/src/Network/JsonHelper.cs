@@ -15,23 +15,23 @@ namespace Syranex.LearningAPI.Network
 
             // Only public instance fields are read; properties and non-public fields are left out
             // of the table.
-            FieldInfo[] propertyInfos = item.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
+            FieldInfo[] fields = item.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance | BindingFlags.IgnoreCase);
 
-            Array.ForEach(propertyInfos, property =>
+            Array.ForEach(fields, field =>
             {
                 // Null fields are skipped, so the table has no key for them rather than a null
                 // value.
-                if (property.GetValue(item) != null)
+                if (field.GetValue(item) != null)
                 {
                     // Any generic field type but a nullable value counts as a list here, so another
                     // generic field that is not enumerable fails the IEnumerable cast.
-                    if (property.FieldType.IsArray || property.FieldType == typeof(IList) || property.FieldType.IsGenericType && Nullable.GetUnderlyingType(property.FieldType) == null)
+                    if (field.FieldType.IsArray || field.FieldType == typeof(IList) || field.FieldType.IsGenericType && Nullable.GetUnderlyingType(field.FieldType) == null)
                     {
-                        result.Add(property.Name, ToArrayList((IEnumerable)property.GetValue(item)));
+                        result.Add(field.Name, ToArrayList((IEnumerable)field.GetValue(item)));
                     }
                     else
                     {
-                        result.Add(property.Name, property.GetValue(item));
+                        result.Add(field.Name, field.GetValue(item));
                     }
                 }
             });
@@ -53,8 +53,7 @@ namespace Syranex.LearningAPI.Network
                     result.Add(item);
                     continue;
                 }
-                var table = ToHashtable(item);
-                result.Add(table);
+                result.Add(ToHashtable(item));
             }
             return result;
         }
@@ -89,7 +88,7 @@ namespace Syranex.LearningAPI.Network
             // handle arraylist
             else if (collection is ArrayList)
             {
-                return (object)(ToList(collection as ArrayList, type));
+                return ToList(collection as ArrayList, type);
             }
             return null;
         }
@@ -111,23 +110,23 @@ namespace Syranex.LearningAPI.Network
         void CreateObject(ref object item, Type basetype, Hashtable table)
         {
             // fetch fieldinfos, ignore property case
-            FieldInfo[] propertyInfos = basetype.GetFields(BindingFlags.Public | BindingFlags.NonPublic |
+            FieldInfo[] fields = basetype.GetFields(BindingFlags.Public | BindingFlags.NonPublic |
                                                            BindingFlags.Instance | BindingFlags.IgnoreCase);
 
-            foreach (FieldInfo fi in propertyInfos)
+            foreach (FieldInfo fi in fields)
             {
                 if (fi.FieldType == typeof(Dictionary<string, string>))
                 {
-                    Dictionary<string, string> temp = new Dictionary<string, string>();
+                    Dictionary<string, string> dictionary = new Dictionary<string, string>();
                     // A missing or non-table entry leaves an empty dictionary rather than null.
-                    var kitem = table[fi.Name] as Hashtable;
-                    if (kitem != null)
-                        temp = kitem.Cast<DictionaryEntry>().ToDictionary(kvp => (string)kvp.Key, kvp => kvp.Value == null ? null : kvp.Value.ToString());
-                    FieldInfo pi = item.GetType().GetField(fi.Name);
-                    if (pi != null)
+                    var dictionaryTable = table[fi.Name] as Hashtable;
+                    if (dictionaryTable != null)
+                        dictionary = dictionaryTable.Cast<DictionaryEntry>().ToDictionary(kvp => (string)kvp.Key, kvp => kvp.Value == null ? null : kvp.Value.ToString());
+                    FieldInfo field = item.GetType().GetField(fi.Name);
+                    if (field != null)
                     {
-                        Type tPI = pi.FieldType;
-                        pi.SetValue(item, Convert.ChangeType(temp, tPI));
+                        Type fieldType = field.FieldType;
+                        field.SetValue(item, Convert.ChangeType(dictionary, fieldType));
                     }
                     continue;
                 }
@@ -136,13 +135,13 @@ namespace Syranex.LearningAPI.Network
                 if (fi.FieldType.IsArray || fi.FieldType.IsGenericType && fi.FieldType.GetGenericTypeDefinition() == typeof(List<>))
                 {
                     Type elementType = fi.FieldType.GetElementType() ?? fi.FieldType.GetGenericArguments()[0];
-                    // A missing or non-list entry gives null, which SetProperty skips, so the
+                    // A missing or non-list entry gives null, which SetField skips, so the
                     // field keeps its default.
                     IList Values = ToList(table[fi.Name] as ArrayList, elementType);
                     if (Values != null && !fi.FieldType.IsArray)
                         Values = (IList)Activator.CreateInstance(fi.FieldType, Values);
 
-                    SetProperty(ref item, fi.Name, Values);
+                    SetField(ref item, fi.Name, Values);
                     continue;
                 }
 
@@ -155,37 +154,37 @@ namespace Syranex.LearningAPI.Network
                 { 
                     var v = table[attrs[0].name];
                     if(v != null)
-                        SetProperty(ref item, fi.Name, table[attrs[0].name]);
+                        SetField(ref item, fi.Name, table[attrs[0].name]);
                     else
-                        SetProperty(ref item, fi.Name, table[fi.Name]);
+                        SetField(ref item, fi.Name, table[fi.Name]);
                 }
                 else
                 { 
-                    SetProperty(ref item, fi.Name, table[fi.Name]);
+                    SetField(ref item, fi.Name, table[fi.Name]);
                 }
             }
         }
 
-        void SetProperty<T>(ref T item, string propertyName, object value)
+        void SetField<T>(ref T item, string fieldName, object value)
         {
             // Nested tables are not mapped into an object field; such fields keep their current
             // value.
             if (value is Hashtable)
             {
-                FieldInfo pi = item.GetType().GetField(propertyName);
-                if (pi != null && value != null)
+                FieldInfo field = item.GetType().GetField(fieldName);
+                if (field != null && value != null)
                 {
                 }
             }
             else
             {
-                FieldInfo pi = item.GetType().GetField(propertyName);
-                if (pi != null && value != null)
+                FieldInfo field = item.GetType().GetField(fieldName);
+                if (field != null && value != null)
                 {
-                    Type tPI = pi.FieldType;
+                    Type fieldType = field.FieldType;
                     // ChangeType needs an IConvertible value, e.g. a parsed double 3.0 into an int
                     // field gives 3; a nullable field takes its underlying type.
-                    pi.SetValue(item, Convert.ChangeType(value, Nullable.GetUnderlyingType(tPI) ?? tPI));
+                    field.SetValue(item, Convert.ChangeType(value, Nullable.GetUnderlyingType(fieldType) ?? fieldType));
                 }
             }
         }
