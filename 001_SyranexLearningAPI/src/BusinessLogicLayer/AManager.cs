@@ -37,8 +37,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			}
 
 			// The query can match more than one stored record; only the first is used.
-			var user = users.FirstOrDefault();
-			return user;
+			return users.FirstOrDefault();
 		} 
 
 		internal void Save<T> (T item, bool updateexisting = true) where T:ADbObject
@@ -49,8 +48,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 		public T Get<T>(string id) where T:ADbObject
 		{
 			// Returns null when no record has this id, unlike GetCurrentUser, which throws.
-			var s = _dataContext.Get<T>(x => x.id.Equals(id)).FirstOrDefault();
-			return s;	
+			return _dataContext.Get<T>(x => x.id.Equals(id)).FirstOrDefault();
 		}
 			
 		// The backend's base address with a trailing slash; the setting SYRANEX_BACKEND_URL overrides Constants.BackendAddress.
@@ -60,8 +58,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 		internal WWW ExecuteRequest<T>(string action, T requestbody, params bool[] flags) where T:System.Collections.ICollection
 		{
 			// The action is appended after a slash, so it should not start with one.
-			var result = Backend.Query<T>(URL_WITH_CONTROLLER + action, requestbody);
-			return result;
+			return Backend.Query<T>(URL_WITH_CONTROLLER + action, requestbody);
 		}
 	}
 

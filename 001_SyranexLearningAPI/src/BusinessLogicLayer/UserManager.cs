@@ -26,9 +26,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			@params.Add ("password", password);
 			@params.Add ("language", Constants.GetLanguage (Application.systemLanguage.ToString ()));
 
-			WWW result = ExecuteRequest<Hashtable>("user", @params);
-
-			return result;
+			return ExecuteRequest<Hashtable>("user", @params);
 		}
 
 		internal User SaveUser(string id, string email, string password, int isAnonymous)
@@ -51,9 +49,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			@params.Add ("mobileVersion", SystemInfo.operatingSystem);
 			@params.Add ("language", Constants.GetLanguage (Application.systemLanguage.ToString ()));
 
-			WWW result = ExecuteRequest<Hashtable>("user/addplayer", @params);
-
-			return result;
+			return ExecuteRequest<Hashtable>("user/addplayer", @params);
 		}
 
 		internal WWW UpdateUser(User user)
@@ -64,9 +60,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			@params.Add ("language", Constants.GetLanguage (Application.systemLanguage.ToString ()));
 			@params.Add ("id", user.id);
 			
-			WWW result = ExecuteRequest<Hashtable> ("user/updateuser", @params);
-			
-			return result;
+			return ExecuteRequest<Hashtable> ("user/updateuser", @params);
 		}
 
 		internal Player SavePlayer (string userId, string id, String nickname, int grade, String gender)
@@ -86,9 +80,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 			@params.Add ("language", Constants.GetLanguage (Application.systemLanguage.ToString ()));
 			@params.Add ("skip", Convert.ToInt32 (skipsignup));
 
-			WWW result = ExecuteRequest<Hashtable>("user/login", @params);
-
-			return result;
+			return ExecuteRequest<Hashtable>("user/login", @params);
 		}
 
 		internal WWW UpdatePlayer (Player player)
@@ -106,11 +98,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 				defaultSubtopicId = player.subtopicId
 			};
 
-			JsonHelper helper = new JsonHelper ();
-
-			WWW result = ExecuteRequest<Hashtable> ("user/updateplayer", helper.ToHashtable<Syranex.Core.Entities.DTO.UpdatePlayerDTO> (dto));
-
-			return result;
+			return ExecuteRequest<Hashtable> ("user/updateplayer", helper.ToHashtable<Syranex.Core.Entities.DTO.UpdatePlayerDTO> (dto));
 		}
 
 		internal WWW ResetPassword (string email)
@@ -120,11 +108,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 				Email = email
 			};
 
-			JsonHelper helper = new JsonHelper ();
-
-			WWW result = ExecuteRequest<Hashtable> ("user/reset", helper.ToHashtable (dto));
-
-			return result;
+			return ExecuteRequest<Hashtable> ("user/reset", helper.ToHashtable (dto));
 		}
 
 		internal List<Player> GetPlayers (System.Linq.Expressions.Expression<Func<Player, bool>> predicate)
