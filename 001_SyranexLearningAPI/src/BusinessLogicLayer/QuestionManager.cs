@@ -223,15 +223,15 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 		{
 			var response = Syranex.LearningAPI.Network.Json.JsonDecode (wwwtext) as Hashtable;
 			Log.write ("Decoded", Log.LOG_TYPE.INFO);
-			var list = response ["qList"] as ArrayList;
-			var objlist = new List<QuestionDTO>();
-			foreach (var vitem in list) {
-				var invt = new QuestionDTO ();
-				invt.Init (vitem as Hashtable);
-				objlist.Add (invt);
+			var questionTables = response ["qList"] as ArrayList;
+			var questions = new List<QuestionDTO>();
+			foreach (var vitem in questionTables) {
+				var question = new QuestionDTO ();
+				question.Init (vitem as Hashtable);
+				questions.Add (question);
 			}
 			Log.write ("Deserialized", Log.LOG_TYPE.INFO);
-			foreach (var qitem in objlist) {
+			foreach (var qitem in questions) {
 				// Questions are saved one by one with the second argument false; the meaning of
 				// that flag lies in the data context.
 				_dataContext.Save (qitem, false);
@@ -283,11 +283,11 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 							try
 							{
 								var subList = new List<Subtopic>();
-								var quesList = response ["Integrated"] as ArrayList;
-								foreach (var vitem in quesList) {
-									var ques = new Subtopic ();
-									ques.Init (vitem as Hashtable);
-									subList.Add (ques);
+								var subtopicTables = response ["Integrated"] as ArrayList;
+								foreach (var vitem in subtopicTables) {
+									var subtopic = new Subtopic ();
+									subtopic.Init (vitem as Hashtable);
+									subList.Add (subtopic);
 								}
 
 								// Subtopics are saved ordered by topic order, so the first
@@ -298,11 +298,11 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 
 								saveStatus = 0.9f;
 								float ctr = 1;
-								foreach (var qitem in subList) {
+								foreach (var subtopic in subList) {
 									// Example: with 40 subtopics the first save gives 1/40 = 0.025
 									// and status 0.925; at the last item the ratio reaches 1 and
 									// status is pinned at 1.9.
-									var percentage = ctr/quesList.Count;
+									var percentage = ctr/subtopicTables.Count;
 									if(percentage < 1)
 									{
 										saveStatus = 0.9f + percentage;
@@ -310,7 +310,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer
 									else
 										saveStatus = 1.9f;
 									ctr++;
-									_dataContext.Save (qitem, false);
+									_dataContext.Save (subtopic, false);
 								}
 								Log.write ("Subtopics saved", Log.LOG_TYPE.INFO);
 								saveStatus = 1.9f;
