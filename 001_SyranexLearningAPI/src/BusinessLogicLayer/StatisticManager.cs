@@ -39,17 +39,17 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 
 		IEnumerator SendStat(List<StatItem> statItems, List<string> playerIds) {
                 
-			ArrayList p = new ArrayList();
+			ArrayList statTables = new ArrayList();
 			foreach(StatItem item in statItems)
 			{
 				// Each item is sent under its own player's id; one without an id takes the first
 				// id, which then must exist, or indexing throws.
 				if (string.IsNullOrEmpty(item.playerId))
 					item.playerId = playerIds[0];
-				p.Add(new JsonHelper().ToHashtable(item));
+				statTables.Add(new JsonHelper().ToHashtable(item));
 			}
 
-			WWW www = ExecuteRequest<ArrayList>(SENDSTAT_URI, p, false, false);
+			WWW www = ExecuteRequest<ArrayList>(SENDSTAT_URI, statTables, false, false);
 
 			yield return www;
 
@@ -58,11 +58,11 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 				string text = www.text;
 				Log.write(text, Log.LOG_TYPE.INFO);
 						
-				var newSubtopicDTO = (ArrayList)Json.JsonDecode(text);
+				var newSubtopicTables = (ArrayList)Json.JsonDecode(text);
 
-				if (newSubtopicDTO.Count > 0) 
+				if (newSubtopicTables.Count > 0) 
 				{
-					List<Syranex.Core.Entities.DTO.SubtopicDTO> newSubtopics = newSubtopicDTO.ToSubtopicDTOList();
+					List<Syranex.Core.Entities.DTO.SubtopicDTO> newSubtopics = newSubtopicTables.ToSubtopicDTOList();
 
 					UpdateQuestions(newSubtopics, statItems, playerIds);
 				}
@@ -82,8 +82,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 
 		
 		internal List<StatItem> GetStatistic() {
-                var answeredQuestions = _dataContext.Get<StatItem>(null);
-                return answeredQuestions;
+                return _dataContext.Get<StatItem>(null);
             }
 
 
@@ -117,8 +116,7 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 		public IEnumerator DownloadSubtopicStatistic(MonoBehaviour caller, Syranex.Core.Entities.Player player, Text statusText)
 		{
 			var getStats = new GetSubtopicStatisticDTO{playerId=player.id};
-			var ht = new JsonHelper().ToHashtable(getStats);
-			WWW www = ExecuteRequest<Hashtable>("stats/getstat", ht);
+			WWW www = ExecuteRequest<Hashtable>("stats/getstat", new JsonHelper().ToHashtable(getStats));
 
 			yield return www;
 				
@@ -142,12 +140,12 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 
                     try
                     {
-						var hsh = Json.JsonDecode(wwwText) as Hashtable;
-						var subtopicDTO = new StatisticSummaryDTO();
-						subtopicDTO.Init(hsh);
-	                    if (subtopicDTO != null)
+						var summaryTable = Json.JsonDecode(wwwText) as Hashtable;
+						var summaryDTO = new StatisticSummaryDTO();
+						summaryDTO.Init(summaryTable);
+	                    if (summaryDTO != null)
 	                    {
-							foreach(var gradeStats in subtopicDTO.Summary)
+							foreach(var gradeStats in summaryDTO.Summary)
 							{
 								int grade = gradeStats.Grade;
 								
@@ -168,16 +166,16 @@ namespace Syranex.LearningAPI.BusinessLogicLayer {
 									CorrectPercent=gradeStats.CorrectAnswersPercent, 
 									PlayerId=player.id,
 									id=System.Guid.NewGuid().ToString(),
-									Monthly = subtopicDTO.Monthly == null ? null : subtopicDTO.Monthly.Where(x=>x.Grade==grade).ToArray(),
-									Weekly = subtopicDTO.Weekly == null ? null : subtopicDTO.Weekly.Where(x=>x.Grade==grade).ToArray(),
-									Quarterly = subtopicDTO.Quarterly == null ? null : subtopicDTO.Quarterly.Where(x=>x.Grade==grade).ToArray(),
-									Style = subtopicDTO.Style == null ? null : subtopicDTO.Style.Where(x=>x.Grade==grade).ToArray(),
-									Subtopics = subtopicDTO.Subtopics.Where(x=>x.Grade==grade).ToArray()
+									Monthly = summaryDTO.Monthly == null ? null : summaryDTO.Monthly.Where(x=>x.Grade==grade).ToArray(),
+									Weekly = summaryDTO.Weekly == null ? null : summaryDTO.Weekly.Where(x=>x.Grade==grade).ToArray(),
+									Quarterly = summaryDTO.Quarterly == null ? null : summaryDTO.Quarterly.Where(x=>x.Grade==grade).ToArray(),
+									Style = summaryDTO.Style == null ? null : summaryDTO.Style.Where(x=>x.Grade==grade).ToArray(),
+									Subtopics = summaryDTO.Subtopics.Where(x=>x.Grade==grade).ToArray()
 								};
 								
 								_dataContext.Save<Summary>(sum, true);
 
-								var topics = subtopicDTO.Topics.Where(x=>x.Grade==grade).ToArray();
+								var topics = summaryDTO.Topics.Where(x=>x.Grade==grade).ToArray();
 								if (syranexStatsSaved == 1)
 								{
 									var st = _dataContext.Get<SubtopicStatistic>(x=>x.Grade==grade && x.PlayerId==player.id);
