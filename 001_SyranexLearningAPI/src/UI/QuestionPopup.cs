@@ -66,9 +66,7 @@ namespace Syranex.LearningAPI.UI
                 _player = player;
 
 
-            var question = questionManager.GetNextQuestion(this._player, grade);
-          
-            return question;
+            return questionManager.GetNextQuestion(this._player, grade);
         }
 
 
@@ -105,12 +103,12 @@ namespace Syranex.LearningAPI.UI
             if (subquestionAnswers != null)
             {
                 subquestions = new List<SubquestionStatItem>();
-                foreach (var i in subquestionAnswers)
+                foreach (var subquestionAnswer in subquestionAnswers)
                 {
                    subquestions.Add(new SubquestionStatItem
                                         {
                                             qnum = k,
-                                            useranswer = i,
+                                            useranswer = subquestionAnswer,
                                             answer = currentQuestion.sqList[k].answer,
                                             answertime = answerTimes[k]
                                         });
