@@ -146,7 +146,7 @@ namespace Syranex.LearningAPI.UI
             {
                 var player = GetPlayer();
                 player.Gender = gender;
-                player.Grade = Convert.ToInt32(grade);
+                player.Grade = grade;
                 player.Nickname = nickname;
 
                 usermanager.SaveCurrentPlayer(player);
@@ -191,21 +191,21 @@ namespace Syranex.LearningAPI.UI
             }
 
 
-            WWW www1 = usermanager.CreatePlayer(userId, nickname, grade.ToString(), gender);
-            yield return www1;
+            WWW createWww = usermanager.CreatePlayer(userId, nickname, grade.ToString(), gender);
+            yield return createWww;
 
-            print(www1.text);
-            Hashtable resultTable1 = Json.JsonDecode(www1.text) as Hashtable;
+            print(createWww.text);
+            Hashtable createResultTable = Json.JsonDecode(createWww.text) as Hashtable;
 
-            if (!string.IsNullOrEmpty(www1.error))
+            if (!string.IsNullOrEmpty(createWww.error))
             {
-                print(www1.error);
+                print(createWww.error);
 
 
 
-                if (resultTable1 != null && resultTable1.ContainsKey("Message") && !string.IsNullOrEmpty(resultTable1["Message"].ToString()))
+                if (createResultTable != null && createResultTable.ContainsKey("Message") && !string.IsNullOrEmpty(createResultTable["Message"].ToString()))
                 {
-                    OnError(resultTable1["Message"].ToString(), true);
+                    OnError(createResultTable["Message"].ToString(), true);
                 }
                 else
                 {
@@ -215,8 +215,8 @@ namespace Syranex.LearningAPI.UI
             }
             else
             {
-                string playerId = resultTable1["PlayerId"].ToString();
-                usermanager.SavePlayer(userId, playerId, nickname, Convert.ToInt32(grade), gender);
+                string playerId = createResultTable["PlayerId"].ToString();
+                usermanager.SavePlayer(userId, playerId, nickname, grade, gender);
                 
                 PlayerPrefs.SetString("syranex_playerId", playerId);
                 PlayerPrefs.Save();
@@ -317,9 +317,9 @@ namespace Syranex.LearningAPI.UI
 
                 }
 
-                foreach (object nameList in resultTable["UserNames"] as ArrayList)
+                foreach (object playerEntry in resultTable["UserNames"] as ArrayList)
                 {
-                    var playerTable = nameList as Hashtable;
+                    var playerTable = playerEntry as Hashtable;
 
                     data.UserNames.Add(new Player()
                     {
@@ -506,15 +506,13 @@ namespace Syranex.LearningAPI.UI
 
         public Player GetPlayer()
         {
-            var player = usermanager.GetCurrentPlayer();
-            return player;
+            return usermanager.GetCurrentPlayer();
         }
 
         public Subtopic GetPlayerSubtopic()
         {
             var player = usermanager.GetCurrentPlayer();
-            var subtopic = questionmanager.GetCurrentSubtopic(player);
-            return subtopic;
+            return questionmanager.GetCurrentSubtopic(player);
         }
 
 
