@@ -109,7 +109,7 @@ public class GameController : MonoBehaviour
 
 		LevelObject levelObject = levelController.GetSelectedLevelObject();
 
-		GameCharacter charscoreCharacter = CharactersController.instance.GetCurrentGameCharacter();
+		GameCharacter currentCharacter = CharactersController.instance.GetCurrentGameCharacter();
 
 		//Post event
 		AnalyticsController.instance.CustomEvent("player_die", new Dictionary<string, object>
@@ -120,7 +120,7 @@ public class GameController : MonoBehaviour
 			{"games_played", gamesPlayed},
 			{"source_level_diamonds", PickableController.diamondsCollectedLastLife},
 			{"death_position", LimbController.lastDeathPosition},
-			{"game_character", charscoreCharacter.characterName},
+			{"game_character", currentCharacter.characterName},
 		});
 
 	}
@@ -142,7 +142,7 @@ public class GameController : MonoBehaviour
 
 		LevelObject levelObject = levelController.GetSelectedLevelObject();
 
-		GameCharacter charscoreCharacter = CharactersController.instance.GetCurrentGameCharacter();
+		GameCharacter currentCharacter = CharactersController.instance.GetCurrentGameCharacter();
 
 		//Post event
 		AnalyticsController.instance.CustomEvent("level_complete", new Dictionary<string, object>
@@ -152,7 +152,7 @@ public class GameController : MonoBehaviour
 			{"attempts", levelObject.GetAttempts()},
 			{"games_played", gamesPlayed},
 			{"source_level_diamonds", PickableController.diamondsCollectedLastLife},
-			{"game_character", charscoreCharacter.characterName}, 
+			{"game_character", currentCharacter.characterName}, 
 		});
 	}
 
