@@ -73,14 +73,14 @@ public class CharactersController : MonoBehaviour
 
 		ActivateCharacterSpeciality();
 
-		StartCoroutine(WaitLivesControllerReady());
+		StartCoroutine(WaitLevelControllerReady());
 	}
 
 	/// <summary>
 	/// The unbought lists depend on the current level, so they wait until LevelController has
 	/// finished Start.
 	/// </summary>
-	IEnumerator WaitLivesControllerReady()
+	IEnumerator WaitLevelControllerReady()
 	{
 		while (!LevelController.instance.started)
 			yield return null;
