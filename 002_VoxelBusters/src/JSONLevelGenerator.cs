@@ -78,17 +78,17 @@ public class JSONLevelGenerator : MonoBehaviour
         HandleJSONString(currentJsonFile.ToString());
     }
 
-    private void CreateRectangles(JSONObject obj)
+    private void CreateRectangles(JSONObject levelMap)
     {
         Debug.Log("Creating start and end objects");
         // Terminals are built first so the milestone distances below can be measured from the
         // start block.
-        CreateTexture(obj, (int)LayerType.START_END, levelTerminalObjects);
+        CreateTexture(levelMap, (int)LayerType.START_END, levelTerminalObjects);
 
         int counter = 0;
 
         Debug.Log("Creating milestone objects");
-        GameObject[] milestoneObjects = CreateTexture(obj, (int)LayerType.MILESTONE, new GameObject[] { milestoneObject });
+        GameObject[] milestoneObjects = CreateTexture(levelMap, (int)LayerType.MILESTONE, new GameObject[] { milestoneObject });
         foreach (GameObject milestone in milestoneObjects)
         {
             milestone.name = "Milestone " + counter;
@@ -120,24 +120,24 @@ public class JSONLevelGenerator : MonoBehaviour
 
         // Calculate milestone distance from start
         float distance = 0;
-        Vector2 previousPosition = Vector2.zero;
+        Vector2 milestonePosition = Vector2.zero;
         MilestoneBlock prevBlock = null;
         // Distance is summed along the chain in layer order, not straight from the start:
         // milestones at 3 m and then 4 m further on get 3 and 7.
         foreach (GameObject milestone in milestoneObjects)
         {
-            float d = 0;
-            previousPosition = milestone.transform.position;
+            float segmentLength = 0;
+            milestonePosition = milestone.transform.position;
             if (prevBlock == null)
             {
-                d = Vector3.Distance(levelStartBlockObject.transform.position, previousPosition);
+                segmentLength = Vector3.Distance(levelStartBlockObject.transform.position, milestonePosition);
             }
             else
             {
-                d = Vector3.Distance(prevBlock.transform.position, previousPosition);
+                segmentLength = Vector3.Distance(prevBlock.transform.position, milestonePosition);
             }
             MilestoneBlock newBlock = milestone.GetComponent<MilestoneBlock>();
-            distance += d;
+            distance += segmentLength;
             newBlock.SetDistanceFromStart(distance);
             prevBlock = newBlock;
         }
@@ -148,35 +148,35 @@ public class JSONLevelGenerator : MonoBehaviour
         Debug.Log("Total level distance: " + distance);
 
         Debug.Log("Creating ground filler objects");
-        CreateTexture(obj, (int)LayerType.FILLER, tilemap.fillerVariations);
+        CreateTexture(levelMap, (int)LayerType.FILLER, tilemap.fillerVariations);
 
         Debug.Log("Creating ground top objects");
-        CreateTexture(obj, (int)LayerType.GROUND_TOP, tilemap.groundTopVariations, "Ground");
+        CreateTexture(levelMap, (int)LayerType.GROUND_TOP, tilemap.groundTopVariations, "Ground");
 
         Debug.Log("Creating ground plain objects");
-        CreateTexture(obj, (int)LayerType.GROUND, tilemap.groundVariations, "Ground");
+        CreateTexture(levelMap, (int)LayerType.GROUND, tilemap.groundVariations, "Ground");
 
         Debug.Log("Creating hazard filler objects");
-        CreateTexture(obj, (int)LayerType.HAZARD_FILLER, tilemap.hazardFillerVariations);
+        CreateTexture(levelMap, (int)LayerType.HAZARD_FILLER, tilemap.hazardFillerVariations);
 
         counter = 0;
 
         Debug.Log("Creating pickable objects");
-        GameObject[] pickableObjects = CreateTexture(obj, (int)LayerType.PICKABLE, tilemap.pickableVariations);
+        GameObject[] pickableObjects = CreateTexture(levelMap, (int)LayerType.PICKABLE, tilemap.pickableVariations);
         foreach (GameObject pickableObject in pickableObjects)
         {
             pickableObject.name = "Pickable";
         }
 
         Debug.Log("Creating hazard objects");
-        CreateTexture(obj, (int)LayerType.HAZARD, tilemap.hazardVariations);
+        CreateTexture(levelMap, (int)LayerType.HAZARD, tilemap.hazardVariations);
     }
 
-    private GameObject[] CreateTexture(JSONObject obj, int layerId, GameObject[] variations, string layerName = "")
+    private GameObject[] CreateTexture(JSONObject levelMap, int layerId, GameObject[] variations, string layerName = "")
     {
         // layerId indexes the JSON layers array, so the LayerType values must match the layer
         // order in Tiled.
-        JSONObject[] layerObjects = obj.GetField("layers")[layerId].GetField("objects").list.ToArray();
+        JSONObject[] layerObjects = levelMap.GetField("layers")[layerId].GetField("objects").list.ToArray();
 
         // Skipped items leave no slot: counter only grows on success, and the array is cut to it
         // at the end.
@@ -278,8 +278,8 @@ public class JSONLevelGenerator : MonoBehaviour
 
     private void HandleJSONString(string jsonString)
     {
-        JSONObject obj = new JSONObject(jsonString);
-        CreateRectangles(obj);
+        JSONObject levelMap = new JSONObject(jsonString);
+        CreateRectangles(levelMap);
 
         creatingLevel = false;
     }
