@@ -34,7 +34,7 @@ public class DailyGiftScreen : MonoBehaviour {
 
 		if (charactersLeft.Length > 0) {
 			// The integer Range excludes its upper bound, so index stays within 0..Length-1.
-			int index = (int)Random.Range (0, charactersLeft.Length);
+			int index = Random.Range (0, charactersLeft.Length);
 
 			GameCharacter characterWon = charactersLeft [index];
 

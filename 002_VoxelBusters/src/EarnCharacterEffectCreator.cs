@@ -31,7 +31,7 @@ public class EarnCharacterEffectCreator : MonoBehaviour {
 
 		effectParent.gameObject.SetActive (true);
 
-		GameObject newEffect = Instantiate (effectPrefab) as GameObject;
+		GameObject newEffect = Instantiate (effectPrefab);
 
 		newEffect.transform.SetParent (effectParent, false);
 		newEffect.transform.localPosition = Vector3.zero;

@@ -57,7 +57,7 @@ public class GameServicesController : MonoBehaviour {
 	 * @param score The score to be reported
 	 */
 	public void ReportLeaderboardScore(string leaderboardID, int score) {
-		NPBinding.GameServices.ReportScoreWithGlobalID(leaderboardID, (long)score, (_success, _error) => {});
+		NPBinding.GameServices.ReportScoreWithGlobalID(leaderboardID, score, (_success, _error) => {});
 	}
 	#endregion
 	

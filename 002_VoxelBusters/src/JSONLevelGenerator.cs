@@ -233,7 +233,7 @@ public class JSONLevelGenerator : MonoBehaviour
                 continue;
             }
 
-            GameObject textureGameObject = Instantiate(variations[variationId], texturePosition, Quaternion.identity) as GameObject;
+            GameObject textureGameObject = Instantiate(variations[variationId], texturePosition, Quaternion.identity);
             textureGameObject.transform.SetParent(tileContainer.transform);
             createdObjects[counter] = textureGameObject;
 
