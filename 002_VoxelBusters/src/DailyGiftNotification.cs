@@ -35,8 +35,8 @@ public class DailyGiftNotification : LocalNotification {
 
 			// The reminder is never sooner than one hour, so a countdown of 1200 seconds still
 			// gives 3600.
-			if (nextSeconds < 3600) {
-				nextSeconds = 3600;
+			if (nextSeconds < minTimeToNotification) {
+				nextSeconds = minTimeToNotification;
 			}
 
 			CreateNotification (nextSeconds);

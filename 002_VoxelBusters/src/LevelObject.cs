@@ -175,7 +175,7 @@ public class LevelObject : MonoBehaviour
         var allTerminalBlocks = levelContainer.GetComponentsInChildren<TerminalBlock>();
         foreach (TerminalBlock terminalBlock in allTerminalBlocks)
         {
-            if (terminalBlock.blockType == 2)
+            if (terminalBlock.blockType == TerminalBlock.TerminalType.START)
             {
                 startPosition = terminalBlock.transform;
                 return;

@@ -99,7 +99,7 @@ public class Limb : MonoBehaviour
             {
                 // Type 1 blocks are hazards; every hazard component on the collider reports
                 // separately.
-                if (currentBlock.blockType == 1)
+                if (currentBlock.blockType == WorldBlock.Type.hazard)
                 {
                     limbController.HitHazard(this, currentBlock, collision.contacts[0].point);
                 }
