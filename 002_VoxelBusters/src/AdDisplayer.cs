@@ -66,8 +66,7 @@ public class AdDisplayer : MonoBehaviour {
         if (hasLastVideoStartTime)
         {
             // Returns -1 when no video has started yet.
-            float timeSince = (float)(now - lastVideoStartTime).TotalSeconds;
-            return timeSince;
+            return (float)(now - lastVideoStartTime).TotalSeconds;
         }
         return -1;
     }

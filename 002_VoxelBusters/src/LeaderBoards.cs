@@ -20,8 +20,7 @@ public class LeaderBoards : MonoBehaviour {
 	// Get leaderboard name for the given level object
 	private string GetLeveLeaderboardName(int levelIndex) {
 		levelIndex++;
-		string leaderboardName = "leaderboardLevel" + levelIndex + "CompletionTime";
-		return leaderboardName;
+		return "leaderboardLevel" + levelIndex + "CompletionTime";
 	}
 
 	public void EndGameCallback() {

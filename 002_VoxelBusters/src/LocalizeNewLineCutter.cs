@@ -19,7 +19,6 @@ public class LocalizeNewLineCutter : MonoBehaviour
         // Waits one frame so the text is replaced after other code sets it this frame.
         yield return null;
         // Every space becomes a line break, so each word sits on its own line.
-        string newText = targetText.text.Replace(" ","\n"); 
-        targetText.text = newText;
+        targetText.text = targetText.text.Replace(" ","\n");
     }
 }
