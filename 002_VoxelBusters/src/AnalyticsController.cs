@@ -40,22 +40,22 @@ public class AnalyticsController : MonoBehaviour {
 
     private void CreatePlayerID() {
         // The id is the UTC time down to the hour plus 18 random characters from A-Z0-9.
-        string currentTime = DateTime.UtcNow.ToString("yyyy:MM:dd:HH-");
+        string newPlayerId = DateTime.UtcNow.ToString("yyyy:MM:dd:HH-");
         char[] chars = "ABCDEFGHIJKLMNOPQRSTUVWXYZ0123456789".ToCharArray();
         for (int i = 0; i < 18; i++) {
-            currentTime += chars[UnityEngine.Random.Range(0, chars.Length)];
+            newPlayerId += chars[UnityEngine.Random.Range(0, chars.Length)];
         }
-        this.playerId = currentTime;
+        this.playerId = newPlayerId;
         SaveGame.instance.SetKeyValue("pid", this.playerId);
     }
 
     public void AddExtraData(string keyName, System.Object data) {
-        ExtraData dt = new ExtraData();
-        dt.keyName = keyName;
-        dt.data = data;
+        ExtraData entry = new ExtraData();
+        entry.keyName = keyName;
+        entry.data = data;
         // Keeps keys unique, so a later value replaces an earlier one.
         extraData.RemoveAll(item => item.keyName == keyName);
-        extraData.Add(dt);
+        extraData.Add(entry);
     }
 
     /**
