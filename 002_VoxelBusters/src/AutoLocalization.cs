@@ -13,15 +13,15 @@ public class AutoLocalization : MonoBehaviour {
 
 	// Use this for initialization
 	void Start () {
-		SaveGame sG = FindObjectOfType<SaveGame>();
+		SaveGame saveGame = FindObjectOfType<SaveGame>();
 		// The flag is set only after the language is saved, so an interrupted first run repeats
 		// the automatic pick next time.
-		if(sG.LoadKeyValueInt("auto_localization_done", 0) == 0)
+		if(saveGame.LoadKeyValueInt("auto_localization_done", 0) == 0)
         {
             Debug.Log("Setting localization automatically");
             SetLocalization();
             SaveLanguagePreference.SaveLocalization();
-            sG.SetKeyValue("auto_localization_done", 1);
+            saveGame.SetKeyValue("auto_localization_done", 1);
         } else
         {
             Debug.Log("Load saved localization");
