@@ -399,7 +399,7 @@ public class SyranexMathlab : MonoBehaviour {
 	/// shown, name is the parent topic.
 	/// </summary>
 	void InstantiateTopicButton(string name, string subname, string id, double answerPercent, int answerCount, string selectedTopicName, string selectedSubtopicName, bool shouldFade) {
-		GameObject tmp = Instantiate(TopicPrefab) as GameObject;
+		GameObject tmp = Instantiate(TopicPrefab);
 
 		tmp.transform.SetParent(ContentPanel.transform);
 		tmp.transform.localScale = new Vector3(1, 1, 1);

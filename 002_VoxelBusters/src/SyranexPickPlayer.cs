@@ -53,7 +53,7 @@ public class SyranexPickPlayer : MonoBehaviour
 		}
 
 		// The "new player" button is always added last, after all existing players.
-		GameObject newPlayerButton = Instantiate(NewPlayerPrefab) as GameObject;
+		GameObject newPlayerButton = Instantiate(NewPlayerPrefab);
 		newPlayerButton.transform.SetParent(ContentPanel.transform);
 		// SetParent keeps world space by default, so the scale is reset to avoid inheriting a
 		// canvas-scaled size.
@@ -78,7 +78,7 @@ public class SyranexPickPlayer : MonoBehaviour
 	private void InstantiatePickPlayerButton(string id, string name, int grade)
 	{
 
-		GameObject newButton = Instantiate(PickPlayerPrefab) as GameObject;
+		GameObject newButton = Instantiate(PickPlayerPrefab);
 		newButton.transform.SetParent(ContentPanel.transform);
 		newButton.transform.localScale = new Vector3(1, 1, 1);
 

@@ -273,7 +273,7 @@ public class SyranexStatistics : MonoBehaviour {
             }
             if (display)
             {
-                var ratingsObject = Instantiate(RatingsPrefab) as GameObject;
+                var ratingsObject = Instantiate(RatingsPrefab);
                 ratingsObject.transform.SetParent(ScrollContent);
                 ratingsObject.transform.localScale = Vector3.one;
                 RatingObjects.Add(ratingsObject);
@@ -299,7 +299,7 @@ public class SyranexStatistics : MonoBehaviour {
             }
         }
         // The end row is always added last, even when no subtopic matches the band.
-        var ratingsEndObject = Instantiate(RatingsEndPrefab) as GameObject;
+        var ratingsEndObject = Instantiate(RatingsEndPrefab);
         ratingsEndObject.transform.SetParent(ScrollContent);
         ratingsEndObject.transform.localScale = Vector3.one;
         RatingObjects.Add(ratingsEndObject);

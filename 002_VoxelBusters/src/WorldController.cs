@@ -149,7 +149,7 @@ public class WorldController : MonoBehaviour
 			// Offset so that character does not spawn on ground
 			spawnPosition.y += 0.2f;
 
-            character = Instantiate(characterObject, spawnPosition, Quaternion.identity) as GameObject;
+            character = Instantiate(characterObject, spawnPosition, Quaternion.identity);
             // Parenting to the level container means the character is cleared with the level.
             character.transform.SetParent(levelObject.GetLevelContainer().transform);
 
