@@ -22,18 +22,18 @@ public class RandomStartParticleSystem : MonoBehaviour
             lavaParticles.transform.localScale = transform.localScale;
         }
 
-        var startDelay = lavaParticles.emissionRate;
+        var emissionRate = lavaParticles.emissionRate;
         if (transform.localScale.x > transform.localScale.y)
         {
             // Scales emission by the longer side counted in 1.28 units, then halved; example:
             // width 5.12 doubles the rate. Square objects keep the base rate.
-            startDelay *= transform.localScale.x / 1.28f / 2;
+            emissionRate *= transform.localScale.x / 1.28f / 2;
         }
         else if (transform.localScale.y > transform.localScale.x)
         {
-            startDelay *= transform.localScale.y / 1.28f / 2;
+            emissionRate *= transform.localScale.y / 1.28f / 2;
         }
-        lavaParticles.emissionRate = startDelay;
+        lavaParticles.emissionRate = emissionRate;
         lavaParticles.Play();
     }
 
