@@ -27,11 +27,11 @@ public class RandomStartParticleSystem : MonoBehaviour
         {
             // Scales emission by the longer side counted in 1.28 units, then halved; example:
             // width 5.12 doubles the rate. Square objects keep the base rate.
-            emissionRate *= transform.localScale.x / 1.28f / 2;
+            emissionRate *= transform.localScale.x / JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2;
         }
         else if (transform.localScale.y > transform.localScale.x)
         {
-            emissionRate *= transform.localScale.y / 1.28f / 2;
+            emissionRate *= transform.localScale.y / JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2;
         }
         lavaParticles.emissionRate = emissionRate;
         lavaParticles.Play();
