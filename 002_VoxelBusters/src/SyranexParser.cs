@@ -202,7 +202,7 @@ public static class SyranexParser
                 if (o.GetType() == typeof(float))
                     return Mathf.Sqrt((float)o);
                 if (o.GetType() == typeof(string))
-                    return Mathf.Sqrt((float)GetVarValue(question.varVals, (string)o));
+                    return Mathf.Sqrt(GetVarValue(question.varVals, (string)o));
                 return Mathf.Sqrt(GetFloatFromHashtable((Hashtable)o, question, index));
             }
         }
@@ -215,7 +215,7 @@ public static class SyranexParser
                 if (o.GetType() == typeof(float))
                     return Mathf.Cos((float)o);
                 if (o.GetType() == typeof(string))
-                    return Mathf.Cos((float)GetVarValue(question.varVals, (string)o));
+                    return Mathf.Cos(GetVarValue(question.varVals, (string)o));
                 return Mathf.Cos(GetFloatFromHashtable((Hashtable)o, question, index));
             }
         }
@@ -228,7 +228,7 @@ public static class SyranexParser
                 if (o.GetType() == typeof(float))
                     return Mathf.Sin((float)o);
                 if (o.GetType() == typeof(string))
-                    return Mathf.Sin((float)GetVarValue(question.varVals, (string)o));
+                    return Mathf.Sin(GetVarValue(question.varVals, (string)o));
                 return Mathf.Sin(GetFloatFromHashtable((Hashtable)o, question, index));
             }
         }
