@@ -19,8 +19,7 @@ public static class SyranexParser
         if (hash.Contains("cellheight"))
         {
             var cellName = (string)hash["cellheight"];
-            var cellHeight = GameObject.Find(cellName).GetComponent<GridLayoutGroup>().cellSize.y;
-            return cellHeight;
+            return GameObject.Find(cellName).GetComponent<GridLayoutGroup>().cellSize.y;
         }
 
         if (hash.Contains("val"))
@@ -258,8 +257,7 @@ public static class SyranexParser
         if (hash.Contains("%") == true)
         {
             var arr = (ArrayList)hash["%"];
-            var val = GetFloatValue(arr[0], question, index) % GetFloatValue(arr[1], question, index);
-            return val;
+            return GetFloatValue(arr[0], question, index) % GetFloatValue(arr[1], question, index);
         }
 
         // Expects a one-element list holding a table with "values" (two operands), "true" and
@@ -295,8 +293,7 @@ public static class SyranexParser
                     return Mathf.Round((float)o);
                 if (o.GetType() == typeof(string))
                 {
-                    var round = Mathf.Round(GetVarValue(question.varVals, (string)o));
-                    return round;
+                    return Mathf.Round(GetVarValue(question.varVals, (string)o));
                 }
                 return Mathf.Round(GetFloatFromHashtable((Hashtable)o, question, index));
             }
