@@ -265,11 +265,11 @@ public static class SyranexParser
         if (hash.Contains(">") == true)
         {
             var arr = (ArrayList)hash[">"];
-            var o = (Hashtable)arr[0];
-            var arr2 = (ArrayList)o["values"];
-            if (GetFloatValue(arr2[0], question, index) > GetFloatValue(arr2[1], question, index))
-                return GetFloatValue(o["true"], question, index);
-            return GetFloatValue(o["false"], question, index);
+            var condition = (Hashtable)arr[0];
+            var values = (ArrayList)condition["values"];
+            if (GetFloatValue(values[0], question, index) > GetFloatValue(values[1], question, index))
+                return GetFloatValue(condition["true"], question, index);
+            return GetFloatValue(condition["false"], question, index);
         }
 
         // Compares with exact float equality, so computed fractions may not match when expected
@@ -277,11 +277,11 @@ public static class SyranexParser
         if (hash.Contains("=") == true)
         {
             var arr = (ArrayList)hash["="];
-            var o = (Hashtable)arr[0];
-            var arr2 = (ArrayList)o["values"];
-            if (GetFloatValue(arr2[0], question, index) == GetFloatValue(arr2[1], question, index))
-                return GetFloatValue(o["true"], question, index);
-            return GetFloatValue(o["false"], question, index);
+            var condition = (Hashtable)arr[0];
+            var values = (ArrayList)condition["values"];
+            if (GetFloatValue(values[0], question, index) == GetFloatValue(values[1], question, index))
+                return GetFloatValue(condition["true"], question, index);
+            return GetFloatValue(condition["false"], question, index);
         }
 
         if (hash.Contains("ROUND") == true)
@@ -308,13 +308,13 @@ public static class SyranexParser
     /// Dispatches an operand by its runtime type; anything that is neither float nor string is cast
     /// to Hashtable and will throw if it is not one.
     /// </summary>
-    private static float GetFloatValue(object obj, Syranex.Core.Entities.Questions.Question question, int index)
+    private static float GetFloatValue(object operand, Syranex.Core.Entities.Questions.Question question, int index)
     {
-        if (obj.GetType() == typeof(float))
-            return (float)obj;
-        if (obj.GetType() == typeof(string))
-            return GetVarValue(question.varVals, (string)obj);
-        return GetFloatFromHashtable((Hashtable)obj, question, index);
+        if (operand.GetType() == typeof(float))
+            return (float)operand;
+        if (operand.GetType() == typeof(string))
+            return GetVarValue(question.varVals, (string)operand);
+        return GetFloatFromHashtable((Hashtable)operand, question, index);
     }
 
     /// <summary>
