@@ -399,38 +399,38 @@ public class SyranexMathlab : MonoBehaviour {
 	/// shown, name is the parent topic.
 	/// </summary>
 	void InstantiateTopicButton(string name, string subname, string id, double answerPercent, int answerCount, string selectedTopicName, string selectedSubtopicName, bool shouldFade) {
-		GameObject tmp = Instantiate(TopicPrefab);
+		GameObject topicButton = Instantiate(TopicPrefab);
 
-		tmp.transform.SetParent(ContentPanel.transform);
-		tmp.transform.localScale = new Vector3(1, 1, 1);
+		topicButton.transform.SetParent(ContentPanel.transform);
+		topicButton.transform.localScale = new Vector3(1, 1, 1);
 		
 		if(string.IsNullOrEmpty(_topicName)) {
-			tmp.GetComponent<SyranexTopic>().Name = name;
+			topicButton.GetComponent<SyranexTopic>().Name = name;
 
 			// !shouldFade tells SelectTopic whether this was the first, unfaded topic, so only its
 			// first subtopic stays unfaded.
-			tmp.GetComponent<Button>().onClick.AddListener(() => SelectTopic(name, id, !shouldFade));
+			topicButton.GetComponent<Button>().onClick.AddListener(() => SelectTopic(name, id, !shouldFade));
 		}
 		else if(string.IsNullOrEmpty(_subtopicName)) {
-			SyranexTopic syranexTopic = tmp.GetComponent<SyranexTopic>();
+			SyranexTopic syranexTopic = topicButton.GetComponent<SyranexTopic>();
 			syranexTopic.Name = subname;
 			// The value of _topicName is read when the button is clicked, not when it is built.
-			tmp.GetComponent<Button>().onClick.AddListener(() => SelectSubtopic(name, id, _topicName.Equals("Game Based Questions"), syranexTopic));
+			topicButton.GetComponent<Button>().onClick.AddListener(() => SelectSubtopic(name, id, _topicName.Equals("Game Based Questions"), syranexTopic));
 		}
 		
 		if(subname != null) {
 			if(subname.Equals(selectedSubtopicName)) {
-				tmp.GetComponent<Image>().sprite = SelectedTopicSprite;
+				topicButton.GetComponent<Image>().sprite = SelectedTopicSprite;
 			}
 		}
 		else {
 			if(name.Equals(selectedTopicName)) {
-				tmp.GetComponent<Image>().sprite = SelectedTopicSprite;
+				topicButton.GetComponent<Image>().sprite = SelectedTopicSprite;
 			}
 		}
 
-		for(int i = 0; i < tmp.transform.childCount; i++) {
-			Transform child = tmp.transform.GetChild(i);
+		for(int i = 0; i < topicButton.transform.childCount; i++) {
+			Transform child = topicButton.transform.GetChild(i);
 			
 			if(child.name.Equals("TopicName")) {
 				child.GetComponent<Text>().text = (subname != null) ? subname : name;
