@@ -384,13 +384,11 @@ public class SyranexMathlab : MonoBehaviour {
 
 	List<SubtopicStatistic> GetTopics(int grade, bool includeStats) {
 
-		List<SubtopicStatistic> topics = _statManager.GetMainSubTopicNames(grade, _registration.GetUserRegistration().GetPlayer(), includeStats);
-		return topics;
+		return _statManager.GetMainSubTopicNames(grade, _registration.GetUserRegistration().GetPlayer(), includeStats);
 	}
 
 	List<SubtopicStatistic> GetSubTopics(int grade, string topicname, bool includeStats) {
-		List<SubtopicStatistic> topics = _statManager.GetSubTopicNames(grade, topicname, _registration.GetUserRegistration().GetPlayer(), includeStats);
-		return topics;
+		return _statManager.GetSubTopicNames(grade, topicname, _registration.GetUserRegistration().GetPlayer(), includeStats);
 	}
 
 	/// <summary>
