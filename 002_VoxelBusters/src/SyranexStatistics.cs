@@ -135,8 +135,7 @@ public class SyranexStatistics : MonoBehaviour {
     /// </summary>
     private Summary GetSummary()
     {
-        Summary summary = _statManager.GetSummary(SyranexRegistration.INSTANCE.GetUserRegistration().GetPlayerId(), Grade);
-        return summary ?? new Summary();
+        return _statManager.GetSummary(SyranexRegistration.INSTANCE.GetUserRegistration().GetPlayerId(), Grade) ?? new Summary();
     }
 
     public void UpdateStatisticsPanel(Summary summary)

@@ -251,8 +251,7 @@ public class WorldController : MonoBehaviour
         /// </summary>
         public void KillPlayer()
         {
-            LimbController limbController = character.GetComponent<LimbController>();
-            limbController.Die(true);
+            character.GetComponent<LimbController>().Die(true);
         }
 
         public bool WorldStarted() {
