@@ -342,11 +342,11 @@ public class SyranexQuestions : MonoBehaviour {
             QuestionText1.transform.parent.GetComponent<RectTransform>().anchoredPosition = new Vector2(0, -250);
         }
 
-        string q1text = SyranexParser.ParseQuestionText(_currentQuestion.text, _currentQuestion, _settings, _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityLocations);
-        QuestionText1.text = q1text;
+        string mainQuestionText = SyranexParser.ParseQuestionText(_currentQuestion.text, _currentQuestion, _settings, _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityLocations);
+        QuestionText1.text = mainQuestionText;
 
         if (!_visualHintCreator.IsPortraitMode) {
-            LSVisualHintMainQuestion.transform.GetChild(0).GetComponent<Text>().text = q1text;
+            LSVisualHintMainQuestion.transform.GetChild(0).GetComponent<Text>().text = mainQuestionText;
         }
         // The answer buttons show the first subquestion when there is one, otherwise the main
         // question.
@@ -380,7 +380,7 @@ public class SyranexQuestions : MonoBehaviour {
     public IEnumerator LoadNextQuestion() {
         SetupQuestionPopup();
         var subtopicId = SyranexRegistration.INSTANCE.GetUserRegistration().GetPlayer().subtopicId;
-        Thread t = null;
+        Thread thread = null;
 
         if (_nextQuestion == null) {
             var player = SyranexRegistration.INSTANCE.GetUserRegistration().GetPlayer();
@@ -389,7 +389,7 @@ public class SyranexQuestions : MonoBehaviour {
             var grade = GetComponent<SyranexMathlab>().GetGrade();
             // The loading flag is cleared even when the fetch throws. That lets the ShowQuestion
             // loop start another attempt.
-            t = new Thread(() => {
+            thread = new Thread(() => {
                 Thread.CurrentThread.IsBackground = true;
                 try {
                     _nextQuestion = _questionPopup.AskQuestion(player, grade);
@@ -398,12 +398,12 @@ public class SyranexQuestions : MonoBehaviour {
                 }
                 _questionLoading = false;
             });
-            t.Start();
+            thread.Start();
         }
 
-        if (t != null) {
+        if (thread != null) {
             // Checks once a second, so a finished load can take up to a second to be noticed here.
-            while (t.IsAlive) {
+            while (thread.IsAlive) {
                 yield return new WaitForSeconds(1f);
             }
 
@@ -576,9 +576,9 @@ public class SyranexQuestions : MonoBehaviour {
             Answers2Panel.SetActive(false);
             Answers3Panel.SetActive(true);
 
-            string s1 = SyranexParser.ParseQuestionText(questionToAnswer.options[0], questionToAnswer, _settings, _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityLocations);
-            string s2 = SyranexParser.ParseQuestionText(questionToAnswer.options[1], questionToAnswer, _settings, _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityLocations);
-            string s3 = SyranexParser.ParseQuestionText(questionToAnswer.options[2], questionToAnswer, _settings, _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityLocations);
+            string option1Text = SyranexParser.ParseQuestionText(questionToAnswer.options[0], questionToAnswer, _settings, _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityLocations);
+            string option2Text = SyranexParser.ParseQuestionText(questionToAnswer.options[1], questionToAnswer, _settings, _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityLocations);
+            string option3Text = SyranexParser.ParseQuestionText(questionToAnswer.options[2], questionToAnswer, _settings, _questionEntityCharacters, _questionEntityCharactersHeight, _questionEntityPowerUps, _questionEntityObstacles, _questionEntityObstaclesHeight, _questionEntityLocations);
             
             // Sublevel 1 (a subquestion's sqtype) shows operation symbols instead of text. Its
             // options must parse as integers, which are mapped by GetSymbolSpriteFromInt.
@@ -591,14 +591,14 @@ public class SyranexQuestions : MonoBehaviour {
                 AnswerButtonImg3_2.enabled = true;
                 AnswerButtonImg3_3.enabled = true;
 
-                AnswerButtonImg3_1.sprite = GetSymbolSpriteFromInt(int.Parse(s1));
-                AnswerButtonImg3_2.sprite = GetSymbolSpriteFromInt(int.Parse(s2));
-                AnswerButtonImg3_3.sprite = GetSymbolSpriteFromInt(int.Parse(s3));
+                AnswerButtonImg3_1.sprite = GetSymbolSpriteFromInt(int.Parse(option1Text));
+                AnswerButtonImg3_2.sprite = GetSymbolSpriteFromInt(int.Parse(option2Text));
+                AnswerButtonImg3_3.sprite = GetSymbolSpriteFromInt(int.Parse(option3Text));
             }
             else {
-                AnswerButtonText3_1.text = s1;
-                AnswerButtonText3_2.text = s2;
-                AnswerButtonText3_3.text = s3;
+                AnswerButtonText3_1.text = option1Text;
+                AnswerButtonText3_2.text = option2Text;
+                AnswerButtonText3_3.text = option3Text;
                 StartCoroutine(SetAnswerTextSize(new[] { AnswerButtonText3_1, AnswerButtonText3_2, AnswerButtonText3_3 }));
 
                 AnswerButtonImg3_1.enabled = false;
@@ -899,7 +899,7 @@ public class SyranexQuestions : MonoBehaviour {
             TextAsset jsonText = (TextAsset)Resources.Load(loadTemplateString, typeof(TextAsset));
             Debug.Log("Load VH template: " + loadTemplateString);
 
-            Hashtable _setupQuestionHash = Json.JsonDecode(jsonText.text) as Hashtable;
+            Hashtable setupQuestionHash = Json.JsonDecode(jsonText.text) as Hashtable;
 
             if (_settings == null) {
                 GetSyranexSettings();
@@ -914,12 +914,12 @@ public class SyranexQuestions : MonoBehaviour {
             _questionEntityPathways.Clear();
             _questionEntityLocations.Clear();
 
-            if (_setupQuestionHash.ContainsKey("characters")) {
+            if (setupQuestionHash.ContainsKey("characters")) {
                 // Picks distinct random entries from the themed list. When the count exceeds that
                 // list, the rest comes from the default list. For example, 2 characters with a
                 // count of 3 gives 2 themed and 1 default. The chosen set is cleared between the
                 // two passes because the indices refer to different lists.
-                int charactersCount = (int)SyranexVisualHintCreator.GetValue(_setupQuestionHash["characters"], question);
+                int charactersCount = (int)SyranexVisualHintCreator.GetValue(setupQuestionHash["characters"], question);
 
                 HashSet<int> chosenNormalList = new HashSet<int>();
 
@@ -945,8 +945,8 @@ public class SyranexQuestions : MonoBehaviour {
                 }
             }
 
-            if (_setupQuestionHash.ContainsKey("hcharacters")) {
-                int charactersCount = (int)SyranexVisualHintCreator.GetValue(_setupQuestionHash["hcharacters"], question);
+            if (setupQuestionHash.ContainsKey("hcharacters")) {
+                int charactersCount = (int)SyranexVisualHintCreator.GetValue(setupQuestionHash["hcharacters"], question);
 
                 HashSet<int> chosenNormalList = new HashSet<int>();
 
@@ -972,8 +972,8 @@ public class SyranexQuestions : MonoBehaviour {
                 }
             }
 
-            if (_setupQuestionHash.ContainsKey("powerups")) {
-                int powerUpCount = (int)SyranexVisualHintCreator.GetValue(_setupQuestionHash["powerups"], question);
+            if (setupQuestionHash.ContainsKey("powerups")) {
+                int powerUpCount = (int)SyranexVisualHintCreator.GetValue(setupQuestionHash["powerups"], question);
 
                 HashSet<int> chosenNormalList = new HashSet<int>();
 
@@ -999,8 +999,8 @@ public class SyranexQuestions : MonoBehaviour {
                 }
             }
 
-            if (_setupQuestionHash.ContainsKey("obstacles")) {
-                int obstacleCount = (int)SyranexVisualHintCreator.GetValue(_setupQuestionHash["obstacles"], question);
+            if (setupQuestionHash.ContainsKey("obstacles")) {
+                int obstacleCount = (int)SyranexVisualHintCreator.GetValue(setupQuestionHash["obstacles"], question);
 
                 HashSet<int> chosenNormalList = new HashSet<int>();
 
@@ -1026,8 +1026,8 @@ public class SyranexQuestions : MonoBehaviour {
                 }
             }
 
-            if (_setupQuestionHash.ContainsKey("hobstacles")) {
-                int obstacleCount = (int)SyranexVisualHintCreator.GetValue(_setupQuestionHash["hobstacles"], question);
+            if (setupQuestionHash.ContainsKey("hobstacles")) {
+                int obstacleCount = (int)SyranexVisualHintCreator.GetValue(setupQuestionHash["hobstacles"], question);
 
                 HashSet<int> chosenNormalList = new HashSet<int>();
 
@@ -1053,8 +1053,8 @@ public class SyranexQuestions : MonoBehaviour {
                 }
             }
 
-            if (_setupQuestionHash.ContainsKey("pathways")) {
-                int pathwayCount = (int)SyranexVisualHintCreator.GetValue(_setupQuestionHash["pathways"], question);
+            if (setupQuestionHash.ContainsKey("pathways")) {
+                int pathwayCount = (int)SyranexVisualHintCreator.GetValue(setupQuestionHash["pathways"], question);
 
                 HashSet<int> chosenNormalList = new HashSet<int>();
 
@@ -1080,8 +1080,8 @@ public class SyranexQuestions : MonoBehaviour {
                 }
             }
 
-            if (_setupQuestionHash.ContainsKey("locations")) {
-                int locationCount = (int)SyranexVisualHintCreator.GetValue(_setupQuestionHash["locations"], question);
+            if (setupQuestionHash.ContainsKey("locations")) {
+                int locationCount = (int)SyranexVisualHintCreator.GetValue(setupQuestionHash["locations"], question);
 
                 HashSet<int> chosenNormalList = new HashSet<int>();
 
