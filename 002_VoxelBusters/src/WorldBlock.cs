@@ -55,9 +55,9 @@ public class WorldBlock : MonoBehaviour {
             deactivatedPos.y -= JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE;
         }
 
-        DeactivatedBlock retBlock = Instantiate(deactivatedBlock);
-        retBlock.transform.SetParent(transform.parent);
-        retBlock.transform.position = deactivatedPos;
+        DeactivatedBlock deactivatedCell = Instantiate(deactivatedBlock);
+        deactivatedCell.transform.SetParent(transform.parent);
+        deactivatedCell.transform.position = deactivatedPos;
 
         // Single cells are removed whole; vertical blocks split along y, others along x.
         if (isSingle) {
@@ -104,10 +104,10 @@ public class WorldBlock : MonoBehaviour {
 
             // This block keeps what is left after the lower piece and the removed cell, e.g.
             // height 5 with diff 2 leaves 2.
-            float myDif = transform.localScale.y - (diff + JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE);
+            float remainingSize = transform.localScale.y - (diff + JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE);
 
             Vector3 currentTransformScale = transform.localScale;
-            currentTransformScale.y = myDif;
+            currentTransformScale.y = remainingSize;
             transform.localScale = currentTransformScale;
 
             // Under half a cell left means nothing remains, so the block is destroyed.
@@ -117,7 +117,7 @@ public class WorldBlock : MonoBehaviour {
             else {
                 Vector3 myPos = transform.position;
                 // The remaining part sits right above the deactivated cell.
-                myPos.y = retBlock.transform.position.y + currentTransformScale.y / 2.0f + (JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2.0f);
+                myPos.y = deactivatedCell.transform.position.y + currentTransformScale.y / 2.0f + (JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2.0f);
                 transform.localPosition = myPos;
 
                 Vector2 myTextScale = Vector2.one;
@@ -160,10 +160,10 @@ public class WorldBlock : MonoBehaviour {
                 diff = 0;
             }
 
-            float myDif = transform.localScale.x - (diff + JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE);
+            float remainingSize = transform.localScale.x - (diff + JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE);
 
             Vector3 currentTransformScale = transform.localScale;
-            currentTransformScale.x = myDif;
+            currentTransformScale.x = remainingSize;
             transform.localScale = currentTransformScale;
 
             if (currentTransformScale.x < JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2.0f) {
@@ -171,13 +171,13 @@ public class WorldBlock : MonoBehaviour {
             }
             else {
                 Vector3 myPos = transform.position;
-                myPos.x = retBlock.transform.position.x + currentTransformScale.x / 2.0f + (JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2.0f);
+                myPos.x = deactivatedCell.transform.position.x + currentTransformScale.x / 2.0f + (JSONLevelGenerator.BASE_WORLD_BLOCK_SIZE / 2.0f);
                 transform.localPosition = myPos;
 
                 HandleRescale();
             }
         }
-        return retBlock;
+        return deactivatedCell;
     }
 
     /// <summary>
