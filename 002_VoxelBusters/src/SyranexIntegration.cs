@@ -143,16 +143,16 @@ public class SyranexIntegration : MonoBehaviour
 	public void AskCurrencyGoalQuestion()
 	{
 		SyranexUI.Instance.gameObject.SetActive(true);
-		int starsCount = (int) LivesController.instance.GetAmount();
-		int minimumQuestionsAmount = 10;
+		int currentLives = (int) LivesController.instance.GetAmount();
+		int questionCurrencyValue = 10;
 		
 		
-		// Debug builds raise the question minimum from 10 to 1000.
+		// Debug builds raise each question's value from 10 to 1000.
 		if (Debug.isDebugBuild)
-			minimumQuestionsAmount = 1000;
+			questionCurrencyValue = 1000;
 		
-		// Goal of 80, starting from the current star count.
-		SyranexRewardSystem.INSTANCE.StartWithTargetCurrencyGoal("revive", 80, starsCount, minimumQuestionsAmount, " to revive", true);
+		// Goal of 80, starting from the current lives.
+		SyranexRewardSystem.INSTANCE.StartWithTargetCurrencyGoal("revive", 80, currentLives, questionCurrencyValue, " to revive", true);
 	}
 	
 	public void OpenShop()
