@@ -9,7 +9,7 @@ public class SpecialSuggestions : MonoBehaviour {
 	public Text livesOfferAmountText;
 	
 	private int deathCount = 0;
-	private float cooldown = 0;
+	private float timeSinceLastVideo = 0;
 	private bool offerShown = false;
 	private AdDisplayer adDisplayer;
 	public int livesOfferAfterDeaths = 20;
@@ -46,7 +46,7 @@ public class SpecialSuggestions : MonoBehaviour {
 		SaveGame.instance.SetKeyValue("offers_deathCount", deathCount);
 
 		// Get time since last video ad
-		cooldown = adDisplayer.GetTimeSinceLastVideo();
+		timeSinceLastVideo = adDisplayer.GetTimeSinceLastVideo();
 
 		// Always reset gameobjects
 		livesOfferGameObject.SetActive(false);
@@ -61,7 +61,7 @@ public class SpecialSuggestions : MonoBehaviour {
 			return;
 		}
 
-		if (adDisplayer.GetTimeSinceLastVideo() > adDisplayer.CurrentCooldown() || cooldown == -1) {
+		if (adDisplayer.GetTimeSinceLastVideo() > adDisplayer.CurrentCooldown() || timeSinceLastVideo == -1) {
 			if (deathCount > livesOfferAfterDeaths) {
 				ShowOfferLives();
 			}
