@@ -171,15 +171,15 @@ public class SyranexMathlab : MonoBehaviour {
 		string playerName = _registration.GetUserRegistration().GetPlayerName();
 		// Names that end in "s" take only an apostrophe, so "James" becomes "James' Grade".
 		if(playerName.EndsWith("s")) {
-			string name = SyranexRegistration.CapitalizeFirstLetter(playerName) + "' Grade";
-			ChooseGradeText.text = name;
-			ChooseGradeStatsText.text = name;
+			string gradeTitle = SyranexRegistration.CapitalizeFirstLetter(playerName) + "' Grade";
+			ChooseGradeText.text = gradeTitle;
+			ChooseGradeStatsText.text = gradeTitle;
 			DownloadingStatsText.text = "Updating " + SyranexRegistration.CapitalizeFirstLetter(playerName) + "' reports..";
 		}
 		else {
-			string name = SyranexRegistration.CapitalizeFirstLetter(playerName) + "'s Grade";
-			ChooseGradeText.text = name;
-			ChooseGradeStatsText.text = name;
+			string gradeTitle = SyranexRegistration.CapitalizeFirstLetter(playerName) + "'s Grade";
+			ChooseGradeText.text = gradeTitle;
+			ChooseGradeStatsText.text = gradeTitle;
 			DownloadingStatsText.text = "Updating " + SyranexRegistration.CapitalizeFirstLetter(playerName) + "'s reports..";
 		}
 
