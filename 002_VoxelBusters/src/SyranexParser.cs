@@ -236,20 +236,20 @@ public static class SyranexParser
         if (hash.Contains("MAX") == true)
         {
             var arr = (ArrayList)hash["MAX"];
-            var val = float.MinValue;
+            var max = float.MinValue;
             for (var i = 0; i < arr.Count; i++)
-                val = Mathf.Max(val, GetFloatValue(arr[i], question, index));
-            return val;
+                max = Mathf.Max(max, GetFloatValue(arr[i], question, index));
+            return max;
         }
 
         // An empty list returns float.MaxValue.
         if (hash.Contains("MIN") == true)
         {
             var arr = (ArrayList)hash["MIN"];
-            var val = float.MaxValue;
+            var min = float.MaxValue;
             for (var i = 0; i < arr.Count; i++)
-                val = Mathf.Min(val, GetFloatValue(arr[i], question, index));
-            return val;
+                min = Mathf.Min(min, GetFloatValue(arr[i], question, index));
+            return min;
         }
 
         // Needs exactly two operands at positions 0 and 1; the result takes the sign of the first,
