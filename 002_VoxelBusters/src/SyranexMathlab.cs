@@ -42,7 +42,7 @@ public class SyranexMathlab : MonoBehaviour {
 	string _subtopicName = string.Empty;
 	int _grade = -1;
 	bool _dontSetGrade = true;
-	int _currentThread;
+	int _latestFetchId;
 
 	void Awake () {
 		// The first instance stays as Instance; later ones run but are not registered.
@@ -212,13 +212,13 @@ public class SyranexMathlab : MonoBehaviour {
 
 	/// <summary>
 	/// Runs the topic query on a worker thread and applies the result on the main thread. Each call
-	/// bumps _currentThread, so only the newest fetch writes to the panel; an older one that
+	/// bumps _latestFetchId, so only the newest fetch writes to the panel; an older one that
 	/// finishes later is dropped.
 	/// </summary>
 	IEnumerator FetchStats() {
 
-		_currentThread++;
-		int threadId = _currentThread;
+		_latestFetchId++;
+		int fetchId = _latestFetchId;
 		bool fetchOk = true;
 
 		// The worker queries the topic, subtopic and grade shown when the coroutine started, into
@@ -254,12 +254,12 @@ public class SyranexMathlab : MonoBehaviour {
 			}
 
 			// The grade's main topics are kept for ShowTopics; an older fetch keeps its own only while none are kept.
-			if(fetchOk && grade == _grade && mainTopics != null && (threadId == _currentThread || _mainTopics == null)) {
+			if(fetchOk && grade == _grade && mainTopics != null && (fetchId == _latestFetchId || _mainTopics == null)) {
 				_mainTopics = mainTopics;
 			}
 
 			//when no more current threads, set the stats.
-			if(threadId == _currentThread && fetchOk && topicName == _topicName && grade == _grade) {
+			if(fetchId == _latestFetchId && fetchOk && topicName == _topicName && grade == _grade) {
 				if(string.IsNullOrEmpty(_topicName)) {
 					if(_mainTopics != null) {
 						UpdateStats(_mainTopics);
