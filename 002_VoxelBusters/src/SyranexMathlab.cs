@@ -42,7 +42,7 @@ public class SyranexMathlab : MonoBehaviour {
 	string _subtopicName = string.Empty;
 	int _grade = -1;
 	bool _dontSetGrade = true;
-	int _currentThread;
+	int _latestFetchId;
 
 	void Awake () {
 		// The first instance stays as Instance; later ones run but are not registered.
@@ -171,15 +171,15 @@ public class SyranexMathlab : MonoBehaviour {
 		string playerName = _registration.GetUserRegistration().GetPlayerName();
 		// Names that end in "s" take only an apostrophe, so "James" becomes "James' Grade".
 		if(playerName.EndsWith("s")) {
-			string name = SyranexRegistration.CapitalizeFirstLetter(playerName) + "' Grade";
-			ChooseGradeText.text = name;
-			ChooseGradeStatsText.text = name;
+			string gradeTitle = SyranexRegistration.CapitalizeFirstLetter(playerName) + "' Grade";
+			ChooseGradeText.text = gradeTitle;
+			ChooseGradeStatsText.text = gradeTitle;
 			DownloadingStatsText.text = "Updating " + SyranexRegistration.CapitalizeFirstLetter(playerName) + "' reports..";
 		}
 		else {
-			string name = SyranexRegistration.CapitalizeFirstLetter(playerName) + "'s Grade";
-			ChooseGradeText.text = name;
-			ChooseGradeStatsText.text = name;
+			string gradeTitle = SyranexRegistration.CapitalizeFirstLetter(playerName) + "'s Grade";
+			ChooseGradeText.text = gradeTitle;
+			ChooseGradeStatsText.text = gradeTitle;
 			DownloadingStatsText.text = "Updating " + SyranexRegistration.CapitalizeFirstLetter(playerName) + "'s reports..";
 		}
 
@@ -212,13 +212,13 @@ public class SyranexMathlab : MonoBehaviour {
 
 	/// <summary>
 	/// Runs the topic query on a worker thread and applies the result on the main thread. Each call
-	/// bumps _currentThread, so only the newest fetch writes to the panel; an older one that
+	/// bumps _latestFetchId, so only the newest fetch writes to the panel; an older one that
 	/// finishes later is dropped.
 	/// </summary>
 	IEnumerator FetchStats() {
 
-		_currentThread++;
-		int threadId = _currentThread;
+		_latestFetchId++;
+		int fetchId = _latestFetchId;
 		bool fetchOk = true;
 
 		// The worker queries the topic, subtopic and grade shown when the coroutine started, into
@@ -254,12 +254,12 @@ public class SyranexMathlab : MonoBehaviour {
 			}
 
 			// The grade's main topics are kept for ShowTopics; an older fetch keeps its own only while none are kept.
-			if(fetchOk && grade == _grade && mainTopics != null && (threadId == _currentThread || _mainTopics == null)) {
+			if(fetchOk && grade == _grade && mainTopics != null && (fetchId == _latestFetchId || _mainTopics == null)) {
 				_mainTopics = mainTopics;
 			}
 
 			//when no more current threads, set the stats.
-			if(threadId == _currentThread && fetchOk && topicName == _topicName && grade == _grade) {
+			if(fetchId == _latestFetchId && fetchOk && topicName == _topicName && grade == _grade) {
 				if(string.IsNullOrEmpty(_topicName)) {
 					if(_mainTopics != null) {
 						UpdateStats(_mainTopics);
@@ -384,13 +384,11 @@ public class SyranexMathlab : MonoBehaviour {
 
 	List<SubtopicStatistic> GetTopics(int grade, bool includeStats) {
 
-		List<SubtopicStatistic> topics = _statManager.GetMainSubTopicNames(grade, _registration.GetUserRegistration().GetPlayer(), includeStats);
-		return topics;
+		return _statManager.GetMainSubTopicNames(grade, _registration.GetUserRegistration().GetPlayer(), includeStats);
 	}
 
 	List<SubtopicStatistic> GetSubTopics(int grade, string topicname, bool includeStats) {
-		List<SubtopicStatistic> topics = _statManager.GetSubTopicNames(grade, topicname, _registration.GetUserRegistration().GetPlayer(), includeStats);
-		return topics;
+		return _statManager.GetSubTopicNames(grade, topicname, _registration.GetUserRegistration().GetPlayer(), includeStats);
 	}
 
 	/// <summary>
@@ -399,38 +397,38 @@ public class SyranexMathlab : MonoBehaviour {
 	/// shown, name is the parent topic.
 	/// </summary>
 	void InstantiateTopicButton(string name, string subname, string id, double answerPercent, int answerCount, string selectedTopicName, string selectedSubtopicName, bool shouldFade) {
-		GameObject tmp = Instantiate(TopicPrefab) as GameObject;
+		GameObject topicButton = Instantiate(TopicPrefab);
 
-		tmp.transform.SetParent(ContentPanel.transform);
-		tmp.transform.localScale = new Vector3(1, 1, 1);
+		topicButton.transform.SetParent(ContentPanel.transform);
+		topicButton.transform.localScale = new Vector3(1, 1, 1);
 		
 		if(string.IsNullOrEmpty(_topicName)) {
-			tmp.GetComponent<SyranexTopic>().Name = name;
+			topicButton.GetComponent<SyranexTopic>().Name = name;
 
 			// !shouldFade tells SelectTopic whether this was the first, unfaded topic, so only its
 			// first subtopic stays unfaded.
-			tmp.GetComponent<Button>().onClick.AddListener(() => SelectTopic(name, id, !shouldFade));
+			topicButton.GetComponent<Button>().onClick.AddListener(() => SelectTopic(name, id, !shouldFade));
 		}
 		else if(string.IsNullOrEmpty(_subtopicName)) {
-			SyranexTopic syranexTopic = tmp.GetComponent<SyranexTopic>();
+			SyranexTopic syranexTopic = topicButton.GetComponent<SyranexTopic>();
 			syranexTopic.Name = subname;
 			// The value of _topicName is read when the button is clicked, not when it is built.
-			tmp.GetComponent<Button>().onClick.AddListener(() => SelectSubtopic(name, id, _topicName.Equals("Game Based Questions"), syranexTopic));
+			topicButton.GetComponent<Button>().onClick.AddListener(() => SelectSubtopic(name, id, _topicName.Equals("Game Based Questions"), syranexTopic));
 		}
 		
 		if(subname != null) {
 			if(subname.Equals(selectedSubtopicName)) {
-				tmp.GetComponent<Image>().sprite = SelectedTopicSprite;
+				topicButton.GetComponent<Image>().sprite = SelectedTopicSprite;
 			}
 		}
 		else {
 			if(name.Equals(selectedTopicName)) {
-				tmp.GetComponent<Image>().sprite = SelectedTopicSprite;
+				topicButton.GetComponent<Image>().sprite = SelectedTopicSprite;
 			}
 		}
 
-		for(int i = 0; i < tmp.transform.childCount; i++) {
-			Transform child = tmp.transform.GetChild(i);
+		for(int i = 0; i < topicButton.transform.childCount; i++) {
+			Transform child = topicButton.transform.GetChild(i);
 			
 			if(child.name.Equals("TopicName")) {
 				child.GetComponent<Text>().text = (subname != null) ? subname : name;

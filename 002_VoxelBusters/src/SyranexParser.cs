@@ -19,8 +19,7 @@ public static class SyranexParser
         if (hash.Contains("cellheight"))
         {
             var cellName = (string)hash["cellheight"];
-            var cellHeight = GameObject.Find(cellName).GetComponent<GridLayoutGroup>().cellSize.y;
-            return cellHeight;
+            return GameObject.Find(cellName).GetComponent<GridLayoutGroup>().cellSize.y;
         }
 
         if (hash.Contains("val"))
@@ -202,7 +201,7 @@ public static class SyranexParser
                 if (o.GetType() == typeof(float))
                     return Mathf.Sqrt((float)o);
                 if (o.GetType() == typeof(string))
-                    return Mathf.Sqrt((float)GetVarValue(question.varVals, (string)o));
+                    return Mathf.Sqrt(GetVarValue(question.varVals, (string)o));
                 return Mathf.Sqrt(GetFloatFromHashtable((Hashtable)o, question, index));
             }
         }
@@ -215,7 +214,7 @@ public static class SyranexParser
                 if (o.GetType() == typeof(float))
                     return Mathf.Cos((float)o);
                 if (o.GetType() == typeof(string))
-                    return Mathf.Cos((float)GetVarValue(question.varVals, (string)o));
+                    return Mathf.Cos(GetVarValue(question.varVals, (string)o));
                 return Mathf.Cos(GetFloatFromHashtable((Hashtable)o, question, index));
             }
         }
@@ -228,7 +227,7 @@ public static class SyranexParser
                 if (o.GetType() == typeof(float))
                     return Mathf.Sin((float)o);
                 if (o.GetType() == typeof(string))
-                    return Mathf.Sin((float)GetVarValue(question.varVals, (string)o));
+                    return Mathf.Sin(GetVarValue(question.varVals, (string)o));
                 return Mathf.Sin(GetFloatFromHashtable((Hashtable)o, question, index));
             }
         }
@@ -237,20 +236,20 @@ public static class SyranexParser
         if (hash.Contains("MAX") == true)
         {
             var arr = (ArrayList)hash["MAX"];
-            var val = float.MinValue;
+            var max = float.MinValue;
             for (var i = 0; i < arr.Count; i++)
-                val = Mathf.Max(val, GetFloatValue(arr[i], question, index));
-            return val;
+                max = Mathf.Max(max, GetFloatValue(arr[i], question, index));
+            return max;
         }
 
         // An empty list returns float.MaxValue.
         if (hash.Contains("MIN") == true)
         {
             var arr = (ArrayList)hash["MIN"];
-            var val = float.MaxValue;
+            var min = float.MaxValue;
             for (var i = 0; i < arr.Count; i++)
-                val = Mathf.Min(val, GetFloatValue(arr[i], question, index));
-            return val;
+                min = Mathf.Min(min, GetFloatValue(arr[i], question, index));
+            return min;
         }
 
         // Needs exactly two operands at positions 0 and 1; the result takes the sign of the first,
@@ -258,8 +257,7 @@ public static class SyranexParser
         if (hash.Contains("%") == true)
         {
             var arr = (ArrayList)hash["%"];
-            var val = GetFloatValue(arr[0], question, index) % GetFloatValue(arr[1], question, index);
-            return val;
+            return GetFloatValue(arr[0], question, index) % GetFloatValue(arr[1], question, index);
         }
 
         // Expects a one-element list holding a table with "values" (two operands), "true" and
@@ -267,11 +265,11 @@ public static class SyranexParser
         if (hash.Contains(">") == true)
         {
             var arr = (ArrayList)hash[">"];
-            var o = (Hashtable)arr[0];
-            var arr2 = (ArrayList)o["values"];
-            if (GetFloatValue(arr2[0], question, index) > GetFloatValue(arr2[1], question, index))
-                return GetFloatValue(o["true"], question, index);
-            return GetFloatValue(o["false"], question, index);
+            var condition = (Hashtable)arr[0];
+            var values = (ArrayList)condition["values"];
+            if (GetFloatValue(values[0], question, index) > GetFloatValue(values[1], question, index))
+                return GetFloatValue(condition["true"], question, index);
+            return GetFloatValue(condition["false"], question, index);
         }
 
         // Compares with exact float equality, so computed fractions may not match when expected
@@ -279,11 +277,11 @@ public static class SyranexParser
         if (hash.Contains("=") == true)
         {
             var arr = (ArrayList)hash["="];
-            var o = (Hashtable)arr[0];
-            var arr2 = (ArrayList)o["values"];
-            if (GetFloatValue(arr2[0], question, index) == GetFloatValue(arr2[1], question, index))
-                return GetFloatValue(o["true"], question, index);
-            return GetFloatValue(o["false"], question, index);
+            var condition = (Hashtable)arr[0];
+            var values = (ArrayList)condition["values"];
+            if (GetFloatValue(values[0], question, index) == GetFloatValue(values[1], question, index))
+                return GetFloatValue(condition["true"], question, index);
+            return GetFloatValue(condition["false"], question, index);
         }
 
         if (hash.Contains("ROUND") == true)
@@ -295,8 +293,7 @@ public static class SyranexParser
                     return Mathf.Round((float)o);
                 if (o.GetType() == typeof(string))
                 {
-                    var round = Mathf.Round(GetVarValue(question.varVals, (string)o));
-                    return round;
+                    return Mathf.Round(GetVarValue(question.varVals, (string)o));
                 }
                 return Mathf.Round(GetFloatFromHashtable((Hashtable)o, question, index));
             }
@@ -311,13 +308,13 @@ public static class SyranexParser
     /// Dispatches an operand by its runtime type; anything that is neither float nor string is cast
     /// to Hashtable and will throw if it is not one.
     /// </summary>
-    private static float GetFloatValue(object obj, Syranex.Core.Entities.Questions.Question question, int index)
+    private static float GetFloatValue(object operand, Syranex.Core.Entities.Questions.Question question, int index)
     {
-        if (obj.GetType() == typeof(float))
-            return (float)obj;
-        if (obj.GetType() == typeof(string))
-            return GetVarValue(question.varVals, (string)obj);
-        return GetFloatFromHashtable((Hashtable)obj, question, index);
+        if (operand.GetType() == typeof(float))
+            return (float)operand;
+        if (operand.GetType() == typeof(string))
+            return GetVarValue(question.varVals, (string)operand);
+        return GetFloatFromHashtable((Hashtable)operand, question, index);
     }
 
     /// <summary>

@@ -135,8 +135,7 @@ public class SyranexStatistics : MonoBehaviour {
     /// </summary>
     private Summary GetSummary()
     {
-        Summary summary = _statManager.GetSummary(SyranexRegistration.INSTANCE.GetUserRegistration().GetPlayerId(), Grade);
-        return summary ?? new Summary();
+        return _statManager.GetSummary(SyranexRegistration.INSTANCE.GetUserRegistration().GetPlayerId(), Grade) ?? new Summary();
     }
 
     public void UpdateStatisticsPanel(Summary summary)
@@ -273,7 +272,7 @@ public class SyranexStatistics : MonoBehaviour {
             }
             if (display)
             {
-                var ratingsObject = Instantiate(RatingsPrefab) as GameObject;
+                var ratingsObject = Instantiate(RatingsPrefab);
                 ratingsObject.transform.SetParent(ScrollContent);
                 ratingsObject.transform.localScale = Vector3.one;
                 RatingObjects.Add(ratingsObject);
@@ -299,7 +298,7 @@ public class SyranexStatistics : MonoBehaviour {
             }
         }
         // The end row is always added last, even when no subtopic matches the band.
-        var ratingsEndObject = Instantiate(RatingsEndPrefab) as GameObject;
+        var ratingsEndObject = Instantiate(RatingsEndPrefab);
         ratingsEndObject.transform.SetParent(ScrollContent);
         ratingsEndObject.transform.localScale = Vector3.one;
         RatingObjects.Add(ratingsEndObject);
